@@ -1,0 +1,20 @@
+using System;
+
+namespace Blizzard.Environments
+{
+    class CommandProcessor
+    {
+        internal void ProcessCommand(BlizzardForm Form, string Command)
+        {
+            string[] Parts = Command.Split(' ');
+            string Executer = Parts[0];
+            switch (Executer.ToLower())
+            {
+                case "lol":
+                Form.WriteLine("Hi Garnerio :D");
+                return;
+            }
+            Form.WriteLine("Invalid Command: " + Executer.ToLower() + "!");
+        }
+    }
+}

@@ -185,7 +185,7 @@ namespace Blizzard
         {
             MySqlCommand cmd = new MySqlCommand();
 
-            cmd.Parameters.Add(Param, value);
+            cmd.Parameters.AddWithValue(Param, value);
         }
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 
-using Blizzard.Communication.Packets.Outgoing;
 using System.Threading;
 using Blizzard.HabboHotel.Rooms;
 using Blizzard.HabboHotel.Users;

@@ -97,9 +97,9 @@ namespace Blizzard.HabboHotel.Users
         internal void FreezeAndMoveMe()
         {
             Thread ThisThread = StaticGame.FreezeMoveSystem[this.Id];
-            new Blizzard.HabboHotel.Items.EffectsInventory().ShowEffect(this, 12);
+            new EffectsInventory().ShowEffect(this, 12);
             Thread.Sleep(6000);
-            new Blizzard.HabboHotel.Items.EffectsInventory().ShowEffect(this, 0);
+            new EffectsInventory().ShowEffect(this, 0);
 
 
             // exit

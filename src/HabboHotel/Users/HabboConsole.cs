@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Blizzard.ConfigHandler;
 
 namespace Blizzard.HabboHotel.Users
 {

@@ -1,8 +1,5 @@
 using System;
 using MySql.Data.MySqlClient;
-using Blizzard.Communication.Packets.Outgoing;
-using Blizzard.HabboHotel.GameClients;
-using Blizzard.HabboHotel.Users.Inventory;
 
 namespace Blizzard.HabboHotel.Users
 {

@@ -1,0 +1,13 @@
+-- Example data: users to log in with (the client sends a ticket whose characters 2 to 10 are
+-- users.ssoTicket), a room and some inventory.
+INSERT INTO users (id, username, name, ssoTicket, lastaccess, motto, gender, figure, `rank`, credits, pixels, maxrooms, achievements, roomfavourites, questcompleted) VALUES
+(1, 'admin', 'Administrador', 'admin-sso', '14-12-2026', 'Fundador', 'M', 'hd-180-1.ch-210-66.lg-270-82.sh-290-91', 9, 1000, 500, 20, '', '', ''),
+(2, 'usuario', 'Usuario', 'user1-sso', '14-12-2026', 'Hola', 'F', 'hd-600-1.ch-630-62.lg-695-62', 1, 100, 50, 5, '', '', ''),
+(3, 'amigo', 'Amigo', 'user2-sso', '14-12-2026', 'Buenas', 'M', 'hd-180-1.ch-210-66.lg-270-82', 1, 100, 50, 5, '', '', '');
+
+INSERT INTO rooms (id, ownerid, name, description, model, tags) VALUES
+(1, 1, 'Sala del admin', 'La primera sala', 'model_a', 'admin;chat');
+
+INSERT INTO users_items (userid, itemid, extradata) VALUES
+(1, 1, ''),
+(1, 2, '');

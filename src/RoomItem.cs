@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Blizzard.HabboHotel.Rooms;
+using Blizzard.HabboHotel.Users;
+
+namespace Blizzard
+{
+    /// <summary>
+    /// One rooms_items row: a furniture placed in a room, on the floor (X, Y, Rot) or on a wall
+    /// (W). InitRoomItems fills both the list and the id-keyed dictionary with the same objects.
+    /// </summary>
+    class RoomItem
+    {
+        internal int Id;
+        internal int RoomId;
+        internal int FurniId;
+        internal int X;
+        internal int Y;
+        internal int Rot;
+        internal string W;
+        internal string Mood;
+        internal string ExtraData;
+        internal Boolean IsWall;
+        internal Boolean IsModify;
+        internal Boolean IsWiredModify;
+        internal string WiredString;
+        internal List<int> WiredItems;
+
+        public static List<RoomItem> Items;
+        public static Dictionary<int, RoomItem> RegisteredItems;
+
+        // Steps for rotations 0 to 7: 0 is north (y decreases), 2 east, 4 south, 6 west.
+        private static readonly int[] StepX = { 0, 1, 1, 1, 0, -1, -1, -1 };
+        private static readonly int[] StepY = { -1, -1, 0, 1, 1, 1, 0, -1 };
+
+        /// <summary>
+        /// Loads every placed item and replaces both collections. An item with a wall position is a
+        /// wall item.
+        /// </summary>
+        public static void InitRoomItems()
+        {
+            Items = new List<RoomItem>();
+            RegisteredItems = new Dictionary<int, RoomItem>();
+
+            DataRow ThisRow = BlizzardSystem.MySQL.ReadDataRow("SELECT * FROM rooms_items");
+            foreach (DataRow row in ThisRow.Table.Rows)
+            {
+                RoomItem Data = new RoomItem();
+                Data.Id = (int)row["id"];
+                Data.RoomId = (int)row["room_id"];
+                Data.FurniId = (int)row["furni_id"];
+                Data.ExtraData = (string)row["extradata"];
+                Data.X = (int)row["x"];
+                Data.Y = (int)row["y"];
+                Data.W = (string)row["w"];
+                Data.Rot = (int)row["rot"];
+                Data.Mood = (string)row["moodlight"];
+                Data.WiredString = (string)row["wired_string"];
+                Data.WiredItems = new List<int>();
+                foreach (string Item in ((string)row["wired_items"]).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                    Data.WiredItems.Add(int.Parse(Item));
+                Data.IsWall = Data.W != "";
+                Items.Add(Data);
+                RegisteredItems.Add(Data.Id, Data);
+            }
+            BlizzardSystem.WriteLine("@Server >> " + Items.Count + " room items loaded");
+        }
+
+        /// <summary>
+        /// Highest item id in memory, or 0 when there is none.
+        /// </summary>
+        public static int GetLastId()
+        {
+            int LastId = 0;
+            foreach (RoomItem Item in Items)
+            {
+                if (Item.Id > LastId)
+                    LastId = Item.Id;
+            }
+            return LastId;
+        }
+
+        internal ItemsData GetBaseItem()
+        {
+            return ItemsData.RegisteredFurnis[FurniId];
+        }
+
+        internal Coord SquareInFront
+        {
+            get { return Step(Rot); }
+        }
+
+        internal Coord SquareBehind
+        {
+            get { return Step(Rot + 4); }
+        }
+
+        internal Coord SquareDer
+        {
+            get { return Step(Rot + 2); }
+        }
+
+        internal Coord SquareIzq
+        {
+            get { return Step(Rot + 6); }
+        }
+
+        private Coord Step(int Direction)
+        {
+            Direction = ((Direction % 8) + 8) % 8;
+            return new Coord(X + StepX[Direction], Y + StepY[Direction]);
+        }
+
+        /// <summary>
+        /// Shows the item's state to everyone in its room and marks it to be saved.
+        /// </summary>
+        internal void UpdateState(Habbo User)
+        {
+            IsModify = true;
+            ServerMessage Message = new ServerMessage("AX");
+            Message.AddStringWithBreak(Id.ToString());
+            Message.AddStringWithBreak(ExtraData);
+            StaticGame.SSendPacketToAllRoom(RoomId, Message);
+        }
+    }
+}

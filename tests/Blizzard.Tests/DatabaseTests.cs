@@ -10,7 +10,7 @@ namespace Blizzard.Tests
         {
             TestServer.ResetDatabase();
             MySQLDataBuilder.Host = "localhost";
-            MySQLDataBuilder.Name = "blizzard_test";
+            MySQLDataBuilder.Name = TestServer.Database;
             MySQLDataBuilder.User = "blizzard";
             MySQLDataBuilder.Pass = "blizzard";
             MySQLManager Manager = new MySQLManager(new MySQLDataBuilder());

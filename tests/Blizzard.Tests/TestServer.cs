@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using MySql.Data.MySqlClient;
 using Xunit;
 
@@ -8,21 +10,28 @@ using Xunit;
 namespace Blizzard.Tests
 {
     /// <summary>
-    /// Starts the server the way its window does, against a fresh blizzard_test database loaded
-    /// from database/*.sql, on a new port each time.
+    /// Starts the server the way its window does, against a fresh test database (blizzard_test, or
+    /// BLIZZARD_TEST_DB) loaded from database/*.sql, on a free port each time.
     /// </summary>
     internal static class TestServer
     {
         private const string Connection = "Data Source=localhost;User Id=blizzard;Password=blizzard";
-        private static int NextPort = 30400;
+        internal static readonly string Database = Environment.GetEnvironmentVariable("BLIZZARD_TEST_DB") ?? "blizzard_test";
         internal static int Port;
 
-        internal static void Start()
+        /// <summary>
+        /// FreshDatabase false keeps what the last run stored, as a restart of the program does.
+        /// </summary>
+        internal static void Start(bool FreshDatabase = true)
         {
-            ResetDatabase();
-            Port = NextPort++;
-            string Settings = Path.Combine(Path.GetTempPath(), "blizzard-test.ini");
-            File.WriteAllText(Settings, "mysql.host=localhost\nmysql.name=blizzard_test\nmysql.user=blizzard\nmysql.password=blizzard\ngame.port=" + Port + "\n");
+            if (FreshDatabase)
+                ResetDatabase();
+            TcpListener Free = new TcpListener(IPAddress.Loopback, 0);
+            Free.Start();
+            Port = ((IPEndPoint)Free.LocalEndpoint).Port;
+            Free.Stop();
+            string Settings = Path.Combine(Path.GetTempPath(), Database + ".ini");
+            File.WriteAllText(Settings, "mysql.host=localhost\nmysql.name=" + Database + "\nmysql.user=blizzard\nmysql.password=blizzard\ngame.port=" + Port + "\n");
             BlizzardSystem.InitServer(Settings);
         }
 
@@ -38,12 +47,12 @@ namespace Blizzard.Tests
         internal static void ResetDatabase()
         {
             string Folder = FindDatabaseFolder();
-            Execute("DROP DATABASE IF EXISTS blizzard_test; CREATE DATABASE blizzard_test;", Connection);
-            Execute(File.ReadAllText(Path.Combine(Folder, "schema.sql")), Connection + ";Database=blizzard_test");
+            Execute("DROP DATABASE IF EXISTS " + Database + "; CREATE DATABASE " + Database + ";", Connection);
+            Execute(File.ReadAllText(Path.Combine(Folder, "schema.sql")), Connection + ";Database=" + Database);
             foreach (string File in Directory.GetFiles(Folder, "*.sql"))
             {
                 if (Path.GetFileName(File) != "schema.sql")
-                    Execute(System.IO.File.ReadAllText(File), Connection + ";Database=blizzard_test");
+                    Execute(System.IO.File.ReadAllText(File), Connection + ";Database=" + Database);
             }
         }
 
@@ -52,7 +61,7 @@ namespace Blizzard.Tests
         /// </summary>
         internal static object Query(string Sql)
         {
-            using (MySqlConnection Db = new MySqlConnection(Connection + ";Database=blizzard_test"))
+            using (MySqlConnection Db = new MySqlConnection(Connection + ";Database=" + Database))
             {
                 Db.Open();
                 return new MySqlCommand(Sql, Db).ExecuteScalar();

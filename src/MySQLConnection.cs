@@ -96,7 +96,8 @@ namespace Blizzard
         }
 
         /// <summary>
-        /// Queued parameters stay on the command afterwards and are added again on the next call.
+        /// Queued parameters are taken off the command afterwards, as in ExecuteDataSet, so the
+        /// connection can run another query once it is handed out again.
         /// </summary>
         public int ExecuteNonQuery(string commandText)
         {
@@ -110,9 +111,13 @@ namespace Blizzard
                 }
             }
 
-            if (!string.IsNullOrEmpty(commandText))
-                return Command.ExecuteNonQuery();
-            else return 0;
+            try
+            {
+                if (!string.IsNullOrEmpty(commandText))
+                    return Command.ExecuteNonQuery();
+                else return 0;
+            }
+            finally { Command.Parameters.Clear(); }
         }
 
         public MySqlDataReader ExecuteReader(string commandText)

@@ -15,14 +15,19 @@ namespace Blizzard.Tests
             MySQLDataBuilder.Pass = "blizzard";
             MySQLManager Manager = new MySQLManager(new MySQLDataBuilder());
 
-            MySQLConnection Connection = Manager.GetConnection();
-            Connection.ExecuteNonQuery("INSERT INTO wordfilter (word) VALUES ('tonto')");
-            Connection.Dispose();
+            // The connection given back is handed out again, opened, and takes new parameters.
+            for (int i = 0; i < 2; i++)
+            {
+                using (MySQLConnection Connection = Manager.GetConnection())
+                {
+                    Connection.AddParameterWithValue("@word", "tonto" + i);
+                    Connection.ExecuteNonQuery("INSERT INTO wordfilter (word) VALUES (@word)");
+                }
+            }
 
-            // The connection given back is handed out again, opened.
-            DataRow Row = Manager.GetConnection().ReadDataRow("SELECT * FROM wordfilter");
-            Assert.Equal(1, Row.Table.Rows.Count);
-            Assert.Equal("tonto", (string)Row["word"]);
+            DataRow Row = Manager.ReadDataRow("SELECT * FROM wordfilter ORDER BY word");
+            Assert.Equal(2, Row.Table.Rows.Count);
+            Assert.Equal("tonto1", (string)Row.Table.Rows[1]["word"]);
         }
     }
 }

@@ -44,6 +44,8 @@ namespace Blizzard
             AchievementsUser.InitAchievements();
             ItemsData.InitItems();
             UserItemsData.InitUserItems();
+            CatalogData.InitCatalogPages();
+            CatalogItemData.InitCatalogItems();
             RoomModel.InitModels();
             RoomItem.InitRoomItems();
             RoomsData.InitRooms();

@@ -30,7 +30,7 @@ CREATE TABLE users_subscriptions (
   sub_activated INT NOT NULL,
   sub_finished INT NOT NULL,
   usedgifts INT NOT NULL DEFAULT 0,
-  useddays INT NOT NULL DEFAULT 0
+  useddays INT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE club_gifts (

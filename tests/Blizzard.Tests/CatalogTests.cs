@@ -54,10 +54,10 @@ namespace Blizzard.Tests
                 Client.Send("Ad", Buy(3, 2));
                 Assert.Equal("@F92.0\u0002", Client.Expect("@F"));
                 Assert.Equal("Ai" + TestClient.Int(2) + "chair_norja_pack\u0002" + TestClient.Int(3) + TestClient.Int(3) + TestClient.Int(4) + TestClient.Int(5), Client.Expect("Ai"));
-                Assert.Equal("3,4,5", TestServer.Query("SELECT GROUP_CONCAT(id ORDER BY id) FROM users_items WHERE userid = 2 AND itemid = 100"));
                 Assert.Equal(2, UserItemsData.UserItemsbyId[5].UserId);
             }
             TestServer.Stop();
+            Assert.Equal("3,4,5", TestServer.Query("SELECT GROUP_CONCAT(id ORDER BY id) FROM users_items WHERE userid = 2 AND itemid = 100"));
             Assert.Equal(92, TestServer.Query("SELECT credits FROM users WHERE id = 2"));
             TestServer.Start();
         }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using Blizzard.HabboHotel.Users;
@@ -134,9 +133,6 @@ namespace Blizzard.HabboHotel.Catalog
                 User.UpdateCredits(User.Credits - Offer.CostCredits, true);
             if (Offer.CostPixels > 0)
                 User.UpdatePixels(User.Pixels - Offer.CostPixels, -Offer.CostPixels, true);
-            // Login reads the cached user, so a later session starts from what is left.
-            UsersData.UsersRegister[User.Id].Credits = User.Credits;
-            UsersData.UsersRegister[User.Id].Pixels = User.Pixels;
 
             ServerMessage Bought = new ServerMessage("Ai");
             Bought.AddInt(Offer.Id);
@@ -151,23 +147,18 @@ namespace Blizzard.HabboHotel.Catalog
             }
 
             Bought.AddInt(Offer.Amount);
-            using (MySQLConnection Connection = BlizzardSystem.MySQL.GetConnection())
+            for (int i = 0; i < Offer.Amount; i++)
             {
-                Connection.AddParameterWithValue("@userid", User.Id);
-                Connection.AddParameterWithValue("@itemid", Offer.FurniId);
-                for (int i = 0; i < Offer.Amount; i++)
-                {
-                    // Written at once and its id read back, so memory holds the id of the row.
-                    DataSet Row = Connection.ExecuteDataSet("INSERT INTO users_items (userid, itemid, extradata) VALUES (@userid, @itemid, ''); SELECT LAST_INSERT_ID()");
-                    UserItemsData Data = new UserItemsData();
-                    Data.Id = Convert.ToInt32(Row.Tables[0].Rows[0][0]);
-                    Data.UserId = User.Id;
-                    Data.FurniId = Offer.FurniId;
-                    Data.ExtraData = "";
-                    UserItemsData.UserItems.Add(Data);
-                    UserItemsData.UserItemsbyId.Add(Data.Id, Data);
-                    Bought.AddInt(Data.Id);
-                }
+                // Queued like the other inventory rows, so the ids agree with the database's.
+                Updater.SQLStoExecute.Add("INSERT INTO users_items (id, userid, itemid, extradata) VALUES (NULL, " + User.Id + ", " + Offer.FurniId + ", '');");
+                UserItemsData Data = new UserItemsData();
+                Data.Id = UserItemsData.CalculateLastId() + 1;
+                Data.UserId = User.Id;
+                Data.FurniId = Offer.FurniId;
+                Data.ExtraData = "";
+                UserItemsData.UserItems.Add(Data);
+                UserItemsData.UserItemsbyId.Add(Data.Id, Data);
+                Bought.AddInt(Data.Id);
             }
             User.SendMessage(Bought);
         }
@@ -237,7 +228,6 @@ namespace Blizzard.HabboHotel.Catalog
 
             int Credits = (int)Voucher["credits"];
             User.UpdateCredits(User.Credits + Credits, true);
-            UsersData.UsersRegister[User.Id].Credits = User.Credits;
             ServerMessage Message = new ServerMessage("An");
             Message.AddInt(Credits);
             User.SendMessage(Message);

@@ -521,6 +521,7 @@ namespace Blizzard.HabboHotel.Users
         internal void UpdateCredits(int NewCredits, bool inDatabase)
         {
             this.Credits = NewCredits;
+            this.GetUserData().Credits = NewCredits;
             ServerMessage NewCreditsPacket = new ServerMessage("@F");
             NewCreditsPacket.AddStringWithBreak(NewCredits + ".0");
             this.SendMessage(NewCreditsPacket);
@@ -574,6 +575,7 @@ namespace Blizzard.HabboHotel.Users
         internal ServerMessage MUpdateCredits(int NewCredits, bool inDatabase)
         {
             this.Credits = NewCredits;
+            this.GetUserData().Credits = NewCredits;
             ServerMessage NewCreditsPacket = new ServerMessage("@F");
             NewCreditsPacket.AddStringWithBreak(NewCredits + ".0");
             if (inDatabase)
@@ -585,6 +587,7 @@ namespace Blizzard.HabboHotel.Users
         internal void UpdatePixels(int NewPixels, int AddPixels, bool inDatabase)
         {
             this.Pixels = NewPixels;
+            this.GetUserData().Pixels = NewPixels;
             ServerMessage Message = new ServerMessage("Fv");
             Message.AddInt(NewPixels);
             Message.AddInt(AddPixels);

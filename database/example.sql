@@ -11,3 +11,11 @@ INSERT INTO rooms (id, ownerid, name, description, model, tags) VALUES
 INSERT INTO users_items (userid, itemid, extradata) VALUES
 (1, 1, ''),
 (1, 2, '');
+
+-- A room of another user in category 8, and admin and amigo as friends.
+INSERT INTO rooms (id, ownerid, name, description, model, category, tags) VALUES
+(2, 3, 'Sala de amigo', 'Musica y charla', 'model_a', 8, 'amigo;musica');
+
+INSERT INTO users_friends (userid, friendid, categoryid, is_request) VALUES
+(1, 3, 0, '0'),
+(3, 1, 0, '0');

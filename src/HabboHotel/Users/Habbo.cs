@@ -1381,6 +1381,7 @@ namespace Blizzard.HabboHotel.Users
             QuestCompleted.Add(QuestId);
             New += QuestId + ";";
             Updater.SQLStoExecute.Add("UPDATE users SET questcompleted = '" + New + "' WHERE id = " + this.Id);
+            this.GetUserData().QuestCompleted = New;
             QuestCompleted.Add(QuestId);
             this.SerializeQuests();
         }

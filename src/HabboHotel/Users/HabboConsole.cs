@@ -114,11 +114,11 @@ namespace Blizzard.HabboHotel.Users
             ConsoleR.AddInt(User.Id);
             ConsoleR.AddStringWithBreak(User.UserName);
             ConsoleR.AddStringWithBreak(User.Id.ToString());
+            FriendsData Target = FriendsData.AllFriends[Usr.Id];
+            if (!Target.Request.ContainsKey(User.Id)) { Target.Request.Add(User.Id, 0); }
             if (StaticGame.VirtualUser.ContainsKey(Usr.Id))
             {
                 Habbo Send = StaticGame.VirtualUser[Usr.Id];
-                FriendsData Target = FriendsData.AllFriends[Usr.Id];
-                if (!Target.Request.ContainsKey(User.Id)) { Target.Request.Add(User.Id, 0); }
                 Send.SendMessage(ConsoleR);
             }
             Updater.SQLStoExecute.Add("INSERT INTO users_friends (userid, friendid, categoryid, is_request) VALUES (" + User.Id + ", " + Usr.Id + ", 0, '1');");
@@ -132,6 +132,8 @@ namespace Blizzard.HabboHotel.Users
             int Id = HabboEncode.decodeVL64(Data.Substring(3));
             if (!Friends.Request.ContainsKey(Id)) return;
             Friends.Request.Remove(Id);
+            FriendsData.AllFriends[Id].Request.Remove(User.Id);
+            if (!Friends.Friends.ContainsKey(Id)) { Friends.Friends.Add(Id, 0); }
             Updater.SQLStoExecute.Add("UPDATE users_friends SET is_request = '0' WHERE userid = '" + User.Id + "' AND friendid = '" + Id + "' LIMIT 1;");
             Updater.SQLStoExecute.Add("UPDATE users_friends SET is_request = '0' WHERE userid = '" + Id + "' AND friendid = '" + User.Id + "' LIMIT 1;");
             AddFriend(Id);
@@ -141,18 +143,20 @@ namespace Blizzard.HabboHotel.Users
         {
             FriendsData Friends = FriendsData.AllFriends[User.Id];
             string Data = User.ActualPacket;
-            int Id = HabboEncode.decodeVL64(Data.Substring(4));
+            int Id = HabboEncode.decodeVL64(Data.Substring(3));
             Updater.SQLStoExecute.Add("DELETE FROM users_friends WHERE userid = '" + User.Id + "' AND friendid = '" + Id + "' LIMIT 1;");
             Updater.SQLStoExecute.Add("DELETE FROM users_friends WHERE userid = '" + Id + "' AND friendid = '" + User.Id + "' LIMIT 1;");
+            Friends.Friends.Remove(Id);
+            FriendsData.AllFriends[Id].Friends.Remove(User.Id);
         }
 
         internal void AddFriend(int Id)
         {
+            FriendsData Frs = FriendsData.AllFriends[Id];
+            if (!Frs.Friends.ContainsKey(User.Id)) { Frs.Friends.Add(User.Id, 0); }
             if (StaticGame.VirtualUser.ContainsKey(Id))
             {
                 Habbo ToUpdate = StaticGame.VirtualUser[Id];
-                FriendsData Frs = FriendsData.AllFriends[Id];
-                if (!Frs.Friends.ContainsKey(User.Id)) { Frs.Friends.Add(User.Id, 0); }
                 ServerMessage ConsoleR = new ServerMessage("@M");
                 ConsoleR.AddInt(Frs.Categorys.Count);
                 if (Frs.Categorys.Count > 0)
@@ -238,6 +242,7 @@ namespace Blizzard.HabboHotel.Users
                                 }
                             }
                         }
+                        if (Friends.Friends.Count == 0) { NotFriend.Add(Found.Id); }
                     }
                 }
                 ConsoleR.AddInt(Friend.Count);

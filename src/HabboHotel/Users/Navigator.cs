@@ -171,13 +171,12 @@ namespace Blizzard.HabboHotel.Users
         {
             string RoomName = User.ActualClientMessage.GetNextString();
             string model_name = User.ActualClientMessage.GetNextString();
+            // The id sent to the client is computed locally from RoomsData.GetLastId() + 1 and
+            // the INSERT stores the row with that id.
+            int room_id = RoomsData.GetLastId() + 1;
             // Only RoomName and model_name are escaped. A null name or model becomes an empty
             // string in the row.
-            Updater.SQLStoExecute.Add("INSERT INTO rooms (id, ownerid, name, description, state, maxusers, score, category, tags, model, public_room, icon_bg, icon_fg, wall, floor, landscape) VALUES (NULL , '" + User.Id + "', '" + MySqlHelper.EscapeString(RoomName ?? "") + "', '', '0', '10', '0', '0', '', '" + MySqlHelper.EscapeString(model_name ?? "") + "', '0', '0', '0', 0, 0 ,'0.0');");
-            // The id sent to the client is computed locally from RoomsData.GetLastId() + 1, while
-            // the INSERT passes NULL so the database assigns its own id. The two must agree for
-            // later lookups by this id to find the stored row.
-            int room_id = RoomsData.GetLastId() + 1;
+            Updater.SQLStoExecute.Add("INSERT INTO rooms (id, ownerid, name, description, state, maxusers, score, category, tags, model, public_room, icon_bg, icon_fg, wall, floor, landscape) VALUES (" + room_id + " , '" + User.Id + "', '" + MySqlHelper.EscapeString(RoomName ?? "") + "', '', '0', '10', '0', '0', '', '" + MySqlHelper.EscapeString(model_name ?? "") + "', '0', '0', '0', 0, 0 ,'0.0');");
             RoomsData.AddNewRoom(room_id,User.Id,RoomName,model_name);
             ServerMessage crear = new ServerMessage("@{");
             crear.AddInt(room_id);
@@ -361,6 +360,7 @@ namespace Blizzard.HabboHotel.Users
             // False in the "GK" reply marks a removal, and true marks an addition.
             Message.AddBoolean(false);
             User.SendMessage(Message);
+            UsersData.UsersRegister[User.Id].RoomFavourites = ForSave;
             Updater.SQLStoExecute.Add("UPDATE users SET roomfavourites = '" + ForSave + "' WHERE id = " + User.Id);
         }
         internal void DeleteFromFavourites(int RoomId)
@@ -377,6 +377,7 @@ namespace Blizzard.HabboHotel.Users
             Message.AddInt(RoomId);
             Message.AddBoolean(false);
             User.SendMessage(Message);
+            UsersData.UsersRegister[User.Id].RoomFavourites = ForSave;
             Updater.SQLStoExecute.Add("UPDATE users SET roomfavourites = '" + ForSave + "' WHERE id = " + User.Id);
         }
         internal void AddToFavourites()
@@ -385,10 +386,11 @@ namespace Blizzard.HabboHotel.Users
             // Adding a room that is already a favourite sends nothing and saves nothing.
             if (User.FavouriteRooms.Contains(RoomId))
                 return;//The room is already added...
-            User.FavouriteRooms.Add(RoomId);
             string ForSave = "";
             foreach (int r in User.FavouriteRooms)
                 ForSave += r.ToString() + ";";
+            User.FavouriteRooms.Add(RoomId);
+            UsersData.UsersRegister[User.Id].RoomFavourites = ForSave + RoomId.ToString() + ";";
             ServerMessage Message = new ServerMessage("GK");
             Message.AddInt(RoomId);
             Message.AddBoolean(true);

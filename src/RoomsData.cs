@@ -119,11 +119,12 @@ namespace Blizzard
         }
 
         /// <summary>
-        /// Highest room id in memory, or 0 when there is none.
+        /// The last room id handed out: the highest in memory, or the last the rooms table gave
+        /// when that is higher (a deleted room keeps its id there).
         /// </summary>
         public static int GetLastId()
         {
-            int LastId = 0;
+            int LastId = Convert.ToInt32(BlizzardSystem.MySQL.ReadDataRow("SHOW TABLE STATUS LIKE 'rooms'")["Auto_increment"]) - 1;
             foreach (RoomsData Data in AllRoom)
             {
                 if (Data.Id > LastId)

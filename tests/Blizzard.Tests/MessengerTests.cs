@@ -45,7 +45,8 @@ namespace Blizzard.Tests
             using (TestClient Amigo = new TestClient().Login("user2-sso"))
             using (TestClient Admin = new TestClient().Login("admin-sso"))
             {
-                Admin.Send("@f", TestClient.Int(1) + TestClient.Int(3));
+                // DeleteFriend reads the id after the first two characters of the body.
+                Admin.Send("@f", TestClient.Int(1) + TestClient.Int(0) + TestClient.Int(3));
                 Admin.Send("@L");
                 Assert.DoesNotContain("amigo", Admin.Expect("@L"));
                 Amigo.Send("@L");

@@ -143,7 +143,7 @@ namespace Blizzard.HabboHotel.Users
         {
             FriendsData Friends = FriendsData.AllFriends[User.Id];
             string Data = User.ActualPacket;
-            int Id = HabboEncode.decodeVL64(Data.Substring(3));
+            int Id = HabboEncode.decodeVL64(Data.Substring(4));
             Updater.SQLStoExecute.Add("DELETE FROM users_friends WHERE userid = '" + User.Id + "' AND friendid = '" + Id + "' LIMIT 1;");
             Updater.SQLStoExecute.Add("DELETE FROM users_friends WHERE userid = '" + Id + "' AND friendid = '" + User.Id + "' LIMIT 1;");
             Friends.Friends.Remove(Id);

@@ -171,12 +171,13 @@ namespace Blizzard.HabboHotel.Users
         {
             string RoomName = User.ActualClientMessage.GetNextString();
             string model_name = User.ActualClientMessage.GetNextString();
-            // The id sent to the client is computed locally from RoomsData.GetLastId() + 1 and
-            // the INSERT stores the row with that id.
-            int room_id = RoomsData.GetLastId() + 1;
             // Only RoomName and model_name are escaped. A null name or model becomes an empty
             // string in the row.
-            Updater.SQLStoExecute.Add("INSERT INTO rooms (id, ownerid, name, description, state, maxusers, score, category, tags, model, public_room, icon_bg, icon_fg, wall, floor, landscape) VALUES (" + room_id + " , '" + User.Id + "', '" + MySqlHelper.EscapeString(RoomName ?? "") + "', '', '0', '10', '0', '0', '', '" + MySqlHelper.EscapeString(model_name ?? "") + "', '0', '0', '0', 0, 0 ,'0.0');");
+            Updater.SQLStoExecute.Add("INSERT INTO rooms (id, ownerid, name, description, state, maxusers, score, category, tags, model, public_room, icon_bg, icon_fg, wall, floor, landscape) VALUES (NULL , '" + User.Id + "', '" + MySqlHelper.EscapeString(RoomName ?? "") + "', '', '0', '10', '0', '0', '', '" + MySqlHelper.EscapeString(model_name ?? "") + "', '0', '0', '0', 0, 0 ,'0.0');");
+            // The id sent to the client is computed locally from RoomsData.GetLastId() + 1, while
+            // the INSERT passes NULL so the database assigns its own id. The two must agree for
+            // later lookups by this id to find the stored row.
+            int room_id = RoomsData.GetLastId() + 1;
             RoomsData.AddNewRoom(room_id,User.Id,RoomName,model_name);
             ServerMessage crear = new ServerMessage("@{");
             crear.AddInt(room_id);

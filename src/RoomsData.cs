@@ -168,9 +168,43 @@ namespace Blizzard
             return RoomModel.Models[Model];
         }
 
+        /// <summary>
+        /// Builds the walking matrix and the height map from the model and the floor items: a
+        /// square under an item is blocked unless the item can be walked on, sat on (last step
+        /// only) or is an open gate, and its height adds the heights of the items there.
+        /// </summary>
         internal void GenerateMatrix()
         {
-            throw new NotImplementedException();
+            RoomModel Model = GetRoomModel();
+            MatrixState[,] NewMatrix = new MatrixState[Model.MapSizeX, Model.MapSizeY];
+            double[,] NewHeightMap = new double[Model.MapSizeX, Model.MapSizeY];
+            for (int X = 0; X < Model.MapSizeX; X++)
+            {
+                for (int Y = 0; Y < Model.MapSizeY; Y++)
+                {
+                    NewMatrix[X, Y] = Model.SquareStates[X, Y] == SquareState.BLOCKED ? MatrixState.BLOCKED : MatrixState.WALKABLE;
+                    NewHeightMap[X, Y] = Model.SquareHeights[X, Y];
+                }
+            }
+            foreach (RoomItem Item in FloorItems)
+            {
+                ItemsData Base = Item.GetBaseItem();
+                // GetAffectedTiles reads nothing of its room or user.
+                List<AffectedTile> Tiles = new List<AffectedTile>(new Room(null).GetAffectedTiles(Base.Length, Base.Width, Item.X, Item.Y, Item.Rot).Values);
+                Tiles.Add(new AffectedTile(Item.X, Item.Y, 0));
+                foreach (AffectedTile Tile in Tiles)
+                {
+                    if (Tile.X < 0 || Tile.Y < 0 || Tile.X >= Model.MapSizeX || Tile.Y >= Model.MapSizeY || Model.SquareStates[Tile.X, Tile.Y] == SquareState.BLOCKED)
+                        continue;
+                    NewHeightMap[Tile.X, Tile.Y] += Base.Height;
+                    if (Base.CanSit)
+                        NewMatrix[Tile.X, Tile.Y] = MatrixState.WALKABLE_LASTSTEP;
+                    else if (!Base.CanWalk && !(Base.FurniInteractor == "gate" && Item.ExtraData == "1"))
+                        NewMatrix[Tile.X, Tile.Y] = MatrixState.BLOCKED;
+                }
+            }
+            Matrix = NewMatrix;
+            HeightMap = NewHeightMap;
         }
     }
 

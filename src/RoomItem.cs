@@ -30,10 +30,6 @@ namespace Blizzard
         public static List<RoomItem> Items;
         public static Dictionary<int, RoomItem> RegisteredItems;
 
-        // Steps for rotations 0 to 7: 0 is north (y decreases), 2 east, 4 south, 6 west.
-        private static readonly int[] StepX = { 0, 1, 1, 1, 0, -1, -1, -1 };
-        private static readonly int[] StepY = { -1, -1, 0, 1, 1, 1, 0, -1 };
-
         /// <summary>
         /// Loads every placed item and replaces both collections. An item with a wall position is a
         /// wall item.
@@ -81,6 +77,32 @@ namespace Blizzard
             return LastId;
         }
 
+        /// <summary>
+        /// Writes each item moved or changed (IsModify) or given new wired settings (IsWiredModify)
+        /// to rooms_items and clears both flags. The Updater runs it after its queued SQL.
+        /// </summary>
+        public static void SaveModified()
+        {
+            foreach (RoomItem Item in Items.ToArray())
+            {
+                if (!Item.IsModify && !Item.IsWiredModify)
+                    continue;
+                Item.IsModify = false;
+                Item.IsWiredModify = false;
+                using (MySQLConnection Connection = BlizzardSystem.MySQL.GetConnection())
+                {
+                    Connection.AddParameterWithValue("@id", Item.Id);
+                    Connection.AddParameterWithValue("@x", Item.X);
+                    Connection.AddParameterWithValue("@y", Item.Y);
+                    Connection.AddParameterWithValue("@rot", Item.Rot);
+                    Connection.AddParameterWithValue("@extradata", Item.ExtraData);
+                    Connection.AddParameterWithValue("@wired_string", Item.WiredString ?? "");
+                    Connection.AddParameterWithValue("@wired_items", string.Join(";", Item.WiredItems));
+                    Connection.ExecuteNonQuery("UPDATE rooms_items SET x = @x, y = @y, rot = @rot, extradata = @extradata, wired_string = @wired_string, wired_items = @wired_items WHERE id = @id");
+                }
+            }
+        }
+
         internal ItemsData GetBaseItem()
         {
             return ItemsData.RegisteredFurnis[FurniId];
@@ -109,7 +131,7 @@ namespace Blizzard
         private Coord Step(int Direction)
         {
             Direction = ((Direction % 8) + 8) % 8;
-            return new Coord(X + StepX[Direction], Y + StepY[Direction]);
+            return new Coord(X + Rotation.StepX[Direction], Y + Rotation.StepY[Direction]);
         }
 
         /// <summary>

@@ -42,6 +42,7 @@ namespace Blizzard
                     SQLStoExecute.Clear();
                     BlizzardSystem.WriteLine("Blizzard static system updated");
                 }
+                RoomItem.SaveModified();
 
                 // 100 segundos
                 Thread.Sleep(100000);
@@ -69,6 +70,7 @@ namespace Blizzard
                 }
 
                 SQLStoExecute.Clear();
+                RoomItem.SaveModified();
                 BlizzardSystem.WriteLine("Blizzard static system ended");
             }
         }

@@ -1338,7 +1338,7 @@ namespace Blizzard.HabboHotel.Rooms
                             StaticGame.WalkingSystem.Remove(habbo.Id);
                             thread.Abort();
                         }
-                        Thread thread2 = new Thread(this.MoveTo);
+                        Thread thread2 = new Thread(new Room(habbo).MoveTo);
                         thread2.Start();
                         StaticGame.WalkingSystem.Add(habbo.Id, thread2);
                     }
@@ -1839,25 +1839,25 @@ namespace Blizzard.HabboHotel.Rooms
                 {
                     pets = true;
                 }
-                this.User.ActualClientMessage.oData = this.User.ActualClientMessage.oData.Substring(0, 1);
+                this.User.ActualClientMessage.oData = this.User.ActualClientMessage.oData.Substring(1);
                 bool petsEat = false;
                 if (this.User.ActualClientMessage.oData.StartsWith("A"))
                 {
                     petsEat = true;
                 }
-                this.User.ActualClientMessage.oData = this.User.ActualClientMessage.oData.Substring(0, 1);
+                this.User.ActualClientMessage.oData = this.User.ActualClientMessage.oData.Substring(1);
                 bool walkOnUsers = false;
                 if (this.User.ActualClientMessage.oData.StartsWith("A"))
                 {
                     walkOnUsers = true;
                 }
-                this.User.ActualClientMessage.oData = this.User.ActualClientMessage.oData.Substring(0, 1);
+                this.User.ActualClientMessage.oData = this.User.ActualClientMessage.oData.Substring(1);
                 bool hideWalls = false;
                 if (this.User.ActualClientMessage.oData.StartsWith("A"))
                 {
                     hideWalls = true;
                 }
-                this.User.ActualClientMessage.oData = this.User.ActualClientMessage.oData.Substring(0, 1);
+                this.User.ActualClientMessage.oData = this.User.ActualClientMessage.oData.Substring(1);
                 int wallThickness = this.User.ActualClientMessage.GetNextInt();
                 int floorTickness = this.User.ActualClientMessage.GetNextInt();
                 string tag = "";

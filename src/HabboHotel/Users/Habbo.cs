@@ -397,7 +397,7 @@ namespace Blizzard.HabboHotel.Users
                 this.IsMoonWalking = false;
                 this.CurrentState = "";
                 this.IsWalking = false;
-                this.IsKicking = true;
+                this.IsKicking = false;
                 this.RequestToWalk = false;
                 this.CarryTimer = 0;
                 this.RatedRooms = new List<int>();
@@ -546,7 +546,7 @@ namespace Blizzard.HabboHotel.Users
                 ServerMessage Message = new ServerMessage("Gb");
                 Message.AddInt(this.VirtualId);
                 Message.AddInt(Item);
-                StaticGame.VirtualRooms[this.CurrentRoomId].SendMessage(Message);
+                StaticGame.SendPacketToAllRoom(this, Message);
                 Thread th = new Thread(new ThreadStart(this.WaitForCarryItem));
                 th.Start();
             }

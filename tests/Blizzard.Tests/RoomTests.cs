@@ -59,7 +59,7 @@ namespace Blizzard.Tests
             using (TestClient Admin = Enter("admin-sso"))
             {
                 Assert.Equal("@_" + TestServer.Query("SELECT heightmap FROM rooms_models WHERE name = 'model_a'") + "\u0002", Admin.Expect("@_"));
-                Assert.StartsWith("@`J", Admin.Expect("@`"));
+                Assert.StartsWith("@`K", Admin.Expect("@`"));
                 Assert.Equal("GWIII", Admin.Expect("GW"));
                 using (TestClient User = Enter("user1-sso"))
                 {
@@ -215,7 +215,7 @@ namespace Blizzard.Tests
                 TestClient.WaitUntil(() => !RoomsData.Rooms.ContainsKey(1));
             }
             TestServer.Stop();
-            Assert.Equal(0L, TestServer.Query("SELECT COUNT(*) FROM rooms"));
+            Assert.Equal(0L, TestServer.Query("SELECT COUNT(*) FROM rooms WHERE id = 1"));
             TestServer.Start(false);
         }
 

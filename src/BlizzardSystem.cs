@@ -65,13 +65,14 @@ namespace Blizzard
         }
 
         /// <summary>
-        /// Writes the queued SQL, ends the updater and stops listening.
+        /// Writes the queued SQL, ends the updater and stops listening (a failed start may have
+        /// left them unstarted).
         /// </summary>
         internal static void EndServer()
         {
             Updater.EndUpdater();
-            UpdaterThread.Abort();
-            Net.Stop();
+            UpdaterThread?.Abort();
+            Net?.Stop();
         }
 
         internal static void WriteLine(string Line)

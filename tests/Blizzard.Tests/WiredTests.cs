@@ -9,7 +9,8 @@ namespace Blizzard.Tests
 {
     /// <summary>
     /// Job 21 in room 50 (database/wired.sql): each trigger with its effect on its square, a lamp
-    /// (52) on the enter square, tiles 57 and 58, and a box (63) at 7,6.
+    /// (52) on the enter square, tiles 57 and 58, and a box (63) at 7,6; room 51 holds the
+    /// periodic trigger.
     /// </summary>
     public class WiredTests : IDisposable
     {
@@ -23,14 +24,14 @@ namespace Blizzard.Tests
             TestServer.Stop();
         }
 
-        private static TestClient Enter()
+        private static TestClient Enter(int RoomId = 50)
         {
             TestClient Client = new TestClient().Login("admin-sso");
-            Client.Send("FG", TestClient.Int(50));
+            Client.Send("FG", TestClient.Int(RoomId));
             Client.Send("FF");
             Client.Send("A~");
             Assert.NotNull(Client.Expect("GF"));
-            TestClient.WaitUntil(() => RoomsData.Rooms[50].Matrix != null);
+            TestClient.WaitUntil(() => RoomsData.Rooms[RoomId].Matrix != null);
             return Client;
         }
 
@@ -108,6 +109,20 @@ namespace Blizzard.Tests
                 Assert.StartsWith("Cf" + TestClient.Int(7) + TestClient.Int(6) + TestClient.Int(8) + TestClient.Int(6) + TestClient.Int(1) + TestClient.Int(63), Admin.Expect("Cf"));
                 Assert.Equal(new[] { 8, 6, 2 }, new[] { Box.X, Box.Y, Box.Rot });
                 Assert.Equal("5|1|500", RoomItem.RegisteredItems[62].WiredString);
+            }
+        }
+
+        [Fact]
+        public void PeriodicTriggerInRoom51StartsAgainOnTheNextVisit()
+        {
+            for (int Visit = 0; Visit < 2; Visit++)
+            {
+                using (TestClient Admin = Enter(51))
+                {
+                    Admin.Send("ok", TestClient.Int(69) + TestClient.Int(0) + TestClient.Str("Tic"));
+                    Assert.NotNull(Admin.Expect("@Y" + TestClient.Int(StaticGame.VirtualUser[1].VirtualId) + "Tic"));
+                }
+                TestClient.WaitUntil(() => !StaticGame.VirtualUser.ContainsKey(1) && !StaticGame.WiredPeriodicallySystem.ContainsKey(68));
             }
         }
 

@@ -1701,9 +1701,9 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void PeriodicallyWired()
         {
-            while (true)
+            RoomItem item = ItemPeriodically;
+            while (this.User.CurrentRoomId == item.RoomId)
             {
-                RoomItem item = ItemPeriodically;
                 foreach (RoomItem item2 in this.GetItemsForXY(item.X, item.Y))
                 {
                     new WiredEffects(item2, this.User).DoWiredEffects();
@@ -1717,6 +1717,7 @@ namespace Blizzard.HabboHotel.Rooms
                     Thread.Sleep(500);
                 }
             }
+            StaticGame.WiredPeriodicallySystem.Remove(item.Id);
         }
 
         internal void RateRoom()

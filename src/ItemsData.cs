@@ -69,11 +69,13 @@ namespace Blizzard
 
         public static List<UserItemsData> UserItems;
         public static Dictionary<int, UserItemsData> UserItemsbyId;
+        private static int LastId;
 
         public static void InitUserItems()
         {
             UserItems = new List<UserItemsData>();
             UserItemsbyId = new Dictionary<int, UserItemsData>();
+            LastId = BlizzardSystem.MySQL.GetLastTableId("users_items");
 
             DataRow ThisRow = BlizzardSystem.MySQL.ReadDataRow("SELECT * FROM users_items");
             foreach (DataRow row in ThisRow.Table.Rows)
@@ -90,17 +92,13 @@ namespace Blizzard
         }
 
         /// <summary>
-        /// Highest inventory item id in memory, or 0 when there is none.
+        /// The id the last new inventory item took. Each call hands the next id to its caller's
+        /// CalculateLastId() + 1, in step with the table's AUTO_INCREMENT, so that a row queued with a
+        /// NULL id gets the id memory gives it, even after a higher one was deleted.
         /// </summary>
         public static int CalculateLastId()
         {
-            int LastId = 0;
-            foreach (UserItemsData Data in UserItems)
-            {
-                if (Data.Id > LastId)
-                    LastId = Data.Id;
-            }
-            return LastId;
+            return LastId++;
         }
 
         internal ItemsData GetBaseItem()

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 
 namespace Blizzard
@@ -36,6 +37,19 @@ namespace Blizzard
         {
             using (MySQLConnection Connection = GetConnection())
                 return Connection.ExecuteNonQuery(Query);
+        }
+
+        /// <summary>
+        /// The last id the table's AUTO_INCREMENT gave out, deleted rows included.
+        /// </summary>
+        internal int GetLastTableId(string Table)
+        {
+            using (MySQLConnection Connection = GetConnection())
+            {
+                Connection.AddParameterWithValue("@table", Table);
+                DataTable Found = Connection.ExecuteDataSet("SELECT AUTO_INCREMENT FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @table").Tables[0];
+                return Convert.ToInt32(Found.Rows[0][0]) - 1;
+            }
         }
 
         internal void ReleaseConnection(MySQLConnection Connection)

@@ -29,6 +29,7 @@ namespace Blizzard
 
         public static List<RoomItem> Items;
         public static Dictionary<int, RoomItem> RegisteredItems;
+        private static int LastId;
 
         /// <summary>
         /// Loads every placed item and replaces both collections. An item with a wall position is a
@@ -38,6 +39,7 @@ namespace Blizzard
         {
             Items = new List<RoomItem>();
             RegisteredItems = new Dictionary<int, RoomItem>();
+            LastId = BlizzardSystem.MySQL.GetLastTableId("rooms_items");
 
             DataRow ThisRow = BlizzardSystem.MySQL.ReadDataRow("SELECT * FROM rooms_items");
             foreach (DataRow row in ThisRow.Table.Rows)
@@ -64,17 +66,13 @@ namespace Blizzard
         }
 
         /// <summary>
-        /// Highest item id in memory, or 0 when there is none.
+        /// The id the last new item took. Each call hands the next id to its caller's
+        /// GetLastId() + 1, in step with the table's AUTO_INCREMENT, so that a row queued with a
+        /// NULL id gets the id memory gives it, even after a higher one was deleted.
         /// </summary>
         public static int GetLastId()
         {
-            int LastId = 0;
-            foreach (RoomItem Item in Items)
-            {
-                if (Item.Id > LastId)
-                    LastId = Item.Id;
-            }
-            return LastId;
+            return LastId++;
         }
 
         /// <summary>

@@ -47,6 +47,7 @@ namespace Blizzard
 
         public static Dictionary<int, RoomsData> Rooms;
         public static List<RoomsData> AllRoom;
+        private static int LastId;
 
         /// <summary>
         /// Loads every room with its icons and items. This must run after UsersData.GetAllUsers and
@@ -56,6 +57,7 @@ namespace Blizzard
         {
             Rooms = new Dictionary<int, RoomsData>();
             AllRoom = new List<RoomsData>();
+            LastId = BlizzardSystem.MySQL.GetLastTableId("rooms");
 
             DataRow ThisRow = BlizzardSystem.MySQL.ReadDataRow("SELECT * FROM rooms");
             foreach (DataRow row in ThisRow.Table.Rows)
@@ -119,18 +121,13 @@ namespace Blizzard
         }
 
         /// <summary>
-        /// The last room id handed out: the highest in memory, or the last the rooms table gave
-        /// when that is higher (a deleted room keeps its id there).
+        /// The id the last new room took. Each call hands the next id to its caller's
+        /// GetLastId() + 1, in step with the table's AUTO_INCREMENT, so that a row queued with a
+        /// NULL id gets the id memory gives it, even after a higher one was deleted.
         /// </summary>
         public static int GetLastId()
         {
-            int LastId = Convert.ToInt32(BlizzardSystem.MySQL.ReadDataRow("SHOW TABLE STATUS LIKE 'rooms'")["Auto_increment"]) - 1;
-            foreach (RoomsData Data in AllRoom)
-            {
-                if (Data.Id > LastId)
-                    LastId = Data.Id;
-            }
-            return LastId;
+            return LastId++;
         }
 
         /// <summary>

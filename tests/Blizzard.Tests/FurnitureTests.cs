@@ -40,6 +40,11 @@ namespace Blizzard.Tests
             return Client;
         }
 
+        private static int NextItemId()
+        {
+            return Convert.ToInt32(TestServer.Query("SELECT MAX(id) FROM rooms_items")) + 1;
+        }
+
         private static void Leave(TestClient Client, int UserId)
         {
             Client.Dispose();
@@ -50,7 +55,7 @@ namespace Blizzard.Tests
         public void PlacedItemsReachTheRoomAndPickedUpOnesTheInventory()
         {
             RoomsData Room = RoomsData.Rooms[1];
-            int Lamp = RoomItem.GetLastId() + 1;
+            int Lamp = NextItemId();
             using (TestClient Admin = Enter("admin-sso"))
             using (TestClient User = Enter("user1-sso"))
             {
@@ -67,23 +72,23 @@ namespace Blizzard.Tests
                 TestClient.WaitUntil(() => Room.Matrix[7, 7] == MatrixState.WALKABLE);
                 Assert.Equal(MatrixState.WALKABLE, Room.Matrix[7, 7]);
                 Admin.Send("FT");
-                Assert.Contains(TestClient.Int(8) + "S\u0002" + TestClient.Int(8) + TestClient.Int(44), Admin.Expect("BL"));
+                Assert.Contains(TestClient.Int(9) + "S\u0002" + TestClient.Int(9) + TestClient.Int(44), Admin.Expect("BL"));
 
                 // Placed and picked up again, then a wall item, all before the queued SQL is
-                // written: each takes the id just freed.
-                Admin.Send("AZ", TestClient.Str("8 5 5 0"));
-                Assert.StartsWith("A]" + TestClient.Int(Lamp), User.Expect("A]"));
-                Admin.Send("AC", TestClient.Int(1) + TestClient.Int(Lamp));
+                // written: each takes the next id, the one the table will give its row.
+                Admin.Send("AZ", TestClient.Str("9 5 5 0"));
+                Assert.StartsWith("A]" + TestClient.Int(Lamp + 1), User.Expect("A]"));
+                Admin.Send("AC", TestClient.Int(1) + TestClient.Int(Lamp + 1));
                 Assert.NotNull(User.Expect("A^"));
                 Admin.Send("AZ", TestClient.Str("2 :w=3,2 l=10,20 r"));
-                Assert.Equal("AS" + Lamp + "\u0002" + TestClient.Int(4001) + ":w=3,2 l=10,20 r\u0002\u0002H", User.Expect("AS"));
+                Assert.Equal("AS" + (Lamp + 2) + "\u0002" + TestClient.Int(4001) + ":w=3,2 l=10,20 r\u0002\u0002H", User.Expect("AS"));
                 Admin.Send("FT");
                 Assert.NotNull(Admin.Expect("BLI\u0002" + TestClient.Int(1) + TestClient.Int(1) + TestClient.Int(3)));
                 Leave(User, 2);
             }
             TestServer.Stop();
-            Assert.Equal(":w=3,2 l=10,20 r", TestServer.Query("SELECT w FROM rooms_items WHERE id = " + Lamp));
-            Assert.Equal("8", TestServer.Query("SELECT GROUP_CONCAT(id) FROM users_items WHERE userid = 1 AND itemid IN (2, 44)"));
+            Assert.Equal(":w=3,2 l=10,20 r", TestServer.Query("SELECT w FROM rooms_items WHERE id = " + (Lamp + 2)));
+            Assert.Equal("10", TestServer.Query("SELECT GROUP_CONCAT(id) FROM users_items WHERE userid = 1 AND itemid IN (2, 44)"));
             TestServer.Start(false);
         }
 
@@ -108,7 +113,7 @@ namespace Blizzard.Tests
         [Fact]
         public void MovedItemStandsOnThoseBelowAndKeepsItsPlaceAfterARestart()
         {
-            int Lamp = RoomItem.GetLastId() + 1;
+            int Lamp = NextItemId();
             using (TestClient Admin = Enter("admin-sso"))
             using (TestClient User = Enter("user1-sso"))
             {

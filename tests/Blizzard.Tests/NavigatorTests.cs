@@ -21,20 +21,21 @@ namespace Blizzard.Tests
         [Fact]
         public void CreatedRoomIsFoundByNameAndStoredWithTheIdSent()
         {
-            // The counter runs ahead of the last room, as after the top room was deleted.
-            TestServer.Query("ALTER TABLE rooms AUTO_INCREMENT = 50");
-            int Id = RoomsData.GetLastId() + 1;
+            // The top room is deleted first, so the table's counter runs ahead of the rooms left.
+            using (TestClient Admin = new TestClient().Login("admin-sso"))
+                Admin.Send("@W", TestClient.Int(51));
+            TestClient.WaitUntil(() => !RoomsData.Rooms.ContainsKey(51));
             using (TestClient Usuario = new TestClient().Login("user1-sso"))
             {
                 Usuario.Send("FC");
                 Assert.Equal("H@H", Usuario.Expect("H@"));
                 Usuario.Send("@]", TestClient.Str("Nueva sala") + TestClient.Str("model_a"));
-                Assert.Equal("@{" + TestClient.Int(Id) + "Nueva sala\u0002", Usuario.Expect("@{"));
+                Assert.Equal("@{" + TestClient.Int(52) + "Nueva sala\u0002", Usuario.Expect("@{"));
                 Usuario.Send("Fu", TestClient.Str("Nueva"));
-                Assert.StartsWith("GCPB\u0002I" + TestClient.Int(Id) + "HNueva sala\u0002usuario\u0002", Usuario.Expect("GC"));
+                Assert.StartsWith("GCPB\u0002I" + TestClient.Int(52) + "HNueva sala\u0002usuario\u0002", Usuario.Expect("GC"));
             }
             TestServer.Stop();
-            Assert.Equal("Nueva sala", TestServer.Query("SELECT name FROM rooms WHERE id = " + Id));
+            Assert.Equal("Nueva sala", TestServer.Query("SELECT name FROM rooms WHERE id = 52"));
             TestServer.Start();
         }
 

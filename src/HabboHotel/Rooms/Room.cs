@@ -105,7 +105,7 @@ namespace Blizzard.HabboHotel.Rooms
         internal void AddFloorItem(int X, int Y, int Rot, int FurniId, int RoomId, string ExtraData)
         {
             int num = RoomItem.GetLastId() + 1;
-            Updater.SQLStoExecute.Add(string.Concat(new object[] { "INSERT INTO rooms_items (id, room_id, furni_id, extradata, x, y, w, rot, moodlight, wired_string, wired_items) VALUES (", num, ", '", RoomId, "', '", FurniId, "', '", EscapeSql(ExtraData), "', '", X, "', '", Y, "', '', '", Rot, "','','','');" }));
+            BlizzardSystem.MySQL.ExecuteNonQuery(string.Concat(new object[] { "INSERT INTO rooms_items (id, room_id, furni_id, extradata, x, y, w, rot, moodlight, wired_string, wired_items) VALUES (", num, ", '", RoomId, "', '", FurniId, "', '", EscapeSql(ExtraData), "', '", X, "', '", Y, "', '', '", Rot, "','','','');" }));
             ServerMessage message = new ServerMessage("A]");
             RoomItem item = new RoomItem();
             item.Id = num;
@@ -191,7 +191,7 @@ namespace Blizzard.HabboHotel.Rooms
         internal void AddWallItem(string W, int RoomId, int FurniId, string ExtraData)
         {
             string Mood = "";
-            Updater.SQLStoExecute.Add("INSERT INTO rooms_items (id, room_id, furni_id, extradata, x, y, w, rot, moodlight, wired_string, wired_items) VALUES (" + (RoomItem.GetLastId() + 1) + ", '" + RoomId + "', '" + FurniId + "', '" + EscapeSql(ExtraData) + "', '0', '0', '" + W + "', '0','" + Mood + "','','');");
+            Updater.SQLStoExecute.Add("INSERT INTO rooms_items (id, room_id, furni_id, extradata, x, y, w, rot, moodlight, wired_string, wired_items) VALUES (NULL, '" + RoomId + "', '" + FurniId + "', '" + EscapeSql(ExtraData) + "', '0', '0', '" + W + "', '0','" + Mood + "','','');");
             int num = RoomItem.GetLastId() + 1;
             ServerMessage Item = new ServerMessage("AS");
             RoomItem item = new RoomItem();
@@ -1685,7 +1685,7 @@ namespace Blizzard.HabboHotel.Rooms
             var Item = RoomItem.RegisteredItems[ID];
             RemoveFurniture(Item);
 
-            Updater.SQLStoExecute.Add("INSERT INTO users_items (id, userid, itemid, extradata) VALUES (" + (UserItemsData.CalculateLastId() + 1) + ", " + this.User.Id + ", " + Item.FurniId + ", '" + EscapeSql(Item.ExtraData) + "');");
+            Updater.SQLStoExecute.Add("INSERT INTO users_items (id, userid, itemid, extradata) VALUES (NULL, " + this.User.Id + ", " + Item.FurniId + ", '" + EscapeSql(Item.ExtraData) + "');");
             UserItemsData data = new UserItemsData();
             data.Id = UserItemsData.CalculateLastId() + 1;
             data.UserId = this.User.Id;

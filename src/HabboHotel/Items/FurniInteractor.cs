@@ -168,7 +168,8 @@ namespace Blizzard.HabboHotel.Items
                 {
                     if (Item.GetBaseItem().Name.Contains("_ball"))
                     {
-                        // The ball travels 2 to 5 steps; step 0 is the ball's own tile.
+                        // The ball travels 1 to 4 steps (moving it on its own tile, under the
+                        // kicker, would kick it again without end).
                         int multipliedBy = new Random().Next(2, 6);
                         int x = Item.X, y = Item.Y, tempX = Item.X, tempY = Item.Y;
                         Item.ExtraData = "1";
@@ -176,7 +177,7 @@ namespace Blizzard.HabboHotel.Items
 
                         // Rotation 0 is north (y decreases), 2 east, 4 south and 6 west; odd
                         // values are diagonals. Any other value leaves the ball in place.
-                        for (int i = 0; i != multipliedBy; i++)
+                        for (int i = 1; i != multipliedBy; i++)
                         {
                             if (User.RotBody == 4)
                                 y = tempY + i;

@@ -278,9 +278,9 @@ namespace Blizzard.HabboHotel.Rooms
                 if (GameItem.GetBaseItem().Name == "bb_counter")
                 {
                     System.Threading.Thread CounterThread = StaticGame.CounterSystem[GameItem.Id];
+                    StaticGame.CounterSystem.Remove(Item.Id);
                     CounterThread.Abort();
                     CounterThread = null;
-                    StaticGame.CounterSystem.Remove(Item.Id);
                 }
             }
         }

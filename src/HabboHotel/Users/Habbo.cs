@@ -116,8 +116,8 @@ namespace Blizzard.HabboHotel.Users
                 }
             }
 
-            ThisThread.Abort();
             StaticGame.FreezeMoveSystem.Remove(this.Id);
+            ThisThread.Abort();
         }
 
         internal void DeletePoints(RoomItem It, string Team)
@@ -203,32 +203,28 @@ namespace Blizzard.HabboHotel.Users
             if (Team.Equals("r"))
             {
                 int i = int.Parse(It.ExtraData);
-                if (i >= 10)
-                    i += 10;
+                i += 10;
                 It.ExtraData = i.ToString();
                 It.UpdateState(this);
             }
             else if (Team.Equals("g"))
             {
                 int i = int.Parse(It.ExtraData);
-                if (i >= 10)
-                    i += 10;
+                i += 10;
                 It.ExtraData = i.ToString();
                 It.UpdateState(this);
             }
             else if (Team.Equals("b"))
             {
                 int i = int.Parse(It.ExtraData);
-                if (i >= 10)
-                    i += 10;
+                i += 10;
                 It.ExtraData = i.ToString();
                 It.UpdateState(this);
             }
             else if (Team.Equals("y"))
             {
                 int i = int.Parse(It.ExtraData);
-                if (i >= 10)
-                    i += 10;
+                i += 10;
                 It.ExtraData = i.ToString();
                 It.UpdateState(this);
             }

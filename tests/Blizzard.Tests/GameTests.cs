@@ -1,0 +1,184 @@
+using System;
+using Blizzard.HabboHotel.Users;
+using Xunit;
+
+namespace Blizzard.Tests
+{
+    /// <summary>
+    /// Job 19: the games in room 70 (database/games.sql): football at the top, Battle Banzai in the
+    /// middle and Freeze below.
+    /// </summary>
+    public class GameTests : IDisposable
+    {
+        public GameTests()
+        {
+            TestServer.Start();
+        }
+
+        public void Dispose()
+        {
+            TestServer.Stop();
+        }
+
+        private static TestClient Enter(string Ticket)
+        {
+            TestClient Client = new TestClient().Login(Ticket);
+            Client.Send("FG", TestClient.Int(70));
+            Client.Send("FF");
+            Client.Send("A~");
+            Assert.NotNull(Client.Expect("GF"));
+            TestClient.WaitUntil(() => RoomsData.Rooms[70].Matrix != null);
+            return Client;
+        }
+
+        private static void Leave(TestClient Client, int UserId)
+        {
+            Client.Dispose();
+            TestClient.WaitUntil(() => !StaticGame.VirtualUser.ContainsKey(UserId));
+        }
+
+        private static void Walk(TestClient Client, Habbo User, int X, int Y)
+        {
+            Client.Send("AK", TestClient.Int(X) + TestClient.Int(Y));
+            WaitLong(() => !User.IsWalking && User.X == X && User.Y == Y);
+        }
+
+        /// <summary>
+        /// Up to 12 seconds, for long walks and game counters.
+        /// </summary>
+        private static void WaitLong(Func<bool> Condition)
+        {
+            for (int i = 0; i < 4; i++)
+                TestClient.WaitUntil(Condition);
+        }
+
+        [Fact]
+        public void WalkingOntoTheBallKicksItIntoTheGoalAndScores()
+        {
+            using (TestClient Admin = Enter("admin-sso"))
+            {
+                Habbo Me = StaticGame.VirtualUser[1];
+                Walk(Admin, Me, 7, 2);
+                Walk(Admin, Me, 8, 2);
+                TestClient.WaitUntil(() => RoomItem.RegisteredItems[73].ExtraData == "1");
+                Assert.Equal(new[] { 9, 2 }, new[] { RoomItem.RegisteredItems[70].X, RoomItem.RegisteredItems[70].Y });
+                Assert.Equal("1", RoomItem.RegisteredItems[73].ExtraData);
+                Assert.Equal("0", RoomItem.RegisteredItems[74].ExtraData);
+            }
+        }
+
+        [Fact]
+        public void BanzaiPatchesLockWithPointsAPausedCounterStopsAndAllLockedEndsTheGame()
+        {
+            using (TestClient Admin = Enter("admin-sso"))
+            {
+                Habbo Me = StaticGame.VirtualUser[1];
+                RoomItem Counter = RoomItem.RegisteredItems[75];
+                Walk(Admin, Me, 4, 3);
+                Assert.Equal(33, Me.CurrentEffect);
+                Walk(Admin, Me, 7, 4);
+                Admin.Send("FH", TestClient.Int(75) + TestClient.Int(2));
+                TestClient.WaitUntil(() => Counter.ExtraData == "30");
+                Admin.Send("FH", TestClient.Int(75) + TestClient.Int(1));
+                TestClient.WaitUntil(() => RoomItem.RegisteredItems[78].ExtraData == "1");
+
+                foreach (string Step in new[] { "3", "4", "5" })
+                {
+                    Walk(Admin, Me, 8, 4);
+                    Assert.Equal(Step, RoomItem.RegisteredItems[78].ExtraData);
+                    Walk(Admin, Me, 7, 4);
+                }
+                Assert.Equal("1", RoomItem.RegisteredItems[80].ExtraData);
+
+                Admin.Send("FH", TestClient.Int(75) + TestClient.Int(1));
+                TestClient.WaitUntil(() => RoomsData.Rooms[70].BattlePause);
+                string Left = Counter.ExtraData;
+                System.Threading.Thread.Sleep(1500);
+                Assert.Equal(Left, Counter.ExtraData);
+                Admin.Send("FH", TestClient.Int(75) + TestClient.Int(1));
+
+                // Locking the last patch ends the game with red shown as the winner.
+                Walk(Admin, Me, 8, 6);
+                Walk(Admin, Me, 8, 5);
+                Walk(Admin, Me, 8, 6);
+                Walk(Admin, Me, 8, 5);
+                Walk(Admin, Me, 8, 6);
+                Assert.Equal("2", RoomItem.RegisteredItems[80].ExtraData);
+                Assert.Equal("Ga" + TestClient.Int(Me.VirtualId), Admin.Expect("Ga"));
+                WaitLong(() => !StaticGame.CounterSystem.ContainsKey(75));
+                Assert.False(StaticGame.CounterSystem.ContainsKey(75));
+            }
+        }
+
+        [Fact]
+        public void FreezeBallFreezesAndCostsALifeAndTheCounterEndsWithTheHighestScoreWinning()
+        {
+            using (TestClient Admin = Enter("admin-sso"))
+            {
+                Habbo Me = StaticGame.VirtualUser[1];
+                Walk(Admin, Me, 4, 13);
+                using (TestClient User = Enter("user1-sso"))
+                {
+                    Habbo Other = StaticGame.VirtualUser[2];
+                    Walk(User, Other, 10, 13);
+                    Walk(User, Other, 8, 10);
+                    Assert.Equal(new[] { 40, 41 }, new[] { Me.CurrentEffect, Other.CurrentEffect });
+
+                    RoomItem.RegisteredItems[82].ExtraData = "8";
+                    Admin.Send("FH", TestClient.Int(82) + TestClient.Int(1));
+                    TestClient.WaitUntil(() => RoomsData.Rooms[70].FreezeOnGame);
+                    // A box that gives a life and points to its team, red.
+                    RoomItem.RegisteredItems[88].ExtraData = "6000";
+                    Walk(Admin, Me, 6, 11);
+                    Assert.Equal(4, Me.FreezeLives);
+
+                    // The ball on 7,10 bursts along its lines, over 8,10.
+                    Admin.Send("FH", TestClient.Int(94) + TestClient.Int(0));
+                    WaitLong(() => Other.IsFreeze);
+                    Assert.Equal(2, Other.FreezeLives);
+                    User.Send("AK", TestClient.Int(9) + TestClient.Int(10));
+                    System.Threading.Thread.Sleep(1000);
+                    Assert.Equal(new[] { 8, 10 }, new[] { Other.X, Other.Y });
+
+                    WaitLong(() => !RoomsData.Rooms[70].FreezeOnGame);
+                    Assert.Equal("Ga" + TestClient.Int(Me.VirtualId), User.Expect("Ga"));
+                    Assert.Equal(new[] { "0", "10", "0" }, new[] { RoomItem.RegisteredItems[82].ExtraData, RoomItem.RegisteredItems[85].ExtraData, RoomItem.RegisteredItems[86].ExtraData });
+                    Assert.False(StaticGame.CounterSystem.ContainsKey(82));
+                    // The frozen user's thread would still run for seconds after the test.
+                    StaticGame.FreezeWaitSystem[1].Abort();
+                    Leave(User, 2);
+                }
+            }
+        }
+
+        [Fact]
+        public void FreezePlayerWithoutLivesGoesToTheExitAndTheLastTeamWithLivesEndsTheGame()
+        {
+            using (TestClient Admin = Enter("admin-sso"))
+            {
+                Habbo Me = StaticGame.VirtualUser[1];
+                Walk(Admin, Me, 4, 13);
+                using (TestClient User = Enter("user1-sso"))
+                {
+                    Habbo Other = StaticGame.VirtualUser[2];
+                    Walk(User, Other, 10, 13);
+                    Walk(User, Other, 8, 10);
+                    RoomItem.RegisteredItems[82].ExtraData = "30";
+                    Admin.Send("FH", TestClient.Int(82) + TestClient.Int(1));
+                    TestClient.WaitUntil(() => RoomsData.Rooms[70].FreezeOnGame);
+                    Other.FreezeLives = 1;
+
+                    Admin.Send("FH", TestClient.Int(94) + TestClient.Int(0));
+                    WaitLong(() => !RoomsData.Rooms[70].FreezeOnGame);
+                    Assert.Equal(0, Other.FreezeLives);
+                    Assert.Equal("0", RoomItem.RegisteredItems[82].ExtraData);
+                    Assert.False(StaticGame.CounterSystem.ContainsKey(82));
+                    WaitLong(() => !StaticGame.FreezeMoveSystem.ContainsKey(2));
+                    Assert.False(StaticGame.FreezeMoveSystem.ContainsKey(2));
+                    Assert.Equal(new[] { 4, 8 }, new[] { Other.X, Other.Y });
+                    Leave(User, 2);
+                }
+            }
+        }
+    }
+}

@@ -59,6 +59,9 @@ namespace Blizzard
             UpdaterThread = new Thread(Updater.InitUpdater);
             UpdaterThread.IsBackground = true;
             UpdaterThread.Start();
+            // Clients are let in once the updater holds its new queue.
+            while (Updater.IsClosed)
+                Thread.Sleep(1);
 
             Net = new ConnectionManager(int.Parse(Settings.data["game.port"]));
             Net.Start();

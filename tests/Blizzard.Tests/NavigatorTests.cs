@@ -22,20 +22,21 @@ namespace Blizzard.Tests
         public void CreatedRoomIsFoundByNameAndStoredWithTheIdSent()
         {
             // The top room is deleted first, so the table's counter runs ahead of the rooms left.
+            int Top = (int)TestServer.Query("SELECT MAX(id) FROM rooms");
             using (TestClient Admin = new TestClient().Login("admin-sso"))
-                Admin.Send("@W", TestClient.Int(51));
-            TestClient.WaitUntil(() => !RoomsData.Rooms.ContainsKey(51));
+                Admin.Send("@W", TestClient.Int(Top));
+            TestClient.WaitUntil(() => !RoomsData.Rooms.ContainsKey(Top));
             using (TestClient Usuario = new TestClient().Login("user1-sso"))
             {
                 Usuario.Send("FC");
                 Assert.Equal("H@H", Usuario.Expect("H@"));
                 Usuario.Send("@]", TestClient.Str("Nueva sala") + TestClient.Str("model_a"));
-                Assert.Equal("@{" + TestClient.Int(52) + "Nueva sala\u0002", Usuario.Expect("@{"));
+                Assert.Equal("@{" + TestClient.Int(Top + 1) + "Nueva sala\u0002", Usuario.Expect("@{"));
                 Usuario.Send("Fu", TestClient.Str("Nueva"));
-                Assert.StartsWith("GCPB\u0002I" + TestClient.Int(52) + "HNueva sala\u0002usuario\u0002", Usuario.Expect("GC"));
+                Assert.StartsWith("GCPB\u0002I" + TestClient.Int(Top + 1) + "HNueva sala\u0002usuario\u0002", Usuario.Expect("GC"));
             }
             TestServer.Stop();
-            Assert.Equal("Nueva sala", TestServer.Query("SELECT name FROM rooms WHERE id = 52"));
+            Assert.Equal("Nueva sala", TestServer.Query("SELECT name FROM rooms WHERE id = " + (Top + 1)));
             TestServer.Start();
         }
 

@@ -29,26 +29,9 @@ namespace Blizzard.Tests
             TestServer.Stop();
         }
 
-        private static TestClient Enter(string Ticket)
-        {
-            TestClient Client = new TestClient().Login(Ticket);
-            Client.Send("FG", TestClient.Int(1));
-            Client.Send("FF");
-            Client.Send("A~");
-            Assert.NotNull(Client.Expect("GF"));
-            TestClient.WaitUntil(() => RoomsData.Rooms[1].Matrix != null);
-            return Client;
-        }
-
         private static int NextItemId()
         {
             return Convert.ToInt32(TestServer.Query("SELECT MAX(id) FROM rooms_items")) + 1;
-        }
-
-        private static void Leave(TestClient Client, int UserId)
-        {
-            Client.Dispose();
-            TestClient.WaitUntil(() => !StaticGame.VirtualUser.ContainsKey(UserId));
         }
 
         [Fact]
@@ -56,8 +39,8 @@ namespace Blizzard.Tests
         {
             RoomsData Room = RoomsData.Rooms[1];
             int Lamp = NextItemId();
-            using (TestClient Admin = Enter("admin-sso"))
-            using (TestClient User = Enter("user1-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
+            using (TestClient User = TestClient.Enter("user1-sso", 1))
             {
                 Admin.Send("AZ", TestClient.Str("8 7 7 2"));
                 Assert.StartsWith("A]" + TestClient.Int(Lamp) + TestClient.Int(44) + TestClient.Int(7) + TestClient.Int(7) + TestClient.Int(2) + "0.0\u0002", User.Expect("A]"));
@@ -84,7 +67,7 @@ namespace Blizzard.Tests
                 Assert.Equal("AS" + (Lamp + 2) + "\u0002" + TestClient.Int(4001) + ":w=3,2 l=10,20 r\u0002\u0002H", User.Expect("AS"));
                 Admin.Send("FT");
                 Assert.NotNull(Admin.Expect("BLI\u0002" + TestClient.Int(1) + TestClient.Int(1) + TestClient.Int(3)));
-                Leave(User, 2);
+                TestClient.Leave(User, 2);
             }
             TestServer.Stop();
             Assert.Equal(":w=3,2 l=10,20 r", TestServer.Query("SELECT w FROM rooms_items WHERE id = " + (Lamp + 2)));
@@ -96,8 +79,8 @@ namespace Blizzard.Tests
         public void PlacingIsRefusedToANonOwnerAndAtABadWallPosition()
         {
             int Items = RoomItem.Items.Count;
-            using (TestClient Admin = Enter("admin-sso"))
-            using (TestClient User = Enter("user1-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
+            using (TestClient User = TestClient.Enter("user1-sso", 1))
             {
                 User.Send("AZ", TestClient.Str("3 7 7 0"));
                 User.Send("FT");
@@ -106,7 +89,7 @@ namespace Blizzard.Tests
                 Assert.Equal("HD" + TestClient.Int(11), Admin.Expect("HD"));
                 Assert.Equal(Items, RoomItem.Items.Count);
                 Assert.True(UserItemsData.UserItemsbyId.ContainsKey(2));
-                Leave(User, 2);
+                TestClient.Leave(User, 2);
             }
         }
 
@@ -114,15 +97,15 @@ namespace Blizzard.Tests
         public void MovedItemStandsOnThoseBelowAndKeepsItsPlaceAfterARestart()
         {
             int Lamp = NextItemId();
-            using (TestClient Admin = Enter("admin-sso"))
-            using (TestClient User = Enter("user1-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
+            using (TestClient User = TestClient.Enter("user1-sso", 1))
             {
                 Admin.Send("AZ", TestClient.Str("8 7 7 0"));
                 Assert.NotNull(User.Expect("A]"));
                 // Onto the seven credit furniture of 0.5 each.
                 Admin.Send("AI", TestClient.Int(Lamp) + TestClient.Int(10) + TestClient.Int(10) + TestClient.Int(6));
                 Assert.StartsWith("A_" + TestClient.Int(Lamp) + TestClient.Int(44) + TestClient.Int(10) + TestClient.Int(10) + TestClient.Int(6) + "3.5\u0002", User.Expect("A_"));
-                Leave(User, 2);
+                TestClient.Leave(User, 2);
             }
             TestServer.Stop();
             TestServer.Start(false);
@@ -133,8 +116,8 @@ namespace Blizzard.Tests
         [Fact]
         public void PapersAreAppliedByTheOwnerOnlyAndUsedUp()
         {
-            using (TestClient Admin = Enter("admin-sso"))
-            using (TestClient User = Enter("user1-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
+            using (TestClient User = TestClient.Enter("user1-sso", 1))
             {
                 Admin.Send("AB", TestClient.Int(5));
                 Assert.NotNull(Admin.Expect("@nwallpaper\u0002101\u0002"));
@@ -144,7 +127,7 @@ namespace Blizzard.Tests
                 Assert.NotNull(Admin.Expect("@nlandscape\u00021.5\u0002"));
                 User.Send("AB", TestClient.Int(4));
                 Assert.NotNull(User.Expect("LjINo tienes derechos"));
-                Leave(User, 2);
+                TestClient.Leave(User, 2);
             }
             TestServer.Stop();
             Assert.Equal("101 202 1.5", TestServer.Query("SELECT CONCAT_WS(' ', wall, floor, landscape) FROM rooms WHERE id = 1"));
@@ -155,7 +138,7 @@ namespace Blizzard.Tests
         [Fact]
         public void CreditFurnitureIsExchangedForTheCreditsInItsName()
         {
-            using (TestClient Admin = Enter("admin-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
             {
                 Habbo Me = StaticGame.VirtualUser[1];
                 int[] Paid = new int[7];
@@ -176,8 +159,8 @@ namespace Blizzard.Tests
         public void UsingTogglesLampsAndGatesForEveryoneAndTheIcecreamMachineHandsAnIcecream()
         {
             RoomsData Room = RoomsData.Rooms[1];
-            using (TestClient Admin = Enter("admin-sso"))
-            using (TestClient User = Enter("user1-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
+            using (TestClient User = TestClient.Enter("user1-sso", 1))
             {
                 Habbo Other = StaticGame.VirtualUser[2];
                 User.Send("FH", TestClient.Int(201) + TestClient.Int(0));
@@ -194,14 +177,14 @@ namespace Blizzard.Tests
                 User.Send("FH", TestClient.Int(203) + TestClient.Int(0));
                 Assert.Equal("AX203\u00021\u0002", Admin.Expect("AX"));
                 Assert.EndsWith(TestClient.Int(4), Admin.Expect("Gb"));
-                Leave(User, 2);
+                TestClient.Leave(User, 2);
             }
         }
 
         [Fact]
         public void TheStandTurnsTheUserAndTheQueueCarriesIt()
         {
-            using (TestClient User = Enter("user1-sso"))
+            using (TestClient User = TestClient.Enter("user1-sso", 1))
             {
                 Habbo Me = StaticGame.VirtualUser[2];
                 User.Send("AK", TestClient.Int(4) + TestClient.Int(7));

@@ -20,23 +20,6 @@ namespace Blizzard.Tests
             TestServer.Stop();
         }
 
-        private static TestClient Enter(string Ticket)
-        {
-            TestClient Client = new TestClient().Login(Ticket);
-            Client.Send("FG", TestClient.Int(70));
-            Client.Send("FF");
-            Client.Send("A~");
-            Assert.NotNull(Client.Expect("GF"));
-            TestClient.WaitUntil(() => RoomsData.Rooms[70].Matrix != null);
-            return Client;
-        }
-
-        private static void Leave(TestClient Client, int UserId)
-        {
-            Client.Dispose();
-            TestClient.WaitUntil(() => !StaticGame.VirtualUser.ContainsKey(UserId));
-        }
-
         private static void Walk(TestClient Client, Habbo User, int X, int Y)
         {
             Client.Send("AK", TestClient.Int(X) + TestClient.Int(Y));
@@ -55,7 +38,7 @@ namespace Blizzard.Tests
         [Fact]
         public void WalkingOntoTheBallKicksItIntoTheGoalAndScores()
         {
-            using (TestClient Admin = Enter("admin-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 70))
             {
                 Habbo Me = StaticGame.VirtualUser[1];
                 Walk(Admin, Me, 7, 2);
@@ -70,7 +53,7 @@ namespace Blizzard.Tests
         [Fact]
         public void BanzaiPatchesLockWithPointsAPausedCounterStopsAndAllLockedEndsTheGame()
         {
-            using (TestClient Admin = Enter("admin-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 70))
             {
                 Habbo Me = StaticGame.VirtualUser[1];
                 RoomItem Counter = RoomItem.RegisteredItems[75];
@@ -113,11 +96,11 @@ namespace Blizzard.Tests
         [Fact]
         public void FreezeBallFreezesAndCostsALifeAndTheCounterEndsWithTheHighestScoreWinning()
         {
-            using (TestClient Admin = Enter("admin-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 70))
             {
                 Habbo Me = StaticGame.VirtualUser[1];
                 Walk(Admin, Me, 4, 13);
-                using (TestClient User = Enter("user1-sso"))
+                using (TestClient User = TestClient.Enter("user1-sso", 70))
                 {
                     Habbo Other = StaticGame.VirtualUser[2];
                     Walk(User, Other, 10, 13);
@@ -146,7 +129,7 @@ namespace Blizzard.Tests
                     Assert.False(StaticGame.CounterSystem.ContainsKey(82));
                     // The frozen user's thread would still run for seconds after the test.
                     StaticGame.FreezeWaitSystem[1].Abort();
-                    Leave(User, 2);
+                    TestClient.Leave(User, 2);
                 }
             }
         }
@@ -154,11 +137,11 @@ namespace Blizzard.Tests
         [Fact]
         public void FreezePlayerWithoutLivesGoesToTheExitAndTheLastTeamWithLivesEndsTheGame()
         {
-            using (TestClient Admin = Enter("admin-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 70))
             {
                 Habbo Me = StaticGame.VirtualUser[1];
                 Walk(Admin, Me, 4, 13);
-                using (TestClient User = Enter("user1-sso"))
+                using (TestClient User = TestClient.Enter("user1-sso", 70))
                 {
                     Habbo Other = StaticGame.VirtualUser[2];
                     Walk(User, Other, 10, 13);
@@ -176,7 +159,7 @@ namespace Blizzard.Tests
                     WaitLong(() => !StaticGame.FreezeMoveSystem.ContainsKey(2));
                     Assert.False(StaticGame.FreezeMoveSystem.ContainsKey(2));
                     Assert.Equal(new[] { 4, 8 }, new[] { Other.X, Other.Y });
-                    Leave(User, 2);
+                    TestClient.Leave(User, 2);
                 }
             }
         }

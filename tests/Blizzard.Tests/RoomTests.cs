@@ -26,27 +26,6 @@ namespace Blizzard.Tests
             TestServer.Stop();
         }
 
-        private static TestClient Enter(string Ticket)
-        {
-            TestClient Client = new TestClient().Login(Ticket);
-            Client.Send("FG", TestClient.Int(1));
-            Client.Send("FF");
-            Client.Send("A~");
-            Assert.NotNull(Client.Expect("GF"));
-            TestClient.WaitUntil(() => RoomsData.Rooms[1].Matrix != null);
-            return Client;
-        }
-
-        /// <summary>
-        /// Disconnects one user and waits until the server has let it go, so that two users never
-        /// leave the same room at once.
-        /// </summary>
-        private static void Leave(TestClient Client, int UserId)
-        {
-            Client.Dispose();
-            TestClient.WaitUntil(() => !StaticGame.VirtualUser.ContainsKey(UserId));
-        }
-
         private static void Walk(TestClient Client, Habbo User, int X, int Y)
         {
             Client.Send("AK", TestClient.Int(X) + TestClient.Int(Y));
@@ -56,16 +35,16 @@ namespace Blizzard.Tests
         [Fact]
         public void EnteringSendsMapItemsUsersAndRightsAndOthersSeeTheNewcomer()
         {
-            using (TestClient Admin = Enter("admin-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
             {
                 Assert.Equal("@_" + TestServer.Query("SELECT heightmap FROM rooms_models WHERE name = 'model_a'") + "\u0002", Admin.Expect("@_"));
                 Assert.StartsWith("@`K", Admin.Expect("@`"));
                 Assert.Equal("GWIII", Admin.Expect("GW"));
-                using (TestClient User = Enter("user1-sso"))
+                using (TestClient User = TestClient.Enter("user1-sso", 1))
                 {
                     Assert.NotNull(Admin.Expect("@\\IJusuario"));
                     Assert.Equal("GWIIH", User.Expect("GW"));
-                    Leave(User, 2);
+                    TestClient.Leave(User, 2);
                 }
             }
         }
@@ -75,8 +54,8 @@ namespace Blizzard.Tests
         {
             TestServer.Query("INSERT INTO wordfilter (word) VALUES ('tonto')");
             WordFilter.InitFilter();
-            using (TestClient Admin = Enter("admin-sso"))
-            using (TestClient User = Enter("user1-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
+            using (TestClient User = TestClient.Enter("user1-sso", 1))
             {
                 User.Send("@t", TestClient.Str("eres tonto :)"));
                 Assert.EndsWith("eres ***** :)\u0002I", Admin.Expect("@X"));
@@ -84,14 +63,14 @@ namespace Blizzard.Tests
                 Assert.EndsWith("hola :(\u0002PA", Admin.Expect("@Z"));
                 User.Send("@x", TestClient.Str("admin secreto"));
                 Assert.EndsWith("secreto\u0002H", Admin.Expect("@Y"));
-                Leave(User, 2);
+                TestClient.Leave(User, 2);
             }
         }
 
         [Fact]
         public void WalkingSitsOnTheSeatAndTheDoorLeavesTheRoom()
         {
-            using (TestClient Admin = Enter("admin-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
             {
                 Habbo Me = StaticGame.VirtualUser[1];
                 Walk(Admin, Me, 5, 4);
@@ -106,8 +85,8 @@ namespace Blizzard.Tests
         [Fact]
         public void KickWalksTheUserToTheDoorAndOut()
         {
-            using (TestClient User = Enter("user1-sso"))
-            using (TestClient Admin = Enter("admin-sso"))
+            using (TestClient User = TestClient.Enter("user1-sso", 1))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
             {
                 Walk(User, StaticGame.VirtualUser[2], 4, 4);
                 Walk(Admin, StaticGame.VirtualUser[1], 4, 6);
@@ -124,9 +103,9 @@ namespace Blizzard.Tests
         public void WaveDanceDrinkAndEffectReachTheRoom()
         {
             // The room's first visitor has gone: the drink must still reach the room.
-            Leave(Enter("user2-sso"), 3);
-            using (TestClient Admin = Enter("admin-sso"))
-            using (TestClient User = Enter("user1-sso"))
+            TestClient.Leave(TestClient.Enter("user2-sso", 1), 3);
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
+            using (TestClient User = TestClient.Enter("user1-sso", 1))
             {
                 User.Send("A^");
                 Assert.NotNull(Admin.Expect("Ga"));
@@ -138,15 +117,15 @@ namespace Blizzard.Tests
                 Assert.EndsWith("QA", User.Expect("Gb"));
                 Admin.Send("@t", TestClient.Str(":effect 4"));
                 Assert.EndsWith("PA", User.Expect("Ge"));
-                Leave(User, 2);
+                TestClient.Leave(User, 2);
             }
         }
 
         [Fact]
         public void StaffChatCommandsWorkAndAreOnlyTalkBelowTheirRank()
         {
-            using (TestClient Admin = Enter("admin-sso"))
-            using (TestClient User = Enter("user1-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
+            using (TestClient User = TestClient.Enter("user1-sso", 1))
             {
                 Habbo Me = StaticGame.VirtualUser[1];
                 // Teleport lands even on the table, where no walk goes.
@@ -173,7 +152,7 @@ namespace Blizzard.Tests
                 Assert.False(StaticGame.VirtualUser[2].IsTeleportOn);
                 User.Send("@t", TestClient.Str(":about"));
                 Assert.NotNull(User.Expect("LjIInformación del Servidor"));
-                Leave(User, 2);
+                TestClient.Leave(User, 2);
             }
         }
 
@@ -181,7 +160,7 @@ namespace Blizzard.Tests
         public void RoomSettingsRatingEventsIconsAreSavedAndTheRoomDeleted()
         {
             RoomsData Room = RoomsData.Rooms[1];
-            using (TestClient Admin = Enter("admin-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
             {
                 Admin.Send("FQ", TestClient.Int(1) + TestClient.Str("Nueva") + TestClient.Str("Desc") + TestClient.Int(0) + TestClient.Str("") + TestClient.Int(25)
                     + TestClient.Int(2) + TestClient.Int(1) + TestClient.Str("fiesta") + "A@A@" + TestClient.Int(0) + TestClient.Int(0));
@@ -223,7 +202,7 @@ namespace Blizzard.Tests
         public void TurnedTableChangesTheMatrixAndKeepsItsPlaceAfterARestart()
         {
             RoomsData Room = RoomsData.Rooms[1];
-            using (TestClient Admin = Enter("admin-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
             {
                 Assert.Equal(MatrixState.WALKABLE_LASTSTEP, Room.Matrix[5, 4]);
                 Assert.Equal(new[] { MatrixState.BLOCKED, MatrixState.BLOCKED, MatrixState.WALKABLE }, new[] { Room.Matrix[5, 6], Room.Matrix[6, 6], Room.Matrix[5, 7] });
@@ -241,7 +220,7 @@ namespace Blizzard.Tests
         [Fact]
         public void PathGoesRoundFurnitureAndUsersTakesSeatsLastAndFailsWhenUnreachable()
         {
-            using (TestClient Admin = Enter("admin-sso"))
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
             {
                 RoomsData Data = RoomsData.Rooms[1];
                 Func<MatrixState[,], Pathfinder> Finder = Matrix => new Pathfinder(1, Matrix, Data.HeightMap, Data.GetRoomModel(), StaticGame.VirtualRooms[1]);

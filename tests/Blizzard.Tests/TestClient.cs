@@ -121,6 +121,31 @@ namespace Blizzard.Tests
             return true;
         }
 
+        /// <summary>
+        /// Logs in and enters the room (FG, FF, A~), then waits until the server has built its
+        /// walking matrix.
+        /// </summary>
+        internal static TestClient Enter(string Ticket, int RoomId)
+        {
+            TestClient Client = new TestClient().Login(Ticket);
+            Client.Send("FG", Int(RoomId));
+            Client.Send("FF");
+            Client.Send("A~");
+            Xunit.Assert.NotNull(Client.Expect("GF"));
+            WaitUntil(() => RoomsData.Rooms[RoomId].Matrix != null);
+            return Client;
+        }
+
+        /// <summary>
+        /// Disconnects one user and waits until the server has let it go, so that two users never
+        /// leave the same room at once.
+        /// </summary>
+        internal static void Leave(TestClient Client, int UserId)
+        {
+            Client.Dispose();
+            WaitUntil(() => !StaticGame.VirtualUser.ContainsKey(UserId));
+        }
+
         internal static void WaitUntil(Func<bool> Condition)
         {
             for (int i = 0; i < 60 && !Condition(); i++)

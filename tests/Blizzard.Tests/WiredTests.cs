@@ -24,17 +24,6 @@ namespace Blizzard.Tests
             TestServer.Stop();
         }
 
-        private static TestClient Enter(int RoomId = 50)
-        {
-            TestClient Client = new TestClient().Login("admin-sso");
-            Client.Send("FG", TestClient.Int(RoomId));
-            Client.Send("FF");
-            Client.Send("A~");
-            Assert.NotNull(Client.Expect("GF"));
-            TestClient.WaitUntil(() => RoomsData.Rooms[RoomId].Matrix != null);
-            return Client;
-        }
-
         /// <summary>
         /// The body the settings dialogs send for an item list: no numbers, no text, the items and
         /// the delay in half seconds.
@@ -47,7 +36,7 @@ namespace Blizzard.Tests
         [Fact]
         public void SavedMessageIsShownOnEnteringAfterARestart()
         {
-            using (TestClient Admin = Enter())
+            using (TestClient Admin = TestClient.Enter("admin-sso", 50))
             {
                 Admin.Send("FH", TestClient.Int(51) + TestClient.Int(0));
                 Assert.NotNull(Admin.Expect("JK"));
@@ -57,7 +46,7 @@ namespace Blizzard.Tests
             TestServer.Stop();
             Assert.Equal("Bienvenido", TestServer.Query("SELECT wired_string FROM rooms_items WHERE id = 51"));
             TestServer.Start(false);
-            using (TestClient Admin = Enter())
+            using (TestClient Admin = TestClient.Enter("admin-sso", 50))
             {
                 Assert.EndsWith("Bienvenido\u0002H", Admin.Expect("@Y"));
                 // The lamp on the trigger's square is no effect: it stays as it was.
@@ -68,7 +57,7 @@ namespace Blizzard.Tests
         [Fact]
         public void SayingTheTextTogglesTheLampAfterTheDelay()
         {
-            using (TestClient Admin = Enter())
+            using (TestClient Admin = TestClient.Enter("admin-sso", 50))
             {
                 Admin.Send("oj", TestClient.Int(53) + TestClient.Int(0) + TestClient.Int(0) + TestClient.Str("abre"));
                 Admin.Send("ok", Items(54, 52, 2));
@@ -85,7 +74,7 @@ namespace Blizzard.Tests
         [Fact]
         public void WalkingOntoTheTileTeleportsToTheOtherTile()
         {
-            using (TestClient Admin = Enter())
+            using (TestClient Admin = TestClient.Enter("admin-sso", 50))
             {
                 Habbo Me = StaticGame.VirtualUser[1];
                 Admin.Send("oj", Items(55, 57));
@@ -99,7 +88,7 @@ namespace Blizzard.Tests
         [Fact]
         public void ClickingTheLampSlidesAndTurnsTheBox()
         {
-            using (TestClient Admin = Enter())
+            using (TestClient Admin = TestClient.Enter("admin-sso", 50))
             {
                 RoomItem Box = RoomItem.RegisteredItems[63];
                 Admin.Send("oj", Items(61, 52));
@@ -117,7 +106,7 @@ namespace Blizzard.Tests
         {
             for (int Visit = 0; Visit < 2; Visit++)
             {
-                using (TestClient Admin = Enter(51))
+                using (TestClient Admin = TestClient.Enter("admin-sso", 51))
                 {
                     Admin.Send("ok", TestClient.Int(69) + TestClient.Int(0) + TestClient.Str("Tic"));
                     Assert.NotNull(Admin.Expect("@Y" + TestClient.Int(StaticGame.VirtualUser[1].VirtualId) + "Tic"));
@@ -129,7 +118,7 @@ namespace Blizzard.Tests
         [Fact]
         public void EachMovementAndRotationStepsAndBlockedSquaresKeepTheBox()
         {
-            using (TestClient Admin = Enter())
+            using (TestClient Admin = TestClient.Enter("admin-sso", 50))
             {
                 RoomItem Effect = RoomItem.RegisteredItems[62];
                 RoomItem Box = RoomItem.RegisteredItems[63];

@@ -33,6 +33,7 @@ namespace Blizzard
             InternalSQL.Connect(MySQLDataBuilder.Host, MySQLDataBuilder.User, MySQLDataBuilder.Pass, MySQLDataBuilder.Name);
 
             StaticGame.InitStaticGame();
+            ActualConnections = 0;
             UsersData.GetAllUsers();
             SubscriptionsData.InitSubscriptions();
             GiftData.InitGifts();

@@ -44,6 +44,7 @@ namespace Blizzard.Tests
                 }
                 Assert.Equal("DmJIPrimera cancion\u0002JSegunda cancion\u0002", Owner.Expect("Dm"));
                 Assert.Null(Other.Expect("Dm"));
+                TestClient.Leave(Other, 2);
             }
         }
     }

@@ -128,7 +128,40 @@ namespace Blizzard.Tests
                     Assert.Equal(new[] { "0", "10", "0" }, new[] { RoomItem.RegisteredItems[82].ExtraData, RoomItem.RegisteredItems[85].ExtraData, RoomItem.RegisteredItems[86].ExtraData });
                     Assert.False(StaticGame.CounterSystem.ContainsKey(82));
                     // The frozen user's thread would still run for seconds after the test.
-                    StaticGame.FreezeWaitSystem[1].Abort();
+                    StaticGame.FreezeWaitSystem[2].Abort();
+                    TestClient.Leave(User, 2);
+                }
+            }
+        }
+
+        [Fact]
+        public void FreezeBallThatHitsTwoPlayersThawsBoth()
+        {
+            using (TestClient Admin = TestClient.Enter("admin-sso", 70))
+            {
+                Walk(Admin, StaticGame.VirtualUser[1], 4, 13);
+                using (TestClient User = TestClient.Enter("user1-sso", 70))
+                using (TestClient Friend = TestClient.Enter("user2-sso", 70))
+                {
+                    Habbo Other = StaticGame.VirtualUser[2];
+                    Habbo Amigo = StaticGame.VirtualUser[3];
+                    Walk(User, Other, 10, 13);
+                    Walk(User, Other, 8, 10);
+                    Walk(Friend, Amigo, 10, 13);
+                    Walk(Friend, Amigo, 6, 10);
+                    RoomItem.RegisteredItems[82].ExtraData = "10";
+                    Admin.Send("FH", TestClient.Int(82) + TestClient.Int(1));
+                    TestClient.WaitUntil(() => RoomsData.Rooms[70].FreezeOnGame);
+
+                    // The ball on 7,10 bursts over 8,10 and 6,10; each player thaws after six seconds.
+                    Admin.Send("FH", TestClient.Int(94) + TestClient.Int(0));
+                    WaitLong(() => Other.IsFreeze && Amigo.IsFreeze);
+                    WaitLong(() => !Other.IsFreeze && !Amigo.IsFreeze);
+                    Assert.False(Other.IsFreeze || Amigo.IsFreeze);
+                    WaitLong(() => !RoomsData.Rooms[70].FreezeOnGame);
+                    StaticGame.FreezeWaitSystem[2].Abort();
+                    StaticGame.FreezeWaitSystem[3].Abort();
+                    TestClient.Leave(Friend, 3);
                     TestClient.Leave(User, 2);
                 }
             }

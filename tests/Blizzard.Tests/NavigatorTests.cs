@@ -41,6 +41,18 @@ namespace Blizzard.Tests
         }
 
         [Fact]
+        public void DeletedRoomTakesItsEventAlong()
+        {
+            using (TestClient Admin = TestClient.Enter("admin-sso", 1))
+            {
+                Admin.Send("EZ", TestClient.Int(4) + TestClient.Str("Evento") + TestClient.Str("Fiesta") + TestClient.Int(1) + TestClient.Str("baile"));
+                Admin.Send("@W", TestClient.Int(1));
+                Admin.Send("Fw", TestClient.Str("4"));
+                Assert.Equal("GC" + TestClient.Int(4) + "PC\u0002HH", Admin.Expect("GC"));
+            }
+        }
+
+        [Fact]
         public void CategoriesFollowTheRankAndRoomsTheCategoryWithUsersIn()
         {
             using (TestClient Amigo = new TestClient().Login("user2-sso"))

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Blizzard.HabboHotel.Rooms;
 using Blizzard.HabboHotel.Users;
@@ -75,10 +76,15 @@ namespace Blizzard.Tests
                 Habbo Me = StaticGame.VirtualUser[1];
                 Walk(Admin, Me, 5, 4);
                 Assert.Equal("sit", Me.CurrentState);
+                StringWriter Log = new StringWriter();
+                TextWriter Out = Console.Out;
+                Console.SetOut(Log);
                 Admin.Send("AK", TestClient.Int(3) + TestClient.Int(5));
-                TestClient.WaitUntil(() => !Me.IsOnRoom);
+                TestClient.WaitUntil(() => !Me.IsOnRoom && !Me.IsWalking);
+                Console.SetOut(Out);
                 Assert.False(Me.IsOnRoom);
                 Assert.NotNull(Admin.Expect("@R"));
+                Assert.DoesNotContain("Exception", Log.ToString());
             }
         }
 
@@ -104,6 +110,7 @@ namespace Blizzard.Tests
         {
             // The room's first visitor has gone: the drink must still reach the room.
             TestClient.Leave(TestClient.Enter("user2-sso", 1), 3);
+            UsersData.UsersRegister[2].Rank = 2;
             using (TestClient Admin = TestClient.Enter("admin-sso", 1))
             using (TestClient User = TestClient.Enter("user1-sso", 1))
             {
@@ -113,10 +120,10 @@ namespace Blizzard.Tests
                 Assert.EndsWith("I", Admin.Expect("G`"));
                 User.Send("A]", TestClient.Int(3));
                 Assert.EndsWith("H", Admin.Expect("G`"));
-                Admin.Send("@t", TestClient.Str(":drink 5"));
-                Assert.EndsWith("QA", User.Expect("Gb"));
-                Admin.Send("@t", TestClient.Str(":effect 4"));
-                Assert.EndsWith("PA", User.Expect("Ge"));
+                User.Send("@t", TestClient.Str(":drink 5"));
+                Assert.EndsWith("QA", Admin.Expect("Gb"));
+                User.Send("@t", TestClient.Str(":effect 4"));
+                Assert.EndsWith("PA", Admin.Expect("Ge"));
                 TestClient.Leave(User, 2);
             }
         }
@@ -178,7 +185,7 @@ namespace Blizzard.Tests
                 Assert.Contains("Evento\u0002Fiesta", Admin.Expect("Er1"));
                 TestClient.WaitUntil(() => RoomEvent.HasEvent(1));
                 Assert.Equal("baile", RoomEvent.GetEventForRoom(1).Tags.Single());
-                Admin.Send("FB", TestClient.Int(1) + TestClient.Int(3) + TestClient.Int(5) + TestClient.Int(1) + TestClient.Int(2) + TestClient.Int(7));
+                Admin.Send("FB", TestClient.Int(1) + TestClient.Int(3) + TestClient.Int(5) + TestClient.Int(3) + TestClient.Int(0) + TestClient.Int(5) + TestClient.Int(1) + TestClient.Int(6) + TestClient.Int(2) + TestClient.Int(7));
                 Assert.NotNull(Admin.Expect("GI"));
             }
             TestServer.Stop();

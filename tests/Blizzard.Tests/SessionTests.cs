@@ -70,6 +70,23 @@ namespace Blizzard.Tests
         }
 
         [Fact]
+        public void RefusedSecondLoginKeepsTheFirstSession()
+        {
+            using (TestClient Admin = new TestClient().Login("admin-sso"))
+            {
+                using (TestClient Second = new TestClient())
+                {
+                    Second.Send("F_", TestClient.Str("_admin-sso"));
+                    Assert.Equal("BKYa estás conectad@ al hotel!", Second.Expect("BK"));
+                }
+                TestClient.WaitUntil(() => StaticGame.TheardSystem.Count == 1);
+                Assert.True(StaticGame.VirtualUser.ContainsKey(1));
+                Assert.Equal(1, BlizzardSystem.ActualConnections);
+                Assert.Equal("1", TestServer.Query("SELECT connected FROM users WHERE id = 1"));
+            }
+        }
+
+        [Fact]
         public void DisconnectRemovesTheUser()
         {
             BlizzardSystem.Form = new BlizzardForm();
@@ -97,6 +114,28 @@ namespace Blizzard.Tests
             TestServer.Stop();
             Assert.Equal("nuevo", TestServer.Query("SELECT motto FROM users WHERE id = 2"));
             TestServer.Start();
+        }
+
+        [Fact]
+        public void HomeRoomIsSentAtTheNextLogin()
+        {
+            TestClient Usuario = new TestClient().Login("user1-sso");
+            Usuario.Send("F@", TestClient.Int(1));
+            TestClient.Leave(Usuario, 2);
+            using (TestClient Again = new TestClient().Login("user1-sso"))
+                Assert.Equal("GG" + TestClient.Int(1), Again.Expect("GG"));
+        }
+
+        [Fact]
+        public void WornBadgesAreOnlyTheUsersOwn()
+        {
+            TestServer.Query("INSERT INTO users_badges (userid, badgeid, badgeslot) VALUES (2, 'ZZZ', 1)");
+            BadgesData.InitBadges();
+            using (TestClient Admin = new TestClient().Login("admin-sso"))
+            {
+                Admin.Send("B^", "I@@J@@K@@PA@@QA@@");
+                Assert.Equal("CdH", Admin.Expect("Cd"));
+            }
         }
 
         [Fact]

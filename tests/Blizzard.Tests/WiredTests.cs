@@ -61,10 +61,10 @@ namespace Blizzard.Tests
             {
                 Admin.Send("oj", TestClient.Int(53) + TestClient.Int(0) + TestClient.Int(0) + TestClient.Str("abre"));
                 Admin.Send("ok", Items(54, 52, 2));
-                Admin.Send("@t", TestClient.Str("abre"));
+                Admin.Send("@t", TestClient.Str("abre ya"));
                 // First the enter square's message, still empty; then the trigger repeats the text.
                 Admin.Expect("@Y");
-                Assert.EndsWith("abre\u0002H", Admin.Expect("@Y"));
+                Assert.EndsWith("abre ya\u0002H", Admin.Expect("@Y"));
                 Assert.Equal("0", RoomItem.RegisteredItems[52].ExtraData);
                 Assert.Equal("AX52\u00021\u0002", Admin.Expect("AX52"));
                 Assert.Equal("1000", RoomItem.RegisteredItems[54].WiredString);
@@ -113,6 +113,19 @@ namespace Blizzard.Tests
                 }
                 TestClient.WaitUntil(() => !StaticGame.VirtualUser.ContainsKey(1) && !StaticGame.WiredPeriodicallySystem.ContainsKey(68));
             }
+        }
+
+        [Fact]
+        public void PeriodicIntervalOfMinusOneIsNotSaved()
+        {
+            using (TestClient Admin = TestClient.Enter("admin-sso", 51))
+            {
+                Admin.Send("oj", TestClient.Int(68) + TestClient.Int(0) + TestClient.Int(-1));
+                Admin.Send("ok", TestClient.Int(69) + TestClient.Int(0) + TestClient.Str("Tic"));
+                Assert.NotNull(Admin.Expect("@Y" + TestClient.Int(StaticGame.VirtualUser[1].VirtualId) + "Tic"));
+                Assert.Equal("", RoomItem.RegisteredItems[68].WiredString);
+            }
+            TestClient.WaitUntil(() => !StaticGame.WiredPeriodicallySystem.ContainsKey(68));
         }
 
         [Fact]

@@ -292,6 +292,7 @@ namespace Blizzard.HabboHotel.Rooms
                 Updater.SQLStoExecute.Add("UPDATE users SET roomhome = '0' WHERE id = " + this.User.Id);
                 this.User.HomeRoom = 0;
             }
+            RoomEvent.Events.RemoveAll(Event => Event.RoomId == Id);
             RoomsData.Rooms.Remove(data1.Id);
             RoomsData.AllRoom.Remove(data1);
             Updater.SQLStoExecute.Add("DELETE FROM rooms WHERE id = " + Id);
@@ -941,13 +942,13 @@ namespace Blizzard.HabboHotel.Rooms
             Thread thread = new Thread(sWait);
             UserToFreeze = sUser;
             thread.Start();
-            if (StaticGame.FreezeWaitSystem.ContainsKey(User.Id))
+            if (StaticGame.FreezeWaitSystem.ContainsKey(sUser.Id))
             {
-                Thread thread2 = StaticGame.FreezeWaitSystem[User.Id];
+                Thread thread2 = StaticGame.FreezeWaitSystem[sUser.Id];
                 thread2.Abort();
-                StaticGame.FreezeWaitSystem.Remove(User.Id);
+                StaticGame.FreezeWaitSystem.Remove(sUser.Id);
             }
-            StaticGame.FreezeWaitSystem.Add(User.Id, thread);
+            StaticGame.FreezeWaitSystem.Add(sUser.Id, thread);
             Thread.Sleep(1);
         }
 
@@ -1556,6 +1557,9 @@ namespace Blizzard.HabboHotel.Rooms
                                         bool isKicking = this.User.IsKicking;
                                         this.User.IsKicking = false;
                                         this.User.RemoveUserFromRoom(true, isKicking, true);
+                                        this.User.IsWalking = false;
+                                        this.User.RequestToWalk = false;
+                                        break;
                                     }
                                     List<RoomItem> list2 = this.GetItemsForXY(x, y);
                                     if (list2.Count > 0)
@@ -2087,8 +2091,8 @@ namespace Blizzard.HabboHotel.Rooms
 
             user.HasFreezeShield = false;
             Thread.Sleep(1);
-            Thread thread = StaticGame.FreezeWaitSystem[User.Id];
-            StaticGame.FreezeWaitSystem.Remove(User.Id);
+            Thread thread = StaticGame.FreezeWaitSystem[user.Id];
+            StaticGame.FreezeWaitSystem.Remove(user.Id);
             thread.Abort();
         }
 
@@ -2106,7 +2110,7 @@ namespace Blizzard.HabboHotel.Rooms
             {
                 if (item.GetBaseItem().Name == "wf_trg_says_something")
                 {
-                    if (item.WiredString.Contains(Content))
+                    if (Content.Contains(item.WiredString))
                     {
                         this.User.WhispToMe(Content);
                         foreach (RoomItem item2 in this.GetItemsForXY(item.X, item.Y))
@@ -2264,8 +2268,8 @@ namespace Blizzard.HabboHotel.Rooms
                 int num7;
                 if (i > 0)
                 {
-                    result = HabboEncode.decodeVL64(strArray[5 + i]);
-                    num7 = HabboEncode.decodeVL64(strArray[6 + i]);
+                    result = HabboEncode.decodeVL64(strArray[4 + 2 * i]);
+                    num7 = HabboEncode.decodeVL64(strArray[5 + 2 * i]);
                 }
                 else
                 {

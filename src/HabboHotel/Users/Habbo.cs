@@ -442,6 +442,7 @@ namespace Blizzard.HabboHotel.Users
                 else
                 {
                     BlizzardSystem.WriteLine(this.UserName + " has been connected!");
+                    this.CONNECT = true;
                     BlizzardSystem.ActualConnections++;
                     BlizzardSystem.UpdateUsersConnected(BlizzardSystem.ActualConnections);
                     BlizzardSystem.MySQL.ExecuteNonQuery("UPDATE users SET connected = '1' WHERE id = " + this.Id);
@@ -784,7 +785,7 @@ namespace Blizzard.HabboHotel.Users
             foreach (BadgesData BadgeInfo in BadgesData.Badges)
             {
                 BadgesData BD = BadgeInfo;
-                if (BD.BadgeSlot > 0)
+                if (BD.BadgeSlot > 0 && BD.UserId == this.Id)
                     New.Add(BD);
             }
             Message.AddInt(New.Count);
@@ -896,10 +897,10 @@ namespace Blizzard.HabboHotel.Users
                     else if (Actual.GetBaseItem().Name == "wf_trg_periodically")
                     {
                         int Unknown = ActualClientMessage.GetNextInt();
-                        int Miliseconds = ActualClientMessage.GetNextInt() * 500;
+                        int Miliseconds = ActualClientMessage.GetNextInt();
                         if (Miliseconds == -1)
                             return;
-                        Actual.WiredString = Miliseconds.ToString();
+                        Actual.WiredString = (Miliseconds * 500).ToString();
                         Actual.IsWiredModify = true;
                     }
                     else if (Actual.GetBaseItem().Name == "wf_trg_says_something")
@@ -1771,6 +1772,7 @@ namespace Blizzard.HabboHotel.Users
         {
             int HomeR = HabboEncode.decodeVL64(this.ActualPacket.Substring(2));
             this.HomeRoom = HomeR;
+            this.GetUserData().HomeRoom = HomeR;
             Updater.SQLStoExecute.Add("UPDATE users SET roomhome = " + HomeR + " WHERE id = " + this.Id);
             ServerMessage HomeRoom = new ServerMessage("GG");
             HomeRoom.AddInt(HomeR);

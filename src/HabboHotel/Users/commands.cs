@@ -28,9 +28,7 @@ namespace Blizzard.HabboHotel.Users
             // swallowed so a bad command never reaches the caller.
             try
             {
-                // Staff commands need rank 4 or higher, so the rank 2 cases below (drink, effect)
-                // are only reached by rank 4+ users even though they check rank 2.
-                if (User.Rank >= 4)
+                if (User.Rank >= 2)
                 {
                     switch (Params[0])
                     {

@@ -39,9 +39,8 @@ namespace Blizzard
                         string key = line.Substring(0, indexOf);
                         string value = line.Substring(indexOf + 1);
 
-                        // A repeated key makes Add throw. The catch then stops reading, keeping
-                        // only the lines before it.
-                        data.Add(key, value);
+                        // A repeated key takes the value of its last line.
+                        data[key] = value;
                     }
                     sr.Close();
                 }

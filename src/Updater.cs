@@ -3,6 +3,7 @@ namespace Blizzard
     using System;
     using System.Threading;
     using System.Collections.Generic;
+    using System.Collections.Concurrent;
 
     using Blizzard.HabboHotel;
 
@@ -17,7 +18,7 @@ namespace Blizzard
         /// <summary>
         /// Queue of SQL text filled by game code. It is emptied only by InitUpdater and EndUpdater.
         /// </summary>
-        public static List<String> SQLStoExecute;
+        public static BlockingCollection<String> SQLStoExecute;
 
         /// <summary>
         /// Blocks the calling thread until IsClosed is set, so it needs a thread of its own. It
@@ -27,19 +28,19 @@ namespace Blizzard
         {
             IsClosed = false;
 
-            SQLStoExecute = new List<String>();
+            SQLStoExecute = new BlockingCollection<String>();
 
             while (true)
             {
                 // Salvamos los datos en guardados en la cache a la base de datos
                 if (SQLStoExecute.Count > 0)
                 {
-                    foreach (String query in SQLStoExecute)
+                    String query;
+                    while (SQLStoExecute.TryTake(out query))
                     {
                         BlizzardSystem.MySQL.ExecuteNonQuery(query);
                     }
 
-                    SQLStoExecute.Clear();
                     BlizzardSystem.WriteLine("Blizzard static system updated");
                 }
                 RoomItem.SaveModified();
@@ -64,12 +65,12 @@ namespace Blizzard
                 IsClosed = true;
 
                 // Salvamos los datos en guardados en la cache a la base de datos
-                foreach (String query in SQLStoExecute)
+                String query;
+                while (SQLStoExecute.TryTake(out query))
                 {
                     BlizzardSystem.MySQL.ExecuteNonQuery(query);
                 }
 
-                SQLStoExecute.Clear();
                 RoomItem.SaveModified();
                 BlizzardSystem.WriteLine("Blizzard static system ended");
             }

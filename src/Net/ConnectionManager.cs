@@ -54,8 +54,9 @@ namespace Blizzard.Net
                         Connections.Add(Id, Connection);
                     lock (StaticGame.TheardSystem)
                         StaticGame.TheardSystem.Add(Id, Reader);
-                    Reader.Start();
+                    // Logged before the reader starts: a refused login may close the socket at once.
                     BlizzardSystem.WriteLine("[" + Id + "] Nueva conexión desde " + Socket.RemoteEndPoint);
+                    Reader.Start();
                 }
             }
             catch (SocketException)

@@ -111,6 +111,23 @@ namespace Blizzard.Tests
         }
 
         [Fact]
+        public void ExtendingClubLeavesTheUsersOtherSubscription()
+        {
+            TestServer.Query("INSERT INTO users_subscriptions (userid, subscription_id, sub_activated, sub_finished) VALUES (2, 'habbo_vip', 0, 2000000000)");
+            TestServer.Stop();
+            TestServer.Start(false);
+            using (TestClient Client = new TestClient().Login("user1-sso"))
+            {
+                Client.Send("Ad", Buy(7, 17));
+                Client.Send("Ad", Buy(7, 17));
+                Assert.NotNull(Client.Expect("@F50.0"));
+            }
+            TestServer.Stop();
+            Assert.Equal(2000000000, TestServer.Query("SELECT sub_finished FROM users_subscriptions WHERE subscription_id = 'habbo_vip'"));
+            TestServer.Start();
+        }
+
+        [Fact]
         public void CanGiftTellsWhetherTheFurnitureTrades()
         {
             using (TestClient Client = new TestClient().Login("user1-sso"))

@@ -55,6 +55,35 @@ namespace Blizzard.Tests
         }
 
         [Fact]
+        public void SearchAndRequestFindTheNameAndAnOfflineRequesterGetsTheFriend()
+        {
+            // A longer name that holds "amigo" comes after amigo in the register.
+            TestServer.Query("INSERT INTO users (username, achievements, roomfavourites, questcompleted) VALUES ('amigo_dos', '', '', '')");
+            TestServer.Stop();
+            TestServer.Start(false);
+            using (TestClient Usuario = new TestClient().Login("user1-sso"))
+            {
+                Usuario.Send("@i", TestClient.Str("amigo"));
+                Assert.StartsWith("FsHJ" + TestClient.Int(3) + "amigo\u0002", Usuario.Expect("Fs"));
+                Usuario.Send("@g", TestClient.Str("amigo"));
+                TestClient.WaitUntil(() => FriendsData.AllFriends[3].Request.Count == 1);
+            }
+            TestClient.WaitUntil(() => !StaticGame.VirtualUser.ContainsKey(2));
+            using (TestClient Amigo = new TestClient().Login("user2-sso"))
+            {
+                Amigo.Send("@L");
+                Assert.Equal("DzIIJusuario\u00022\u0002", Amigo.Expect("Dz"));
+                Amigo.Send("@e", TestClient.Int(1) + TestClient.Int(2));
+                TestClient.WaitUntil(() => FriendsData.AllFriends[3].Friends.ContainsKey(2));
+            }
+            using (TestClient Usuario = new TestClient().Login("user1-sso"))
+            {
+                Usuario.Send("@L");
+                Assert.Contains(TestClient.Int(3) + "amigo\u0002", Usuario.Expect("@L"));
+            }
+        }
+
+        [Fact]
         public void RequestToAnUnknownNameIsStoredForNobodyAndAnOfflineUserGetsItAtLogin()
         {
             using (TestClient Usuario = new TestClient().Login("user1-sso"))

@@ -87,6 +87,7 @@ namespace Blizzard.HabboHotel.Users
         internal void FollowFriend()
         {
             int Id = User.ActualClientMessage.GetNextInt();
+            if (!StaticGame.VirtualUser.ContainsKey(Id)) return;
             Habbo Wwwq = StaticGame.VirtualUser[Id];
             if (Wwwq.IsOnRoom)
             {
@@ -108,7 +109,7 @@ namespace Blizzard.HabboHotel.Users
             UsersData Usr = null;
             foreach (UsersData User1 in UsersData.UsersRegistered)
             {
-                if (User1.UserName.Contains(Name)) { Usr = User1; }
+                if (User1.UserName == Name) { Usr = User1; }
             }
             if (Usr == null) return;
             ConsoleR.AddInt(User.Id);

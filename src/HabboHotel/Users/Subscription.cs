@@ -139,7 +139,7 @@ namespace Blizzard.HabboHotel.Users
 
                         Subs.ExpireTime = ExpireTime;
 
-                        Updater.SQLStoExecute.Add("UPDATE users_subscriptions SET sub_finished = '" + ExpireTime + "' WHERE userid = '" + User.Id + "'");
+                        Updater.SQLStoExecute.Add("UPDATE users_subscriptions SET sub_finished = '" + ExpireTime + "' WHERE userid = '" + User.Id + "' AND subscription_id = '" + MySqlHelper.EscapeString(SubscriptionId) + "'");
                     }
                 }
             }
@@ -155,7 +155,8 @@ namespace Blizzard.HabboHotel.Users
 
             // Queued before the insert, and the queue runs in order, so the old row is deleted
             // first.
-            Updater.SQLStoExecute.Add("DELETE FROM users_subscriptions WHERE id = '" + Id + "'");
+            Updater.SQLStoExecute.Add("DELETE FROM users_subscriptions WHERE userid = '" + User.Id + "' AND subscription_id = '" + MySqlHelper.EscapeString(LoadMySubscription() ?? "") + "'");
+            SubscriptionsData.Subscriptions.Remove(SubscriptionsData.Subscriptions.Find(Subs => Subs.UserId == User.Id));
 
             SubscriptionId = SubscriptionId.ToLower();
 

@@ -43,17 +43,19 @@ namespace Blizzard.HabboHotel.Users
         {
             string Achievements = AchievementsUser.Achievements[UserId];
             // Matching needs the exact stored level and value, so a stale value removes nothing.
-            // Only the cache string is read; the result is queued for the database.
-            Achievements = Achievements.Replace((Id + "," + Level + "," + ActualValue + ";"), "");
+            // The cache string is read and updated; the result is queued for the database.
+            Achievements = (";" + Achievements).Replace((";" + Id + "," + Level + "," + ActualValue + ";"), ";").Substring(1);
+            AchievementsUser.Achievements[UserId] = Achievements;
             Updater.SQLStoExecute.Add("UPDATE users SET achievements = '" + Achievements + "' WHERE id = " + UserId);
         }
 
         internal void UpdateAchievement(int Id, int Level, int ActualValue, int NewLevel, int NewActualValue, int UserId)
         {
             string Achievements = AchievementsUser.Achievements[UserId];
-            // Replace hits every identical entry; if old values don't match, the row is rewritten
-            // unchanged.
-            Achievements = Achievements.Replace(Id + "," + Level + "," + ActualValue + ";", Id + "," + NewLevel + "," + NewActualValue + ";");
+            // Replace hits whole entries only (each starts the list or follows a ';'); if old
+            // values don't match, the row is rewritten unchanged.
+            Achievements = (";" + Achievements).Replace(";" + Id + "," + Level + "," + ActualValue + ";", ";" + Id + "," + NewLevel + "," + NewActualValue + ";").Substring(1);
+            AchievementsUser.Achievements[UserId] = Achievements;
             Updater.SQLStoExecute.Add("UPDATE users SET achievements = '" + Achievements + "' WHERE id = " + UserId);
         }
 
@@ -63,6 +65,7 @@ namespace Blizzard.HabboHotel.Users
             // Appends without checking for an existing entry with the same id, which later makes
             // GetAchievements throw.
             Achievements += Id + "," + Level + "," + ActualValue + ";";
+            AchievementsUser.Achievements[UserId] = Achievements;
             Updater.SQLStoExecute.Add("UPDATE users SET achievements = '" + Achievements + "' WHERE id = " + UserId);
         }
     }

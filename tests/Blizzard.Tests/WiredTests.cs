@@ -72,6 +72,18 @@ namespace Blizzard.Tests
         }
 
         [Fact]
+        public void NegativeItemCountLeavesTheConnectionFreeForTheNextSettings()
+        {
+            using (TestClient Admin = TestClient.Enter("admin-sso", 50))
+            {
+                Admin.Send("ok", TestClient.Int(54) + TestClient.Int(0) + TestClient.Str("") + TestClient.Int(-1) + TestClient.Int(2));
+                Admin.Send("ok", Items(54, 52, 2));
+                TestClient.WaitUntil(() => RoomItem.RegisteredItems[54].WiredItems.Count > 0);
+                Assert.Equal(new List<int> { 52 }, RoomItem.RegisteredItems[54].WiredItems);
+            }
+        }
+
+        [Fact]
         public void WalkingOntoTheTileTeleportsToTheOtherTile()
         {
             using (TestClient Admin = TestClient.Enter("admin-sso", 50))

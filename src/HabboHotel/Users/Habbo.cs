@@ -65,6 +65,7 @@ namespace Blizzard.HabboHotel.Users
         internal bool IsWalking;
         internal bool RequestToWalk;
         internal int CarryTimer;
+        internal Thread CarryThread;
         internal List<int> RatedRooms;
         internal bool IsKicking;
 
@@ -546,6 +547,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(Item);
                 StaticGame.SendPacketToAllRoom(this, Message);
                 Thread th = new Thread(new ThreadStart(this.WaitForCarryItem));
+                this.CarryThread = th;
                 th.Start();
             }
         }
@@ -554,6 +556,8 @@ namespace Blizzard.HabboHotel.Users
             if (this.CurrentDrink > 0)
             {
                 Thread.Sleep(this.CarryTimer * 1000);
+                if (this.CarryThread != Thread.CurrentThread)
+                    return;
                 this.CarryTimer = 0;
                 this.CarryItem(0);
             }
@@ -920,7 +924,7 @@ namespace Blizzard.HabboHotel.Users
                         // [2@0039] two
                         int Integer = ActualClientMessage.GetNextInt();
                         List<int> Rooms = new List<int>();
-                        for (int i = 0; i != Integer; i++)
+                        for (int i = 0; i < Integer; i++)
                         {
                             int r = ActualClientMessage.GetNextInt();
                             if (r == -1)
@@ -933,7 +937,7 @@ namespace Blizzard.HabboHotel.Users
                             int r = i;
                             Sent += r.ToString() + ";";
                         }
-                        Sent = Sent.Substring(0, Sent.Length - 1);
+                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -942,7 +946,7 @@ namespace Blizzard.HabboHotel.Users
                         ActualClientMessage.oData = ActualClientMessage.oData.Split('@')[2];
                         int Integer = ActualClientMessage.GetNextInt();
                         List<int> Rooms = new List<int>();
-                        for (int i = 0; i != Integer; i++)
+                        for (int i = 0; i < Integer; i++)
                         {
                             int r = ActualClientMessage.GetNextInt();
                             if (r == -1)
@@ -958,7 +962,7 @@ namespace Blizzard.HabboHotel.Users
                         int Delay = ActualClientMessage.GetNextInt() * 500;
                         // 30 [2@0057] one
                         // [2@0039] two
-                        Sent = Sent.Substring(0, Sent.Length - 1);
+                        Sent = Sent.TrimEnd(';');
                         Actual.WiredString = Delay.ToString();
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
@@ -970,7 +974,7 @@ namespace Blizzard.HabboHotel.Users
                         // [2@0039] two
                         int Integer = ActualClientMessage.GetNextInt();
                         List<int> Rooms = new List<int>();
-                        for (int i = 0; i != Integer; i++)
+                        for (int i = 0; i < Integer; i++)
                         {
                             int r = ActualClientMessage.GetNextInt();
                             if (r == -1)
@@ -983,7 +987,7 @@ namespace Blizzard.HabboHotel.Users
                             int r = i;
                             Sent += r.ToString() + ";";
                         }
-                        Sent = Sent.Substring(0, Sent.Length - 1);
+                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -994,7 +998,7 @@ namespace Blizzard.HabboHotel.Users
                         // [2@0039] two
                         int Integer = ActualClientMessage.GetNextInt();
                         List<int> Rooms = new List<int>();
-                        for (int i = 0; i != Integer; i++)
+                        for (int i = 0; i < Integer; i++)
                         {
                             int r = ActualClientMessage.GetNextInt();
                             if (r == -1)
@@ -1007,7 +1011,7 @@ namespace Blizzard.HabboHotel.Users
                             int r = i;
                             Sent += r.ToString() + ";";
                         }
-                        Sent = Sent.Substring(0, Sent.Length - 1);
+                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -1018,7 +1022,7 @@ namespace Blizzard.HabboHotel.Users
                         // [2@0039] two
                         int Integer = ActualClientMessage.GetNextInt();
                         List<int> Rooms = new List<int>();
-                        for (int i = 0; i != Integer; i++)
+                        for (int i = 0; i < Integer; i++)
                         {
                             int r = ActualClientMessage.GetNextInt();
                             if (r == -1)
@@ -1031,7 +1035,7 @@ namespace Blizzard.HabboHotel.Users
                             int r = i;
                             Sent += r.ToString() + ";";
                         }
-                        Sent = Sent.Substring(0, Sent.Length - 1);
+                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -1045,7 +1049,7 @@ namespace Blizzard.HabboHotel.Users
                         // [2@0039] two
                         int Integer = ActualClientMessage.GetNextInt();
                         List<int> Rooms = new List<int>();
-                        for (int i = 0; i != Integer; i++)
+                        for (int i = 0; i < Integer; i++)
                         {
                             int r = ActualClientMessage.GetNextInt();
                             if (r == -1)
@@ -1059,7 +1063,7 @@ namespace Blizzard.HabboHotel.Users
                             Sent += r.ToString() + ";";
                         }
                         int Delay = ActualClientMessage.GetNextInt() * 500;
-                        Sent = Sent.Substring(0, Sent.Length - 1);
+                        Sent = Sent.TrimEnd(';');
                         Actual.WiredString = XIH + "|" + YIH + "|" + Delay;
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
@@ -1382,7 +1386,6 @@ namespace Blizzard.HabboHotel.Users
             New += QuestId + ";";
             Updater.SQLStoExecute.Add("UPDATE users SET questcompleted = '" + New + "' WHERE id = " + this.Id);
             this.GetUserData().QuestCompleted = New;
-            QuestCompleted.Add(QuestId);
             this.SerializeQuests();
         }
         internal void InitAllQuest()
@@ -1945,7 +1948,7 @@ namespace Blizzard.HabboHotel.Users
                         return true;
                 }
             }
-            return false;
+            return this.Rank >= 8;
         }
 
         private static string EscapeSql(string Value)

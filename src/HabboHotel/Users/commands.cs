@@ -157,12 +157,12 @@ namespace Blizzard.HabboHotel.Users
                                 int Type = 0;
                                 // The alert text starts at the third token, after the command and
                                 // the type.
-                                string Message = BlizzardSystem.MergeParams(Params, 2);
+                                string Message = Params.Length > 1 ? BlizzardSystem.MergeParams(Params, 2) : "";
 
                                 // The alert goes out whenever the type parses, so 0 and 1 reach
-                                // every user too. The help text is shown only when Params[1] is
-                                // not a number; with no argument at all, Params[1] throws first.
-                                if (Int32.TryParse(Params[1], out Type) || Type.ToString() == "" || Type >= 2)
+                                // every user too. The help text is shown when Params[1] is
+                                // missing or not a number.
+                                if (Params.Length > 1 && Int32.TryParse(Params[1], out Type) || Type.ToString() == "" || Type >= 2)
                                 {
                                     foreach (var KVP in StaticGame.VirtualUser)
                                     {
@@ -300,9 +300,8 @@ namespace Blizzard.HabboHotel.Users
                         Commands += ":staffsonline - Muestra los Staffs Conectados\n:about - Información del Emulador\n:info - Información breve del emulador\n";
                         User.SendAlert("Comandos:\n\n" + Commands, 1);
                         break;
+                    case "info":
                     case "about":
-                        // "info" is accepted by ThereIsACommand but has no case here, so it does
-                        // nothing.
                         string text = "Información del Servidor:\n";
                         text += "Blizzard Emulator v" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version + " diseñado por Kestrel\n(# Más información http://retroserver.example #)\n\n";
 
@@ -313,9 +312,8 @@ namespace Blizzard.HabboHotel.Users
                         text += "Hay " + BlizzardSystem.ActualConnections + " usuarios conectados / bajo 1 TCP Manager\n";
                         text += "El ID de tu sesión es #" + User.SessionId + "\n\n";
 
-                        // Heap size in whole MB, e.g. 52,428,800 bytes gives 50. Convert.ToInt32
-                        // throws once the heap passes 2 GB.
-                        int MemoryUsed = Convert.ToInt32(GC.GetTotalMemory(false)) / 1024 / 1024;
+                        // Heap size in whole MB, e.g. 52,428,800 bytes gives 50.
+                        int MemoryUsed = Convert.ToInt32(GC.GetTotalMemory(false) / 1024 / 1024);
                         text += "SISTEMA\n";
                         text += "RAM en uso: " + MemoryUsed + "MB\nSistema Operativo: " + BlizzardSystem.SO() + "\n\n";
                         text += "THREADS\n";
@@ -371,10 +369,9 @@ namespace Blizzard.HabboHotel.Users
             string[] Params = toTrim.Split(' ');
             string cmd = Params[0];
             string text = cmd;
-            // Some checks differ from ProcessCommands: hotelalert needs rank 5 here but 6 there,
-            // and resetcatalog is not listed here.
+            // Unlike ProcessCommands, resetcatalog is not listed here.
             if (((text == "commands" || text == "info" || text == "about" || text == "staffsonline" || text == "comandos") || (text == "userdata" && User.Rank >= 6) ||
-                        (text == "invisible" && User.Rank >= 7) || (text == "whosonline" && User.Rank >= 4) || (text == "ha" && User.Rank >= 6) || (text == "hotelalert" && User.Rank >= 5) || (text == "teleport" && User.Rank >= 4) ||
+                        (text == "invisible" && User.Rank >= 7) || (text == "whosonline" && User.Rank >= 4) || (text == "ha" && User.Rank >= 6) || (text == "hotelalert" && User.Rank >= 6) || (text == "teleport" && User.Rank >= 4) ||
                         (text == "move" && User.Rank >= 4) || (text == "update_quests" && User.Rank == 9) || (text == "update_catalog" && User.Rank == 9) ||
                         (text == "evolvetopet" && User.Rank == 9) || (text == "clone" && User.Rank == 9) || (text == "effect" && User.Rank >= 2) ||
                         (text == "givebadge" && User.Rank >= 6) || (text == "givebadgetouser" && User.Rank >= 6) || (text == "moonwalk" && User.Rank >= 4) ||

@@ -182,6 +182,7 @@ namespace Blizzard.Tests
                     RoomItem.RegisteredItems[82].ExtraData = "30";
                     Admin.Send("FH", TestClient.Int(82) + TestClient.Int(1));
                     TestClient.WaitUntil(() => RoomsData.Rooms[70].FreezeOnGame);
+                    Assert.NotNull(User.Expect("J}"));
                     Other.FreezeLives = 1;
 
                     Admin.Send("FH", TestClient.Int(94) + TestClient.Int(0));

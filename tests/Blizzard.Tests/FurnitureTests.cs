@@ -76,7 +76,7 @@ namespace Blizzard.Tests
         }
 
         [Fact]
-        public void PlacingIsRefusedToANonOwnerAndAtABadWallPosition()
+        public void PlacingIsRefusedToANonOwnerWithAnotherUsersItemAndAtABadWallPosition()
         {
             int Items = RoomItem.Items.Count;
             using (TestClient Admin = TestClient.Enter("admin-sso", 1))
@@ -85,11 +85,22 @@ namespace Blizzard.Tests
                 User.Send("AZ", TestClient.Str("3 7 7 0"));
                 User.Send("FT");
                 Assert.Contains(TestClient.Int(3) + "S\u0002", User.Expect("BL"));
+                Admin.Send("AZ", TestClient.Str("3 7 7 0"));
                 Admin.Send("AZ", TestClient.Str("2 :w=3,2 l=10,20 x"));
                 Assert.Equal("HD" + TestClient.Int(11), Admin.Expect("HD"));
                 Assert.Equal(Items, RoomItem.Items.Count);
-                Assert.True(UserItemsData.UserItemsbyId.ContainsKey(2));
+                Assert.True(UserItemsData.UserItemsbyId.ContainsKey(2) && UserItemsData.UserItemsbyId.ContainsKey(3));
                 TestClient.Leave(User, 2);
+            }
+            // amigo, in his own room 2, moves and picks up nothing from room 1.
+            using (TestClient Amigo = TestClient.Enter("user2-sso", 2))
+            {
+                Amigo.Send("AI", TestClient.Int(201) + TestClient.Int(3) + TestClient.Int(3) + TestClient.Int(0));
+                Amigo.Send("AC", TestClient.Int(1) + TestClient.Int(201));
+                Amigo.Send("FP", TestClient.Int(2));
+                Assert.NotNull(Amigo.Expect("GQ"));
+                Assert.True(RoomItem.RegisteredItems.ContainsKey(201));
+                Assert.Equal(8, RoomItem.RegisteredItems[201].X);
             }
         }
 
@@ -127,6 +138,8 @@ namespace Blizzard.Tests
                 Assert.NotNull(Admin.Expect("@nlandscape\u00021.5\u0002"));
                 User.Send("AB", TestClient.Int(4));
                 Assert.NotNull(User.Expect("LjINo tienes derechos"));
+                Admin.Send("AB", TestClient.Int(4));
+                Assert.NotNull(Admin.Expect("LjINo tienes derechos"));
                 TestClient.Leave(User, 2);
             }
             TestServer.Stop();
@@ -140,6 +153,15 @@ namespace Blizzard.Tests
         {
             using (TestClient Admin = TestClient.Enter("admin-sso", 1))
             {
+                // A visitor gets nothing for the owner's credit furniture.
+                using (TestClient User = TestClient.Enter("user1-sso", 1))
+                {
+                    User.Send("Bw", TestClient.Int(211));
+                    User.Send("FP", TestClient.Int(1));
+                    Assert.NotNull(User.Expect("GQ"));
+                    Assert.Equal(100, StaticGame.VirtualUser[2].Credits);
+                    TestClient.Leave(User, 2);
+                }
                 Habbo Me = StaticGame.VirtualUser[1];
                 int[] Paid = new int[7];
                 for (int Id = 211; Id <= 217; Id++)

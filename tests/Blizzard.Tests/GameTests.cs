@@ -53,6 +53,12 @@ namespace Blizzard.Tests
         [Fact]
         public void BanzaiPatchesLockWithPointsAPausedCounterStopsAndAllLockedEndsTheGame()
         {
+            // A ball machine at 11,6 runs while the game does.
+            TestServer.Query("INSERT INTO furniture (id, name, type, spriteid, length, width, height, can_sit, can_walk, interactor) VALUES (97, 'bb_apparatus', 's', 97, 1, 1, 1.0, '0', '0', 'default')");
+            TestServer.Query("INSERT INTO rooms_items (id, room_id, furni_id, extradata, x, y, rot) VALUES (100, 70, 97, '0', 11, 6, 0)");
+            ItemsData.InitItems();
+            RoomItem.InitRoomItems();
+            RoomsData.InitRooms();
             using (TestClient Admin = TestClient.Enter("admin-sso", 70))
             {
                 Habbo Me = StaticGame.VirtualUser[1];
@@ -64,6 +70,7 @@ namespace Blizzard.Tests
                 TestClient.WaitUntil(() => Counter.ExtraData == "30");
                 Admin.Send("FH", TestClient.Int(75) + TestClient.Int(1));
                 TestClient.WaitUntil(() => RoomItem.RegisteredItems[78].ExtraData == "1");
+                Assert.Equal("1", RoomItem.RegisteredItems[100].ExtraData);
 
                 foreach (string Step in new[] { "3", "4", "5" })
                 {
@@ -90,6 +97,7 @@ namespace Blizzard.Tests
                 Assert.Equal("Ga" + TestClient.Int(Me.VirtualId), Admin.Expect("Ga"));
                 WaitLong(() => !StaticGame.CounterSystem.ContainsKey(75));
                 Assert.False(StaticGame.CounterSystem.ContainsKey(75));
+                Assert.Equal("0", RoomItem.RegisteredItems[100].ExtraData);
             }
         }
 

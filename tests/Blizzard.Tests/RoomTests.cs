@@ -64,6 +64,10 @@ namespace Blizzard.Tests
                 Assert.EndsWith("hola :(\u0002PA", Admin.Expect("@Z"));
                 User.Send("@x", TestClient.Str("admin secreto"));
                 Assert.EndsWith("secreto\u0002H", Admin.Expect("@Y"));
+                // A seventh line within four seconds of the last is flood.
+                for (int i = 0; i < 5; i++)
+                    User.Send("@t", TestClient.Str("hola"));
+                Assert.Equal("@[" + TestClient.Int(30), User.Expect("@["));
                 TestClient.Leave(User, 2);
             }
         }
@@ -95,7 +99,12 @@ namespace Blizzard.Tests
             using (TestClient Admin = TestClient.Enter("admin-sso", 1))
             {
                 Walk(User, StaticGame.VirtualUser[2], 4, 4);
-                Walk(Admin, StaticGame.VirtualUser[1], 4, 6);
+                Habbo Owner = StaticGame.VirtualUser[1];
+                Walk(Admin, Owner, 4, 6);
+                // A visitor without rights kicks no one.
+                User.Send("A_", TestClient.Int(1));
+                TestClient.WaitUntil(() => Owner.X != 4);
+                Assert.Equal(new[] { 4, 6 }, new[] { Owner.X, Owner.Y });
                 Admin.Send("A_", TestClient.Int(2));
                 Habbo Kicked = StaticGame.VirtualUser[2];
                 TestClient.WaitUntil(() => !Kicked.IsOnRoom);
@@ -175,6 +184,14 @@ namespace Blizzard.Tests
                 Assert.Equal(new[] { true, false, true, false }, new[] { Room.Pets, Room.PetsEat, Room.WalkOnOtherUsers, Room.HideWalls });
                 Admin.Send("FP", TestClient.Int(1));
                 Assert.StartsWith("GQINueva\u0002Desc\u0002", Admin.Expect("GQ"));
+                using (TestClient User = new TestClient().Login("user1-sso"))
+                {
+                    User.Send("FQ", TestClient.Int(1) + TestClient.Str("Otra") + TestClient.Str("") + TestClient.Int(0) + TestClient.Str("") + TestClient.Int(25)
+                        + TestClient.Int(2) + TestClient.Int(0) + "HHHH" + TestClient.Int(0) + TestClient.Int(0));
+                    User.Send("FP", TestClient.Int(1));
+                    Assert.StartsWith("GQINueva\u0002", User.Expect("GQ"));
+                    TestClient.Leave(User, 2);
+                }
 
                 Admin.Send("DE", TestClient.Int(1));
                 Admin.Send("DE", TestClient.Int(1));

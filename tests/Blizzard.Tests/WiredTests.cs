@@ -59,6 +59,9 @@ namespace Blizzard.Tests
         {
             using (TestClient Admin = TestClient.Enter("admin-sso", 50))
             {
+                // Without its text the trigger lets every line through to the room.
+                Admin.Send("@t", TestClient.Str("hola"));
+                Assert.NotNull(Admin.Expect("@X"));
                 Admin.Send("oj", TestClient.Int(53) + TestClient.Int(0) + TestClient.Int(0) + TestClient.Str("abre"));
                 Admin.Send("ok", Items(54, 52, 2));
                 Admin.Send("@t", TestClient.Str("abre ya"));
@@ -113,6 +116,22 @@ namespace Blizzard.Tests
                 }
                 TestClient.WaitUntil(() => !StaticGame.VirtualUser.ContainsKey(1) && !StaticGame.WiredPeriodicallySystem.ContainsKey(68));
             }
+        }
+
+        [Fact]
+        public void TwoPeriodicTriggersEachRunTheirOwnEffect()
+        {
+            TestServer.Query("UPDATE rooms_items SET wired_string = 'Tic' WHERE id = 69; INSERT INTO rooms_items (id, room_id, furni_id, x, y, rot, wired_string) VALUES (170, 51, 55, 7, 2, 0, ''), (171, 51, 58, 7, 2, 0, 'Tac')");
+            RoomItem.InitRoomItems();
+            RoomsData.InitRooms();
+            using (TestClient Admin = TestClient.Enter("admin-sso", 51))
+            {
+                string Seen = "";
+                for (int i = 0; i < 6; i++)
+                    Seen += Admin.Expect("@Y");
+                Assert.True(Seen.Contains("Tic") && Seen.Contains("Tac"), Seen);
+            }
+            TestClient.WaitUntil(() => !StaticGame.WiredPeriodicallySystem.ContainsKey(68) && !StaticGame.WiredPeriodicallySystem.ContainsKey(170));
         }
 
         [Fact]

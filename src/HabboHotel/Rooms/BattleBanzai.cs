@@ -43,7 +43,7 @@ namespace Blizzard.HabboHotel.Rooms
 
                     if (GameItem.GetBaseItem().Name.Contains("bb_score"))
                     {
-                        if (Item.ExtraData != "0")
+                        if (GameItem.ExtraData != "0")
                         {
                             GameItem.ExtraData = "0";
                             GameItem.UpdateState(User);
@@ -51,7 +51,7 @@ namespace Blizzard.HabboHotel.Rooms
                     }
                     if (GameItem.GetBaseItem().Name.Contains("bb_apparatus"))
                     {
-                        if (Item.ExtraData != "1")
+                        if (GameItem.ExtraData != "1")
                         {
                             GameItem.ExtraData = "1";
                             GameItem.UpdateState(User);
@@ -59,7 +59,7 @@ namespace Blizzard.HabboHotel.Rooms
                     }
                     if (GameItem.GetBaseItem().Name.Contains("bb_patch"))
                     {
-                        if (Item.ExtraData != "1")
+                        if (GameItem.ExtraData != "1")
                         {
                             GameItem.ExtraData = "1";
                             GameItem.UpdateState(User);
@@ -265,7 +265,7 @@ namespace Blizzard.HabboHotel.Rooms
 
                 if (FloorItem.GetBaseItem().Name.Contains("bb_apparatus"))
                 {
-                    if (Item.ExtraData != "0")
+                    if (FloorItem.ExtraData != "0")
                     {
                         FloorItem.ExtraData = "0";
                         FloorItem.UpdateState(User);
@@ -277,7 +277,7 @@ namespace Blizzard.HabboHotel.Rooms
             {
                 if (GameItem.GetBaseItem().Name == "bb_counter")
                 {
-                    System.Threading.Thread CounterThread = StaticGame.CounterSystem[GameItem.Id];
+                    System.Threading.Thread CounterThread = StaticGame.CounterSystem[Item.Id];
                     StaticGame.CounterSystem.Remove(Item.Id);
                     CounterThread.Abort();
                     CounterThread = null;
@@ -314,7 +314,7 @@ namespace Blizzard.HabboHotel.Rooms
                 }
                 else
                 {
-                    try { End(); } catch (Exception ex) { BlizzardSystem.WriteLine(ex.ToString()); continue; }
+                    try { End(); } catch (Exception ex) { BlizzardSystem.WriteLine(ex.ToString()); break; }
                     break;
                 }
             }

@@ -22,7 +22,6 @@ namespace Blizzard.HabboHotel.Rooms
         internal DateTime FloodTime;
         internal static RoomItem TileToFreeze;
         internal static Habbo UserToFreeze;
-        internal static RoomItem ItemPeriodically;
 
         // Methods
         internal Room(Habbo cUser)
@@ -148,6 +147,10 @@ namespace Blizzard.HabboHotel.Rooms
             int itemId = int.Parse(pack[0]);
 
             UserItemsData data = UserItemsData.UserItemsbyId[itemId];
+            if (data.UserId != this.User.Id)
+            {
+                return;
+            }
             int furniId = data.FurniId;
             string item = data.ExtraData;
             var itemsData = data.GetBaseItem();
@@ -491,9 +494,8 @@ namespace Blizzard.HabboHotel.Rooms
                     {
                         if (!StaticGame.WiredPeriodicallySystem.ContainsKey(item.Id))
                         {
-                            ItemPeriodically = item;
                             Thread thread = new Thread(this.PeriodicallyWired);
-                            thread.Start();
+                            thread.Start(item);
                             StaticGame.WiredPeriodicallySystem.Add(item.Id, thread);
                         }
                     }
@@ -526,7 +528,7 @@ namespace Blizzard.HabboHotel.Rooms
             foreach (Habbo habbo in data.UserList)
             {
                 if (habbo.HasFreezeShield || (habbo.FreezeLives == 0))
-                    return;
+                    continue;
                 string color = "";
 
                 if (habbo.CurrentEffect == 40)
@@ -544,8 +546,8 @@ namespace Blizzard.HabboHotel.Rooms
                 {
                     if (item.GetBaseItem().Name == "es_score_" + color)
                     {
-                        User.DeletePoints(item, color);
-                        FreezeUser(User);
+                        habbo.DeletePoints(item, color);
+                        FreezeUser(habbo);
                     }
                 }
             }
@@ -1147,6 +1149,10 @@ namespace Blizzard.HabboHotel.Rooms
         {
             int num = HabboEncode.decodeVL64(this.User.ActualPacket.Substring(2));
             RoomItem I = RoomItem.RegisteredItems[num];
+            if ((I.RoomId != this.User.CurrentRoomId) || ((this.User.CurrentRoom().OwnerId != this.User.Id) && (this.User.Rank <= 7)))
+            {
+                return;
+            }
             if (I.GetBaseItem().Name.Contains("CF_"))
             {
                 int credits = 0;
@@ -1324,6 +1330,10 @@ namespace Blizzard.HabboHotel.Rooms
             if (thisId != this.User.Id)
             {
                 RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
+                if ((data1.OwnerId != this.User.Id) && (this.User.Rank <= 5) && !this.User.HavePowersOnThisRoom(data1.Id))
+                {
+                    return;
+                }
                 foreach (Habbo habbo in data1.UserList)
                 {
                     if (habbo.Id == thisId)
@@ -1361,7 +1371,7 @@ namespace Blizzard.HabboHotel.Rooms
             int goalY = HabboEncode.decodeVL64(vL64Vars[2]);
             int goalRot = HabboEncode.decodeVL64(vL64Vars[3]);
             RoomItem Item = RoomItem.RegisteredItems[id];
-            if (Item != null)
+            if (Item != null && Item.RoomId == room.Id)
             {
                 int lastX = Item.X;
                 int lastY = Item.Y;
@@ -1687,6 +1697,10 @@ namespace Blizzard.HabboHotel.Rooms
             AnalyzeMessages messages = new AnalyzeMessages();
             int ID = HabboEncode.decodeVL64(messages.SepareOnVL64Vars(this.User.ActualPacket.Substring(2))[1]);
             var Item = RoomItem.RegisteredItems[ID];
+            if (Item.RoomId != this.User.CurrentRoomId)
+            {
+                return;
+            }
             RemoveFurniture(Item);
 
             Updater.SQLStoExecute.Add("INSERT INTO users_items (id, userid, itemid, extradata) VALUES (NULL, " + this.User.Id + ", " + Item.FurniId + ", '" + EscapeSql(Item.ExtraData) + "');");
@@ -1702,9 +1716,9 @@ namespace Blizzard.HabboHotel.Rooms
             this.GenerateMatrix();
         }
 
-        internal void PeriodicallyWired()
+        internal void PeriodicallyWired(object Trigger)
         {
-            RoomItem item = ItemPeriodically;
+            RoomItem item = (RoomItem)Trigger;
             while (this.User.CurrentRoomId == item.RoomId)
             {
                 foreach (RoomItem item2 in this.GetItemsForXY(item.X, item.Y))
@@ -1785,10 +1799,10 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void RemoveFurniture(RoomItem I)
         {
-            Updater.SQLStoExecute.Add("DELETE FROM rooms_items WHERE id = " + I.Id);
             RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
             if ((data1.OwnerId == this.User.Id) || (this.User.Rank >= 5))
             {
+                Updater.SQLStoExecute.Add("DELETE FROM rooms_items WHERE id = " + I.Id);
                 ServerMessage Message;
                 if (I.IsWall)
                 {
@@ -1816,6 +1830,10 @@ namespace Blizzard.HabboHotel.Rooms
             try
             {
                 int theId = this.User.ActualClientMessage.GetNextInt();
+                if ((RoomsData.Rooms[theId].OwnerId != this.User.Id) && (this.User.Rank <= 7))
+                {
+                    return;
+                }
                 string name = this.User.ActualClientMessage.GetNextString();
                 string description = this.User.ActualClientMessage.GetNextString();
                 int state = this.User.ActualClientMessage.GetNextInt();
@@ -2110,7 +2128,7 @@ namespace Blizzard.HabboHotel.Rooms
             {
                 if (item.GetBaseItem().Name == "wf_trg_says_something")
                 {
-                    if (Content.Contains(item.WiredString))
+                    if ((item.WiredString != "") && Content.Contains(item.WiredString))
                     {
                         this.User.WhispToMe(Content);
                         foreach (RoomItem item2 in this.GetItemsForXY(item.X, item.Y))
@@ -2127,14 +2145,14 @@ namespace Blizzard.HabboHotel.Rooms
             }
             if (!Content.StartsWith(":"))
             {
-                if (User.Rank > 4)
+                if (User.Rank <= 4)
                 {
                     TimeSpan span = (DateTime.Now - FloodTime);
-                    if (span.Seconds > 4)
+                    if (span.TotalSeconds > 4)
                     {
                         this.FloodCount = 0;
                     }
-                    if ((span.Seconds < 4) && (this.FloodCount > 5))
+                    if ((span.TotalSeconds < 4) && (this.FloodCount > 5))
                     {
                         ServerMessage message4 = new ServerMessage("@[");
                         message4.AddInt(30);
@@ -2215,7 +2233,7 @@ namespace Blizzard.HabboHotel.Rooms
             int furniId = itemsData.FurniId;
             string extraData = itemsData.ExtraData;
             RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            if (data1.OwnerId == this.User.Id)
+            if ((data1.OwnerId == this.User.Id) && (itemsData.UserId == this.User.Id))
             {
                 GeneralInventory inventory1 = new GeneralInventory(this.User);
                 ItemsData data2 = ItemsData.RegisteredFurnis[furniId];

@@ -136,8 +136,9 @@ namespace Blizzard.Tests
                     Assert.Equal(new[] { "0", "10", "0" }, new[] { RoomItem.RegisteredItems[82].ExtraData, RoomItem.RegisteredItems[85].ExtraData, RoomItem.RegisteredItems[86].ExtraData });
                     Assert.False(StaticGame.CounterSystem.ContainsKey(82));
                     // The frozen user's thread would still run for seconds after the test.
-                    StaticGame.FreezeWaitSystem[2].Abort();
+                    // The thaw still running ends when the player leaves.
                     TestClient.Leave(User, 2);
+                    Assert.False(StaticGame.FreezeWaitSystem.ContainsKey(2));
                 }
             }
         }

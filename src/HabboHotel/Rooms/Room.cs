@@ -22,6 +22,7 @@ namespace Blizzard.HabboHotel.Rooms
         internal DateTime FloodTime;
         internal static RoomItem TileToFreeze;
         internal static Habbo UserToFreeze;
+        internal static RoomItem ItemPeriodically;
 
         // Methods
         internal Room(Habbo cUser)
@@ -494,6 +495,7 @@ namespace Blizzard.HabboHotel.Rooms
                     {
                         if (!StaticGame.WiredPeriodicallySystem.ContainsKey(item.Id))
                         {
+                            ItemPeriodically = item;
                             Thread thread = new Thread(this.PeriodicallyWired);
                             thread.Start(item);
                             StaticGame.WiredPeriodicallySystem.Add(item.Id, thread);

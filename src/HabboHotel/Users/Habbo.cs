@@ -276,6 +276,13 @@ namespace Blizzard.HabboHotel.Users
             CurrentEffect = 0;
             IsFreeze = false;
             HasFreezeShield = false;
+            // A thaw or a freeze-out still running ends with the room that it shows its effects in.
+            foreach (Dictionary<int, Thread> Game in new[] { StaticGame.FreezeWaitSystem, StaticGame.FreezeMoveSystem })
+            {
+                Thread Running;
+                if (Game.TryGetValue(this.Id, out Running) && Running != Thread.CurrentThread && Game.Remove(this.Id))
+                    Running.Abort();
+            }
 
             if (Rd.CurrentUsersInRoom > 0)
             {

@@ -121,6 +121,7 @@ namespace Blizzard.Tests
         {
             TestClient Usuario = new TestClient().Login("user1-sso");
             Usuario.Send("F@", TestClient.Int(1));
+            Assert.NotNull(Usuario.Expect("GG" + TestClient.Int(1)));
             TestClient.Leave(Usuario, 2);
             using (TestClient Again = new TestClient().Login("user1-sso"))
                 Assert.Equal("GG" + TestClient.Int(1), Again.Expect("GG"));

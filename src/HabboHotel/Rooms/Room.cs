@@ -16,7 +16,6 @@ namespace Blizzard.HabboHotel.Rooms
 
     public class Room
     {
-        // Fields
         private Habbo User;
         internal int FloodCount;
         internal DateTime FloodTime;
@@ -24,7 +23,6 @@ namespace Blizzard.HabboHotel.Rooms
         internal static Habbo UserToFreeze;
         internal static RoomItem ItemPeriodically;
 
-        // Methods
         internal Room(Habbo cUser)
         {
             this.User = cUser;

@@ -42,60 +42,59 @@ namespace Blizzard.HabboHotel.Rooms
             int roomId = HabboEncode.decodeVL64(this.User.ActualPacket.Substring(2));
             if (RoomsData.Rooms.ContainsKey(roomId))
             {
-                RoomsData data = RoomsData.Rooms[roomId];
-                if ((data.Id > 0) && (data.OwnerId > 0))
+                RoomsData room = RoomsData.Rooms[roomId];
+                if ((room.Id > 0) && (room.OwnerId > 0))
                 {
                     this.User.CurrentRoomId = roomId;
-                    Habbo user = this.User;
-                    user.VisitedRooms = user.VisitedRooms + roomId + ";";
+                    this.User.VisitedRooms += roomId + ";";
                     if (!StaticGame.VirtualRooms.ContainsKey(roomId))
                     {
                         StaticGame.VirtualRooms.Add(roomId, this);
                     }
-                    BuildMessage message = new BuildMessage();
-                    ServerMessage message2 = new ServerMessage("@S");
-                    message.AddPacket(message2);
-                    ServerMessage message3 = new ServerMessage("Bf");
-                    message3.AddStringWithBreak("/client/private/" + roomId + "/id");
-                    message.AddPacket(message3);
-                    ServerMessage message4 = new ServerMessage("Du");
-                    message4.AddStringWithBreak("H");
-                    message.AddPacket(message4);
-                    ServerMessage message5 = new ServerMessage("AE");
-                    message5.AddStringWithBreak(data.Model);
-                    message5.AddInt(roomId);
-                    message.AddPacket(message5);
-                    ServerMessage message7 = new ServerMessage("@n");
-                    message7.AddStringWithBreak("wallpaper");
-                    message7.AddStringWithBreak(data.WallPaper);
-                    message.AddPacket(message7);
-                    ServerMessage message8 = new ServerMessage("@n");
-                    message8.AddStringWithBreak("floor");
-                    message8.AddStringWithBreak(data.FloorPaper);
-                    message.AddPacket(message8);
-                    ServerMessage message9 = new ServerMessage("@n");
-                    message9.AddStringWithBreak("landscape");
-                    message9.AddStringWithBreak(data.LandScape.Replace(',', '.'));
-                    message.AddPacket(message9);
-                    if (((data.OwnerId == this.User.Id) || (this.User.Rank > 5)) || this.User.HavePowersOnThisRoom(roomId))
+                    BuildMessage queue = new BuildMessage();
+                    ServerMessage letIn = new ServerMessage("@S");
+                    queue.AddPacket(letIn);
+                    ServerMessage roomUrl = new ServerMessage("Bf");
+                    roomUrl.AddStringWithBreak("/client/private/" + roomId + "/id");
+                    queue.AddPacket(roomUrl);
+                    ServerMessage entryState = new ServerMessage("Du");
+                    entryState.AddStringWithBreak("H");
+                    queue.AddPacket(entryState);
+                    ServerMessage roomModel = new ServerMessage("AE");
+                    roomModel.AddStringWithBreak(room.Model);
+                    roomModel.AddInt(roomId);
+                    queue.AddPacket(roomModel);
+                    ServerMessage wallpaper = new ServerMessage("@n");
+                    wallpaper.AddStringWithBreak("wallpaper");
+                    wallpaper.AddStringWithBreak(room.WallPaper);
+                    queue.AddPacket(wallpaper);
+                    ServerMessage floor = new ServerMessage("@n");
+                    floor.AddStringWithBreak("floor");
+                    floor.AddStringWithBreak(room.FloorPaper);
+                    queue.AddPacket(floor);
+                    ServerMessage landscape = new ServerMessage("@n");
+                    landscape.AddStringWithBreak("landscape");
+                    landscape.AddStringWithBreak(room.LandScape.Replace(',', '.'));
+                    queue.AddPacket(landscape);
+                    if (((room.OwnerId == this.User.Id) || (this.User.Rank > 5)) || this.User.HavePowersOnThisRoom(roomId))
                     {
-                        ServerMessage message10 = new ServerMessage("@o");
-                        message.AddPacket(message10);
+                        ServerMessage controller = new ServerMessage("@o");
+                        queue.AddPacket(controller);
                     }
-                    ServerMessage message11 = new ServerMessage("EY");
-                    if (data.OwnerId == this.User.Id)
+                    ServerMessage score = new ServerMessage("EY");
+                    if (room.OwnerId == this.User.Id)
                     {
-                        message11.AddInt(data.Score);
+                        score.AddInt(room.Score);
                     }
                     else
                     {
-                        message11.AddInt(-1);
+                        score.AddInt(-1);
                     }
-                    message.AddPacket(message11);
-                    ServerMessage message12 = new ServerMessage("Er");
-                    message12.AddStringWithBreak("-1");
-                    message.AddPacket(message12);
-                    this.User.SendBuilder(message);
+                    queue.AddPacket(score);
+                    ServerMessage noEvent = new ServerMessage("Er");
+                    noEvent.AddStringWithBreak("-1");
+                    queue.AddPacket(noEvent);
+                    this.User.SendBuilder(queue);
                 }
             }
         }

@@ -307,48 +307,48 @@ namespace Blizzard.HabboHotel.Rooms
             try
             {
                 BuildMessage Queue = new BuildMessage();
-                RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-                RoomModel model1 = data1.GetRoomModel();
-                int doorX = model1.DoorX;
-                int doorY = model1.DoorY;
-                int doorZ = model1.DoorZ;
-                int doorDir = model1.DoorDir;
+                RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+                RoomModel model = room.GetRoomModel();
+                int doorX = model.DoorX;
+                int doorY = model.DoorY;
+                int doorZ = model.DoorZ;
+                int doorDir = model.DoorDir;
                 Queue.AddPacket("@^H");
-                ServerMessage Sprites = new ServerMessage("@m");
-                List<int> colorbacks = new List<int>();
+                ServerMessage wallItems = new ServerMessage("@m");
+                List<int> wallItemIds = new List<int>();
                 foreach (RoomItem item in RoomItem.Items)
                 {
                     if ((item.RoomId == this.User.CurrentRoomId) && item.IsWall)
                     {
-                        colorbacks.Add(item.Id);
+                        wallItemIds.Add(item.Id);
                     }
                 }
-                Sprites.AddInt(colorbacks.Count);
-                foreach (int num7 in colorbacks)
+                wallItems.AddInt(wallItemIds.Count);
+                foreach (int itemId in wallItemIds)
                 {
-                    this.SerializeWallItem(RoomItem.RegisteredItems[num7], Sprites);
+                    this.SerializeWallItem(RoomItem.RegisteredItems[itemId], wallItems);
                 }
-                Queue.AddPacket(Sprites);
-                ServerMessage items2 = new ServerMessage("@`");
-                List<int> list2 = new List<int>();
-                foreach (RoomItem item2 in RoomItem.Items)
+                Queue.AddPacket(wallItems);
+                ServerMessage floorItems = new ServerMessage("@`");
+                List<int> floorItemIds = new List<int>();
+                foreach (RoomItem item in RoomItem.Items)
                 {
-                    if ((item2.RoomId == this.User.CurrentRoomId) && !item2.IsWall)
+                    if ((item.RoomId == this.User.CurrentRoomId) && !item.IsWall)
                     {
-                        list2.Add(item2.Id);
+                        floorItemIds.Add(item.Id);
                     }
                 }
-                items2.AddInt(list2.Count);
-                foreach (int num8 in list2)
+                floorItems.AddInt(floorItemIds.Count);
+                foreach (int itemId in floorItemIds)
                 {
-                    this.SerializeFloorItem(RoomItem.RegisteredItems[num8], items2);
+                    this.SerializeFloorItem(RoomItem.RegisteredItems[itemId], floorItems);
                 }
-                Queue.AddPacket(items2);
-                data1.UserList.Add(this.User);
-                data1.CurrentUsersInRoom++;
+                Queue.AddPacket(floorItems);
+                room.UserList.Add(this.User);
+                room.CurrentUsersInRoom++;
                 this.User.IsOnRoom = true;
-                HabboConsole console1 = new HabboConsole(this.User);
-                console1.UpdateMyFriends();
+                HabboConsole console = new HabboConsole(this.User);
+                console.UpdateMyFriends();
                 this.User.X = doorX;
                 this.User.Y = doorY;
                 this.User.Z = Convert.ToString(doorZ);
@@ -356,128 +356,128 @@ namespace Blizzard.HabboHotel.Rooms
                 this.User.RotBody = doorDir;
                 ServerMessage userInRoom = new ServerMessage("@\\");
                 userInRoom.AddInt(1);
-                UsersData data2 = this.User.GetUserData();
+                UsersData userData = this.User.GetUserData();
                 userInRoom.AddInt(this.User.Id);
-                userInRoom.AddStringWithBreak(data2.UserName);
-                userInRoom.AddStringWithBreak(data2.Motto);
-                userInRoom.AddStringWithBreak(data2.Look);
+                userInRoom.AddStringWithBreak(userData.UserName);
+                userInRoom.AddStringWithBreak(userData.Motto);
+                userInRoom.AddStringWithBreak(userData.Look);
                 userInRoom.AddInt(this.User.VirtualId);
                 userInRoom.AddInt(this.User.X);
                 userInRoom.AddInt(this.User.Y);
                 userInRoom.AddStringWithBreak(this.User.Z.ToString().Replace(',', '.'));
                 userInRoom.AddInt(2);
                 userInRoom.AddInt(1);
-                userInRoom.AddStringWithBreak(data2.Gender);
+                userInRoom.AddStringWithBreak(userData.Gender);
                 userInRoom.AddInt(-1);
                 userInRoom.AddInt(-1);
                 userInRoom.AddInt(-1);
                 userInRoom.AddStringWithBreak("");
-                userInRoom.AddInt(data2.AchievementPoints);
+                userInRoom.AddInt(userData.AchievementPoints);
                 this.SendMessage(userInRoom);
                 this.SendMessage(this.User.UpdateMyStateMessage("", ""));
                 ServerMessage Message = new ServerMessage("@\\");
-                Message.AddInt(data1.UserList.Count);
-                foreach (Habbo habbo2 in data1.UserList)
+                Message.AddInt(room.UserList.Count);
+                foreach (Habbo habbo in room.UserList)
                 {
-                    UsersData data3 = habbo2.GetUserData();
-                    Message.AddInt(habbo2.Id);
-                    Message.AddStringWithBreak(data3.UserName);
-                    Message.AddStringWithBreak(data3.Motto);
-                    Message.AddStringWithBreak(data3.Look);
-                    Message.AddInt(habbo2.VirtualId);
-                    Message.AddInt(habbo2.X);
-                    Message.AddInt(habbo2.Y);
-                    Message.AddStringWithBreak(habbo2.Z.ToString().Replace(',', '.'));
+                    UsersData habboData = habbo.GetUserData();
+                    Message.AddInt(habbo.Id);
+                    Message.AddStringWithBreak(habboData.UserName);
+                    Message.AddStringWithBreak(habboData.Motto);
+                    Message.AddStringWithBreak(habboData.Look);
+                    Message.AddInt(habbo.VirtualId);
+                    Message.AddInt(habbo.X);
+                    Message.AddInt(habbo.Y);
+                    Message.AddStringWithBreak(habbo.Z.ToString().Replace(',', '.'));
                     Message.AddInt(2);
                     Message.AddInt(1);
-                    Message.AddStringWithBreak(data3.Gender.ToLower());
+                    Message.AddStringWithBreak(habboData.Gender.ToLower());
                     Message.AddInt(-1);
                     Message.AddInt(-1);
                     Message.AddInt(-1);
                     Message.AddStringWithBreak("");
-                    Message.AddInt(data3.AchievementPoints);
+                    Message.AddInt(habboData.AchievementPoints);
                 }
                 Queue.AddPacket(Message);
-                ServerMessage message2 = new ServerMessage("GX");
-                message2.AddBoolean(data1.HideWalls);
-                Queue.AddPacket(message2);
-                ServerMessage message3 = new ServerMessage("GW");
-                message3.AddBoolean(true);
-                message3.AddInt(data1.Id);
-                if (((data1.OwnerId == this.User.Id) || (this.User.Rank > 5)) || this.User.HavePowersOnThisRoom(this.User.CurrentRoomId))
+                ServerMessage hideWalls = new ServerMessage("GX");
+                hideWalls.AddBoolean(room.HideWalls);
+                Queue.AddPacket(hideWalls);
+                ServerMessage rights = new ServerMessage("GW");
+                rights.AddBoolean(true);
+                rights.AddInt(room.Id);
+                if (((room.OwnerId == this.User.Id) || (this.User.Rank > 5)) || this.User.HavePowersOnThisRoom(this.User.CurrentRoomId))
                 {
-                    message3.AddBoolean(true);
+                    rights.AddBoolean(true);
                 }
                 else
                 {
-                    message3.AddBoolean(false);
+                    rights.AddBoolean(false);
                 }
-                Queue.AddPacket(message3);
-                ServerMessage message4 = new ServerMessage("GF");
-                message4.AddInt(1);
-                message4.AddInt(data1.Id);
-                message4.AddInt(0);
-                message4.AddStringWithBreak(data1.Name);
-                message4.AddStringWithBreak(data1.OwnerName);
-                message4.AddInt(data1.State);
-                message4.AddInt(data1.CurrentUsersInRoom);
-                message4.AddInt(data1.MaxUsers);
-                message4.AddStringWithBreak(data1.Description);
-                message4.AddBoolean(true);
-                BlizzardSystem.WriteLine(data1.Category.ToString());
-                message4.AddBoolean(data1.Category == 3);
-                message4.AddInt(data1.Score);
-                message4.AddInt(data1.Category);
-                message4.AddStringWithBreak("");
-                message4.AddInt(data1.TagList.Count);
-                foreach (string str in data1.TagList)
+                Queue.AddPacket(rights);
+                ServerMessage roomInfo = new ServerMessage("GF");
+                roomInfo.AddInt(1);
+                roomInfo.AddInt(room.Id);
+                roomInfo.AddInt(0);
+                roomInfo.AddStringWithBreak(room.Name);
+                roomInfo.AddStringWithBreak(room.OwnerName);
+                roomInfo.AddInt(room.State);
+                roomInfo.AddInt(room.CurrentUsersInRoom);
+                roomInfo.AddInt(room.MaxUsers);
+                roomInfo.AddStringWithBreak(room.Description);
+                roomInfo.AddBoolean(true);
+                BlizzardSystem.WriteLine(room.Category.ToString());
+                roomInfo.AddBoolean(room.Category == 3);
+                roomInfo.AddInt(room.Score);
+                roomInfo.AddInt(room.Category);
+                roomInfo.AddStringWithBreak("");
+                roomInfo.AddInt(room.TagList.Count);
+                foreach (string tag in room.TagList)
                 {
-                    message4.AddStringWithBreak(str);
+                    roomInfo.AddStringWithBreak(tag);
                 }
-                message4.AddInt(data1.IconBackground);
-                message4.AddInt(data1.IconForeground);
-                message4.AddInt(data1.Icons.Count);
-                if (data1.Icons.Count > 0)
+                roomInfo.AddInt(room.IconBackground);
+                roomInfo.AddInt(room.IconForeground);
+                roomInfo.AddInt(room.Icons.Count);
+                if (room.Icons.Count > 0)
                 {
-                    foreach (KeyValuePair<int, int> pair in data1.Icons)
+                    foreach (KeyValuePair<int, int> pair in room.Icons)
                     {
-                        message4.AddInt(pair.Key);
-                        message4.AddInt(pair.Value);
+                        roomInfo.AddInt(pair.Key);
+                        roomInfo.AddInt(pair.Value);
                     }
                 }
-                message4.AddBoolean(false);
-                message4.AddBoolean(true);
-                Queue.AddPacket(message4);
+                roomInfo.AddBoolean(false);
+                roomInfo.AddBoolean(true);
+                Queue.AddPacket(roomInfo);
                 if (RoomEvent.HasEvent(this.User.CurrentRoomId))
                 {
                     RoomEvent eventForRoom = RoomEvent.GetEventForRoom(this.User.CurrentRoomId);
-                    ServerMessage message5 = new ServerMessage("Er");
-                    message5.AddStringWithBreak(this.User.Id.ToString());
-                    message5.AddStringWithBreak(this.User.UserName);
-                    message5.AddStringWithBreak(eventForRoom.RoomId.ToString());
-                    message5.AddInt(eventForRoom.CategoryId);
-                    message5.AddStringWithBreak(eventForRoom.Title);
-                    message5.AddStringWithBreak(eventForRoom.Description);
-                    message5.AddStringWithBreak(eventForRoom.StartTime.ToString());
-                    message5.AddInt(eventForRoom.Tags.Count);
-                    foreach (string str2 in eventForRoom.Tags)
+                    ServerMessage roomEvent = new ServerMessage("Er");
+                    roomEvent.AddStringWithBreak(this.User.Id.ToString());
+                    roomEvent.AddStringWithBreak(this.User.UserName);
+                    roomEvent.AddStringWithBreak(eventForRoom.RoomId.ToString());
+                    roomEvent.AddInt(eventForRoom.CategoryId);
+                    roomEvent.AddStringWithBreak(eventForRoom.Title);
+                    roomEvent.AddStringWithBreak(eventForRoom.Description);
+                    roomEvent.AddStringWithBreak(eventForRoom.StartTime.ToString());
+                    roomEvent.AddInt(eventForRoom.Tags.Count);
+                    foreach (string tag in eventForRoom.Tags)
                     {
-                        message5.AddStringWithBreak(str2);
+                        roomEvent.AddStringWithBreak(tag);
                     }
-                    Queue.AddPacket(message5);
+                    Queue.AddPacket(roomEvent);
                 }
-                foreach (Habbo habbo3 in data1.UserList)
+                foreach (Habbo habbo in room.UserList)
                 {
-                    if (habbo3.IsDancing)
+                    if (habbo.IsDancing)
                     {
-                        ServerMessage Data = new ServerMessage("G`");
-                        Data.AddInt(habbo3.VirtualId);
-                        Data.AddInt(habbo3.DanceId);
-                        Queue.AddPacket(Data);
+                        ServerMessage dance = new ServerMessage("G`");
+                        dance.AddInt(habbo.VirtualId);
+                        dance.AddInt(habbo.DanceId);
+                        Queue.AddPacket(dance);
                     }
-                    if (habbo3.CurrentEffect > 0)
+                    if (habbo.CurrentEffect > 0)
                     {
-                        Queue.AddPacket(new EffectsInventory().ServerShowEffect(habbo3, habbo3.CurrentEffect));
+                        Queue.AddPacket(new EffectsInventory().ServerShowEffect(habbo, habbo.CurrentEffect));
                     }
                 }
                 if (this.User.QuestType.Contains("ENTER_OTHER_USERS_ROOM"))
@@ -486,7 +486,7 @@ namespace Blizzard.HabboHotel.Rooms
                 }
                 this.User.SendBuilder(Queue);
                 this.GenerateMatrix();
-                foreach (RoomItem item in data1.FloorItems)
+                foreach (RoomItem item in room.FloorItems)
                 {
                     if (item.GetBaseItem().Name == "wf_trg_periodically")
                     {
@@ -502,17 +502,17 @@ namespace Blizzard.HabboHotel.Rooms
                     {
                         item.ExtraData = "1";
                         item.UpdateState(this.User);
-                        foreach (RoomItem item2 in this.GetItemsForXY(item.X, item.Y))
+                        foreach (RoomItem effectItem in this.GetItemsForXY(item.X, item.Y))
                         {
-                            new WiredEffects(item2, this.User).DoWiredEffects();
+                            new WiredEffects(effectItem, this.User).DoWiredEffects();
                         }
                     }
                 }
                 if (!StaticGame.RoomCycles.ContainsKey(this.User.CurrentRoomId))
                 {
-                    Thread thread13 = new Thread(this.RoomCycle);
-                    thread13.Start();
-                    StaticGame.RoomCycles.Add(this.User.CurrentRoomId, thread13);
+                    Thread cycle = new Thread(this.RoomCycle);
+                    cycle.Start();
+                    StaticGame.RoomCycles.Add(this.User.CurrentRoomId, cycle);
                 }
             }
             catch (Exception exception)

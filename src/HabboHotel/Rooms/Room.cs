@@ -940,7 +940,7 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void FreezeUser(Habbo sUser)
         {
-            Thread thread = new Thread(sWait);
+            Thread thread = new Thread(FreezeWait);
             UserToFreeze = sUser;
             thread.Start();
             if (StaticGame.FreezeWaitSystem.ContainsKey(sUser.Id))
@@ -2085,7 +2085,7 @@ namespace Blizzard.HabboHotel.Rooms
             return false;
         }
 
-        internal void sWait()
+        internal void FreezeWait()
         {
             Habbo user = UserToFreeze;
             int effectBefore = user.CurrentEffect;

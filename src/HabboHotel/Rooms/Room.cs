@@ -1382,7 +1382,7 @@ namespace Blizzard.HabboHotel.Rooms
                 ServerMessage serverMessage = new ServerMessage("A_");
                 SetFloorItem(Item, serverMessage, goalX, goalY, goalRot);
                 StaticGame.SendPacketToAllRoom(this.User, serverMessage);
-                UpdaterUserState();
+                UpdateUserState();
                 GenerateMatrix();
                 List<RoomItem> list = this.GetItemsForXY(Item.X, Item.Y);
                 if (this.User.QuestType.Contains("MOVE_ITEM"))
@@ -1429,7 +1429,7 @@ namespace Blizzard.HabboHotel.Rooms
                 Item.Y = Y;
                 Item.IsModify = true;
                 StaticGame.SSendPacketToAllRoom(this.User.CurrentRoomId, message);
-                this.UpdaterUserState();
+                this.UpdateUserState();
                 this.GenerateMatrix();
             }
             catch (Exception exception)
@@ -1711,7 +1711,7 @@ namespace Blizzard.HabboHotel.Rooms
             UserItemsData.UserItems.Add(data);
             UserItemsData.UserItemsbyId.Add(data.Id, data);
             this.User.SendMessage(new ServerMessage("Ae"));
-            this.UpdaterUserState();
+            this.UpdateUserState();
             this.GenerateMatrix();
         }
 
@@ -2359,7 +2359,7 @@ namespace Blizzard.HabboHotel.Rooms
             this.User.SendBuilder(Queue);
         }
 
-        internal void UpdaterUserState()
+        internal void UpdateUserState()
         {
             List<RoomItem> items = this.GetItemsForXY(this.User.X, this.User.Y);
             if (items.Count > 0)

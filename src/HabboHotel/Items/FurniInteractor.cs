@@ -115,7 +115,7 @@ namespace Blizzard.HabboHotel.Items
                     // along the queue.
                     if (User.RequestToWalk && !User.IsWalking) return;
 
-                    string Height = Room.SecondGetHForXY(Item.SquareInFront.X, Item.SquareInFront.Y).ToString().Replace(',', '.');
+                    string Height = Room.GetStackHeightForXY(Item.SquareInFront.X, Item.SquareInFront.Y).ToString().Replace(',', '.');
                     if (!Height.Contains(".")) Height += ".0";
 
                     ServerMessage Msg = new ServerMessage("Cf");
@@ -624,7 +624,7 @@ namespace Blizzard.HabboHotel.Items
                 // While the user is moving, the height is left for the movement update to set.
                 if (User.CurrentState != "mv")
                 {
-                    User.Z = CRoom.SecondGetHForXY(User.X, User.Y).ToString().Replace(",", ".");
+                    User.Z = CRoom.GetStackHeightForXY(User.X, User.Y).ToString().Replace(",", ".");
                     User.UpdateState();
                 }
             }

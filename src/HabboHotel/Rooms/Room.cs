@@ -1306,7 +1306,7 @@ namespace Blizzard.HabboHotel.Rooms
             return itemHeight;
         }
 
-        internal double SecondGetHForXY(int X, int Y)
+        internal double GetStackHeightForXY(int X, int Y)
         {
             double num = 0;
             int num2 = 0;
@@ -1448,7 +1448,7 @@ namespace Blizzard.HabboHotel.Rooms
                     this.User.IsWalking = true;
                     if (this.User.IsTeleportOn && !this.User.IsKicking)
                     {
-                        extraData = this.SecondGetHForXY(this.User.GoalX, this.User.GoalY).ToString().Replace(',', '.');
+                        extraData = this.GetStackHeightForXY(this.User.GoalX, this.User.GoalY).ToString().Replace(',', '.');
                         if (!extraData.Contains("."))
                         {
                             extraData = extraData + ".0";
@@ -1543,7 +1543,7 @@ namespace Blizzard.HabboHotel.Rooms
                                     this.User.CurrentState = "mv";
                                     if (!this.User.IsMoonWalking)
                                     {
-                                        extraData = this.SecondGetHForXY(x, y).ToString().Replace(',', '.');
+                                        extraData = this.GetStackHeightForXY(x, y).ToString().Replace(',', '.');
                                         if (!extraData.Contains("."))
                                         {
                                             extraData = extraData + ".0";

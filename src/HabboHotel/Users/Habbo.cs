@@ -1793,7 +1793,7 @@ namespace Blizzard.HabboHotel.Users
         {
             this.X = X;
             this.Y = Y;
-            this.Z = StaticGame.VirtualRooms[this.CurrentRoomId].SecondGetHForXY(X, Y).ToString().Replace(',', '.');
+            this.Z = StaticGame.VirtualRooms[this.CurrentRoomId].GetStackHeightForXY(X, Y).ToString().Replace(',', '.');
             this.UpdateMyState("", "");
             Room ActualRoom = StaticGame.VirtualRooms[this.CurrentRoomId];
             List<RoomItem> Items = ActualRoom.GetItemsForXY(X, Y);

@@ -261,7 +261,7 @@ namespace Blizzard.HabboHotel.Users
                                 // Height is forced to a dot decimal with at least one fractional
                                 // digit, e.g. 1,5 becomes "1.5" and 2 becomes "2.0", whatever the
                                 // culture.
-                                string newHeight = FastRoom.SecondGetHForXY(newx, newy).ToString().Replace(',', '.');
+                                string newHeight = FastRoom.GetStackHeightForXY(newx, newy).ToString().Replace(',', '.');
                                 if (!newHeight.Contains(".")) newHeight += ".0";
                                 User.SetPos(newx, newy, newHeight);
                             }

@@ -308,7 +308,7 @@ namespace Blizzard.Tests
         {
             RoomModel Model = new RoomModel { Heightmap = "x01\r002\r" };
             Model.LoadSquares();
-            Assert.Equal("x01\r002\r", Model.GetPremairParams());
+            Assert.Equal("x01\r002\r", Model.GetPrimaryParams());
             Assert.Equal(3, Model.MapSizeX);
             Assert.Equal(2, Model.MapSizeY);
             Assert.Equal(SquareState.BLOCKED, Model.SquareStates[0, 0]);

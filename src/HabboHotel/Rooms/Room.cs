@@ -1207,10 +1207,10 @@ namespace Blizzard.HabboHotel.Rooms
             BuildMessage Queue = new BuildMessage();
             RoomModel roomModel = RoomsData.Rooms[this.User.CurrentRoomId].GetRoomModel();
             ServerMessage message = new ServerMessage("@_");
-            message.AddStringWithBreak(roomModel.GetPremairParams());
+            message.AddStringWithBreak(roomModel.GetPrimaryParams());
             Queue.AddPacket(message);
             ServerMessage message2 = new ServerMessage("GV");
-            message2.AddStringWithBreak(roomModel.GetSecondairParams());
+            message2.AddStringWithBreak(roomModel.GetSecondaryParams());
             Queue.AddPacket(message2);
             this.User.SendBuilder(Queue);
         }

@@ -72,17 +72,17 @@ namespace Blizzard.HabboHotel.Rooms
         /// <summary>
         /// The heightmap of the @_ packet: each row ended by char 13.
         /// </summary>
-        internal string GetPremairParams()
+        internal string GetPrimaryParams()
         {
             return string.Join("\r", Rows) + "\r";
         }
 
         /// <summary>
-        /// The map of the GV packet: the same rows as GetPremairParams.
+        /// The map of the GV packet: the same rows as GetPrimaryParams.
         /// </summary>
-        internal string GetSecondairParams()
+        internal string GetSecondaryParams()
         {
-            return GetPremairParams();
+            return GetPrimaryParams();
         }
     }
 }

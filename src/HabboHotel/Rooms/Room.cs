@@ -1206,12 +1206,12 @@ namespace Blizzard.HabboHotel.Rooms
         {
             BuildMessage Queue = new BuildMessage();
             RoomModel roomModel = RoomsData.Rooms[this.User.CurrentRoomId].GetRoomModel();
-            ServerMessage message = new ServerMessage("@_");
-            message.AddStringWithBreak(roomModel.GetPrimaryParams());
-            Queue.AddPacket(message);
-            ServerMessage message2 = new ServerMessage("GV");
-            message2.AddStringWithBreak(roomModel.GetSecondaryParams());
-            Queue.AddPacket(message2);
+            ServerMessage heightmap = new ServerMessage("@_");
+            heightmap.AddStringWithBreak(roomModel.GetPrimaryParams());
+            Queue.AddPacket(heightmap);
+            ServerMessage relativeHeightmap = new ServerMessage("GV");
+            relativeHeightmap.AddStringWithBreak(roomModel.GetSecondaryParams());
+            Queue.AddPacket(relativeHeightmap);
             this.User.SendBuilder(Queue);
         }
 

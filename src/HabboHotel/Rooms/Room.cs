@@ -622,7 +622,7 @@ namespace Blizzard.HabboHotel.Rooms
                 tileToFreeze.ExtraData = "1000";
             }
             tileToFreeze.UpdateState(this.User);
-            Thread.Sleep(0x834);
+            Thread.Sleep(2100);
             if (this.User.HyperBalls > 0)
             {
                 this.User.HyperBalls--;
@@ -2297,7 +2297,7 @@ namespace Blizzard.HabboHotel.Rooms
                 {
                     return;
                 }
-                if (num7 < 1 || num7 > 0x1b)
+                if (num7 < 1 || num7 > 27)
                 {
                     return;
                 }

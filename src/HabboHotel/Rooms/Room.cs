@@ -129,12 +129,12 @@ namespace Blizzard.HabboHotel.Rooms
             {
                 this.User.UpdateQuest(1, 10);
             }
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            if ((data1.OwnerId != this.User.Id) && (this.User.Rank <= 7))
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            if ((room.OwnerId != this.User.Id) && (this.User.Rank <= 7))
             {
                 return;
             }
-            string str = this.User.ActualPacket.Substring(3, 1);
+            string mode = this.User.ActualPacket.Substring(3, 1);
             string placement = this.User.ActualPacket.Substring(4);
             string[] pack = placement.Split(new char[] { ' ' });
             if (pack[0].StartsWith("-"))
@@ -144,19 +144,19 @@ namespace Blizzard.HabboHotel.Rooms
 
             int itemId = int.Parse(pack[0]);
 
-            UserItemsData data = UserItemsData.UserItemsbyId[itemId];
-            if (data.UserId != this.User.Id)
+            UserItemsData userItem = UserItemsData.UserItemsbyId[itemId];
+            if (userItem.UserId != this.User.Id)
             {
                 return;
             }
-            int furniId = data.FurniId;
-            string item = data.ExtraData;
-            var itemsData = data.GetBaseItem();
+            int furniId = userItem.FurniId;
+            string extraData = userItem.ExtraData;
+            var itemsData = userItem.GetBaseItem();
 
             if (pack[1].StartsWith(":"))
             {
-                string listawallPosition = this.WallPositionCheck(BlizzardSystem.MergeParams(pack, 1));
-                if (listawallPosition == null)
+                string wallPosition = this.WallPositionCheck(BlizzardSystem.MergeParams(pack, 1));
+                if (wallPosition == null)
                 {
                     ServerMessage Message = new ServerMessage("HD");
                     Message.AddInt(11);
@@ -164,17 +164,17 @@ namespace Blizzard.HabboHotel.Rooms
                 }
                 else
                 {
-                    if (str != "S")
+                    if (mode != "S")
                     {
-                        this.AddWallItem(listawallPosition, this.User.CurrentRoomId, furniId, item);
-                        GeneralInventory inventory1 = new GeneralInventory(this.User);
-                        inventory1.DeleteItem(itemId);
+                        this.AddWallItem(wallPosition, this.User.CurrentRoomId, furniId, extraData);
+                        GeneralInventory inventory = new GeneralInventory(this.User);
+                        inventory.DeleteItem(itemId);
                     }
                     else
                     {
-                        this.AddWallItem(listawallPosition, this.User.CurrentRoomId, furniId, item);
-                        GeneralInventory inventory2 = new GeneralInventory(this.User);
-                        inventory2.DeleteItem(itemId);
+                        this.AddWallItem(wallPosition, this.User.CurrentRoomId, furniId, extraData);
+                        GeneralInventory inventory = new GeneralInventory(this.User);
+                        inventory.DeleteItem(itemId);
                     }
                 }
             }
@@ -183,9 +183,9 @@ namespace Blizzard.HabboHotel.Rooms
                 int X = int.Parse(pack[1]);
                 int Y = int.Parse(pack[2]);
                 int Rot = int.Parse(pack[3]);
-                this.AddFloorItem(X, Y, Rot, furniId, this.User.CurrentRoomId, item);
-                GeneralInventory inventory3 = new GeneralInventory(this.User);
-                inventory3.DeleteItem(itemId);
+                this.AddFloorItem(X, Y, Rot, furniId, this.User.CurrentRoomId, extraData);
+                GeneralInventory inventory = new GeneralInventory(this.User);
+                inventory.DeleteItem(itemId);
             }
         }
 

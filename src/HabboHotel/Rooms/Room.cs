@@ -2118,21 +2118,20 @@ namespace Blizzard.HabboHotel.Rooms
             this.Talk("shout");
         }
 
-        internal void Talk(string state)
+        internal void Talk(string Type)
         {
             string Content = this.User.ActualClientMessage.GetNextString();
-            string Type = state;
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            foreach (RoomItem item in data1.FloorItems)
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            foreach (RoomItem item in room.FloorItems)
             {
                 if (item.GetBaseItem().Name == "wf_trg_says_something")
                 {
                     if ((item.WiredString != "") && Content.Contains(item.WiredString))
                     {
                         this.User.WhispToMe(Content);
-                        foreach (RoomItem item2 in this.GetItemsForXY(item.X, item.Y))
+                        foreach (RoomItem effectItem in this.GetItemsForXY(item.X, item.Y))
                         {
-                            new WiredEffects(item2, this.User).DoWiredEffects();
+                            new WiredEffects(effectItem, this.User).DoWiredEffects();
                         }
                         return;
                     }
@@ -2153,9 +2152,9 @@ namespace Blizzard.HabboHotel.Rooms
                     }
                     if ((span.TotalSeconds < 4) && (this.FloodCount > 5))
                     {
-                        ServerMessage message4 = new ServerMessage("@[");
-                        message4.AddInt(30);
-                        this.User.SendMessage(message4);
+                        ServerMessage floodMute = new ServerMessage("@[");
+                        floodMute.AddInt(30);
+                        this.User.SendMessage(floodMute);
                         return;
                     }
                     this.FloodTime = DateTime.Now;
@@ -2195,12 +2194,12 @@ namespace Blizzard.HabboHotel.Rooms
             if (Content.Contains("http://") || Content.Contains("www."))
             {
                 char[] separator = new char[] { ' ' };
-                string[] strArray = Content.Split(separator);
-                foreach (string str4 in strArray)
+                string[] words = Content.Split(separator);
+                foreach (string word in words)
                 {
-                    if (str4.StartsWith("http://") || str4.StartsWith("www."))
+                    if (word.StartsWith("http://") || word.StartsWith("www."))
                     {
-                        Link = str4;
+                        Link = word;
                     }
                 }
                 Content = Content.Replace(Link, "{0}");

@@ -1442,24 +1442,24 @@ namespace Blizzard.HabboHotel.Rooms
         {
             try
             {
-                string extraData;
+                string height;
                 if (this.User.RequestToWalk)
                 {
                     this.User.IsWalking = true;
                     if (this.User.IsTeleportOn && !this.User.IsKicking)
                     {
-                        extraData = this.GetStackHeightForXY(this.User.GoalX, this.User.GoalY).ToString().Replace(',', '.');
-                        if (!extraData.Contains("."))
+                        height = this.GetStackHeightForXY(this.User.GoalX, this.User.GoalY).ToString().Replace(',', '.');
+                        if (!height.Contains("."))
                         {
-                            extraData = extraData + ".0";
+                            height = height + ".0";
                         }
-                        this.User.SetPos(this.User.GoalX, this.User.GoalY, extraData);
+                        this.User.SetPos(this.User.GoalX, this.User.GoalY, height);
                     }
                     else
                     {
                         Pathfinder pathfinder = new Pathfinder(this.GetRoom().Id, this.GetRoom().Matrix, this.GetRoom().HeightMap, this.GetRoom().GetRoomModel(), this);
-                        List<iPoint> list = pathfinder.GeneratePath(new iPoint(this.User.X, this.User.Y), new iPoint(this.User.GoalX, this.User.GoalY));
-                        if (list == null)
+                        List<iPoint> path = pathfinder.GeneratePath(new iPoint(this.User.X, this.User.Y), new iPoint(this.User.GoalX, this.User.GoalY));
+                        if (path == null)
                         {
                             this.User.GoalX = -1;
                             this.User.GoalY = -1;
@@ -1490,10 +1490,10 @@ namespace Blizzard.HabboHotel.Rooms
                             }
                             else
                             {
-                                while (list.Count != 0)
+                                while (path.Count != 0)
                                 {
-                                    iPoint point = list[0];
-                                    list.Remove(point);
+                                    iPoint point = path[0];
+                                    path.Remove(point);
                                     if (!pathfinder.FoundPath)
                                     {
                                         this.User.GoalX = -1;
@@ -1543,25 +1543,25 @@ namespace Blizzard.HabboHotel.Rooms
                                     this.User.CurrentState = "mv";
                                     if (!this.User.IsMoonWalking)
                                     {
-                                        extraData = this.GetStackHeightForXY(x, y).ToString().Replace(',', '.');
-                                        if (!extraData.Contains("."))
+                                        height = this.GetStackHeightForXY(x, y).ToString().Replace(',', '.');
+                                        if (!height.Contains("."))
                                         {
-                                            extraData = extraData + ".0";
+                                            height = height + ".0";
                                         }
                                     }
                                     else
                                     {
                                         this.User.MoonWalk++;
-                                        extraData = this.User.MoonWalk.ToString() + ".0";
+                                        height = this.User.MoonWalk.ToString() + ".0";
                                     }
-                                    this.User.UpdateMyState("mv", x + "," + y + "," + extraData);
+                                    this.User.UpdateMyState("mv", x + "," + y + "," + height);
                                     this.User.LastX = this.User.X;
                                     this.User.LastY = this.User.Y;
                                     this.User.X = x;
                                     this.User.Y = y;
-                                    this.User.Z = extraData;
-                                    RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-                                    if ((data1.GetRoomModel().DoorX == this.User.X) && (data1.GetRoomModel().DoorY == this.User.Y))
+                                    this.User.Z = height;
+                                    RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+                                    if ((room.GetRoomModel().DoorX == this.User.X) && (room.GetRoomModel().DoorY == this.User.Y))
                                     {
                                         bool isKicking = this.User.IsKicking;
                                         this.User.IsKicking = false;
@@ -1570,12 +1570,12 @@ namespace Blizzard.HabboHotel.Rooms
                                         this.User.RequestToWalk = false;
                                         break;
                                     }
-                                    List<RoomItem> list2 = this.GetItemsForXY(x, y);
-                                    if (list2.Count > 0)
+                                    List<RoomItem> items = this.GetItemsForXY(x, y);
+                                    if (items.Count > 0)
                                     {
-                                        foreach (RoomItem item2 in list2)
+                                        foreach (RoomItem item in items)
                                         {
-                                            new FurniInteractor(this.User, item2.GetBaseItem(), item2, data1, this).WalkOnFurni();
+                                            new FurniInteractor(this.User, item.GetBaseItem(), item, room, this).WalkOnFurni();
                                         }
                                     }
                                     else

@@ -260,16 +260,16 @@ namespace Blizzard.HabboHotel.Rooms
         internal void DeleteRoom()
         {
             int Id = this.User.ActualClientMessage.GetNextInt();
-            RoomsData data1 = RoomsData.Rooms[Id];
-            if ((data1.OwnerId != this.User.Id) && (this.User.Rank <= 7))
+            RoomsData room = RoomsData.Rooms[Id];
+            if ((room.OwnerId != this.User.Id) && (this.User.Rank <= 7))
             {
                 return;
             }
-            foreach (Habbo habbo in data1.UserList)
+            foreach (Habbo habbo in room.UserList)
             {
                 habbo.RemoveUserFromRoom(true, true, false);
             }
-            data1.UserList = new List<Habbo>();
+            room.UserList = new List<Habbo>();
             foreach (RoomItem item in new List<RoomItem>(RoomItem.Items))
             {
                 if (item.RoomId == Id)
@@ -278,8 +278,8 @@ namespace Blizzard.HabboHotel.Rooms
                     RoomItem.RegisteredItems.Remove(item.Id);
                 }
             }
-            data1.WallItems = new List<RoomItem>();
-            data1.FloorItems = new List<RoomItem>();
+            room.WallItems = new List<RoomItem>();
+            room.FloorItems = new List<RoomItem>();
             foreach (RoomRights item in new List<RoomRights>(RoomRights.Rights))
             {
                 if (item.RoomId == Id)
@@ -294,8 +294,8 @@ namespace Blizzard.HabboHotel.Rooms
                 this.User.HomeRoom = 0;
             }
             RoomEvent.Events.RemoveAll(Event => Event.RoomId == Id);
-            RoomsData.Rooms.Remove(data1.Id);
-            RoomsData.AllRoom.Remove(data1);
+            RoomsData.Rooms.Remove(room.Id);
+            RoomsData.AllRoom.Remove(room);
             Updater.SQLStoExecute.Add("DELETE FROM rooms WHERE id = " + Id);
             Updater.SQLStoExecute.Add("DELETE FROM rooms_rights WHERE roomid = " + Id);
             Updater.SQLStoExecute.Add("DELETE FROM rooms_icons WHERE roomid = " + Id);
@@ -945,8 +945,8 @@ namespace Blizzard.HabboHotel.Rooms
             thread.Start();
             if (StaticGame.FreezeWaitSystem.ContainsKey(sUser.Id))
             {
-                Thread thread2 = StaticGame.FreezeWaitSystem[sUser.Id];
-                thread2.Abort();
+                Thread oldWait = StaticGame.FreezeWaitSystem[sUser.Id];
+                oldWait.Abort();
                 StaticGame.FreezeWaitSystem.Remove(sUser.Id);
             }
             StaticGame.FreezeWaitSystem.Add(sUser.Id, thread);
@@ -994,15 +994,15 @@ namespace Blizzard.HabboHotel.Rooms
             {
                 return new List<RoomItem>();
             }
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            List<RoomItem> list3 = new List<RoomItem>();
-            foreach (RoomItem item in data1.FloorItems)
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            List<RoomItem> items = new List<RoomItem>();
+            foreach (RoomItem item in room.FloorItems)
             {
                 if ((item.X == X) && (item.Y == Y))
                 {
-                    if (!list3.Contains(item))
+                    if (!items.Contains(item))
                     {
-                        list3.Add(item);
+                        items.Add(item);
                     }
                     continue;
                 }
@@ -1011,15 +1011,15 @@ namespace Blizzard.HabboHotel.Rooms
                 {
                     if ((tile.X == X) && (tile.Y == Y))
                     {
-                        if (!list3.Contains(item))
+                        if (!items.Contains(item))
                         {
-                            list3.Add(item);
+                            items.Add(item);
                         }
                         break;
                     }
                 }
             }
-            return list3;
+            return items;
         }
 
         internal Dictionary<int, AffectedTile> GetAffectedTiles(int Length, int Width, int PosX, int PosY, int Rotation)
@@ -1328,12 +1328,12 @@ namespace Blizzard.HabboHotel.Rooms
             int thisId = this.User.ActualClientMessage.GetNextInt();
             if (thisId != this.User.Id)
             {
-                RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-                if ((data1.OwnerId != this.User.Id) && (this.User.Rank <= 5) && !this.User.HavePowersOnThisRoom(data1.Id))
+                RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+                if ((room.OwnerId != this.User.Id) && (this.User.Rank <= 5) && !this.User.HavePowersOnThisRoom(room.Id))
                 {
                     return;
                 }
-                foreach (Habbo habbo in data1.UserList)
+                foreach (Habbo habbo in room.UserList)
                 {
                     if (habbo.Id == thisId)
                     {
@@ -1347,9 +1347,9 @@ namespace Blizzard.HabboHotel.Rooms
                             StaticGame.WalkingSystem.Remove(habbo.Id);
                             thread.Abort();
                         }
-                        Thread thread2 = new Thread(new Room(habbo).MoveTo);
-                        thread2.Start();
-                        StaticGame.WalkingSystem.Add(habbo.Id, thread2);
+                        Thread walk = new Thread(new Room(habbo).MoveTo);
+                        walk.Start();
+                        StaticGame.WalkingSystem.Add(habbo.Id, walk);
                     }
                 }
             }
@@ -1626,9 +1626,9 @@ namespace Blizzard.HabboHotel.Rooms
                     StaticGame.WalkingSystem.Remove(this.User.Id);
                     thread.Abort();
                 }
-                Thread thread2 = new Thread(this.MoveTo);
-                thread2.Start();
-                StaticGame.WalkingSystem.Add(this.User.Id, thread2);
+                Thread walk = new Thread(this.MoveTo);
+                walk.Start();
+                StaticGame.WalkingSystem.Add(this.User.Id, walk);
             }
         }
 
@@ -1639,15 +1639,15 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal bool IsValidTile(int X, int Y)
         {
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            return !((X < 0) || (Y < 0) || (X >= data1.GetRoomModel().MapSizeX) || (Y >= data1.GetRoomModel().MapSizeY) || this.IsItemOnXY(X, Y));
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            return !((X < 0) || (Y < 0) || (X >= room.GetRoomModel().MapSizeX) || (Y >= room.GetRoomModel().MapSizeY) || this.IsItemOnXY(X, Y));
         }
 
         internal bool IsItemOnXY(int X, int Y)
         {
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            bool flag1 = false;
-            foreach (RoomItem item in data1.FloorItems)
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            bool blocked = false;
+            foreach (RoomItem item in room.FloorItems)
             {
                 if (item.ExtraData == "")
                 {
@@ -1657,11 +1657,11 @@ namespace Blizzard.HabboHotel.Rooms
                     return true;
                 if (item.X == X && item.Y == Y && item.GetBaseItem().Name == "bb_pyramid" && item.ExtraData == "0")
                     return true;
-                if (item.X == X && item.Y == Y && item.GetBaseItem().Name.StartsWith("es_gate_") && data1.FreezeOnGame)
+                if (item.X == X && item.Y == Y && item.GetBaseItem().Name.StartsWith("es_gate_") && room.FreezeOnGame)
                     return true;
                 if (item.X == X && item.Y == Y && !item.GetBaseItem().CanWalk)
                 {
-                    flag1 = !(item.GetBaseItem().FurniInteractor == "gate" && item.ExtraData == "1");
+                    blocked = !(item.GetBaseItem().FurniInteractor == "gate" && item.ExtraData == "1");
                 }
                 else
                 {
@@ -1670,12 +1670,12 @@ namespace Blizzard.HabboHotel.Rooms
                     {
                         if ((tile.X == X) && (tile.Y == Y) && !item.GetBaseItem().CanWalk)
                         {
-                            flag1 = !((item.GetBaseItem().FurniInteractor == "gate" && item.ExtraData == "1") || (item.GetBaseItem().Name == "es_box" && item.ExtraData != "" && item.ExtraData != "0"));
+                            blocked = !((item.GetBaseItem().FurniInteractor == "gate" && item.ExtraData == "1") || (item.GetBaseItem().Name == "es_box" && item.ExtraData != "" && item.ExtraData != "0"));
                         }
                     }
                 }
             }
-            return flag1;
+            return blocked;
         }
 
         internal bool CanWalk(iPoint Point)
@@ -1798,14 +1798,14 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void RemoveFurniture(RoomItem I)
         {
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            if ((data1.OwnerId == this.User.Id) || (this.User.Rank >= 5))
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            if ((room.OwnerId == this.User.Id) || (this.User.Rank >= 5))
             {
                 Updater.SQLStoExecute.Add("DELETE FROM rooms_items WHERE id = " + I.Id);
                 ServerMessage Message;
                 if (I.IsWall)
                 {
-                    data1.WallItems.Remove(I);
+                    room.WallItems.Remove(I);
                     Message = new ServerMessage("AT");
                     Message.AddStringWithBreak(I.Id.ToString());
                     Message.AddBoolean(false);
@@ -1813,7 +1813,7 @@ namespace Blizzard.HabboHotel.Rooms
                 }
                 else
                 {
-                    data1.FloorItems.Remove(I);
+                    room.FloorItems.Remove(I);
                     Message = new ServerMessage("A^");
                     Message.AddStringWithBreak(I.Id.ToString());
                     Message.AddBoolean(false);

@@ -2230,34 +2230,34 @@ namespace Blizzard.HabboHotel.Rooms
             UserItemsData itemsData = UserItemsData.UserItemsbyId[id];
             int furniId = itemsData.FurniId;
             string extraData = itemsData.ExtraData;
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            if ((data1.OwnerId == this.User.Id) && (itemsData.UserId == this.User.Id))
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            if ((room.OwnerId == this.User.Id) && (itemsData.UserId == this.User.Id))
             {
-                GeneralInventory inventory1 = new GeneralInventory(this.User);
-                ItemsData data2 = ItemsData.RegisteredFurnis[furniId];
-                string str = "floor";
-                string str2 = "floor";
+                GeneralInventory inventory = new GeneralInventory(this.User);
+                ItemsData furni = ItemsData.RegisteredFurnis[furniId];
+                string column = "floor";
+                string decoration = "floor";
 
-                if (data2.Name.Contains("wallpaper"))
+                if (furni.Name.Contains("wallpaper"))
                 {
-                    str = "wall";
-                    str2 = "wallpaper";
-                    data1.WallPaper = extraData;
+                    column = "wall";
+                    decoration = "wallpaper";
+                    room.WallPaper = extraData;
                 }
-                else if (data2.Name.Contains("landscape"))
+                else if (furni.Name.Contains("landscape"))
                 {
-                    str = "landscape";
-                    str2 = "landscape";
-                    data1.LandScape = extraData;
+                    column = "landscape";
+                    decoration = "landscape";
+                    room.LandScape = extraData;
                 }
                 else
                 {
-                    data1.FloorPaper = extraData;
+                    room.FloorPaper = extraData;
                 }
-                Updater.SQLStoExecute.Add("UPDATE rooms SET " + str + " = '" + EscapeSql(extraData) + "' WHERE id = '" + this.User.CurrentRoomId + "'");
-                inventory1.DeleteItem(id);
+                Updater.SQLStoExecute.Add("UPDATE rooms SET " + column + " = '" + EscapeSql(extraData) + "' WHERE id = '" + this.User.CurrentRoomId + "'");
+                inventory.DeleteItem(id);
                 ServerMessage Message = new ServerMessage("@n");
-                Message.AddStringWithBreak(str2);
+                Message.AddStringWithBreak(decoration);
                 Message.AddStringWithBreak(extraData);
                 this.User.SendMessage(Message);
             }

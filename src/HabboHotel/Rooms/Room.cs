@@ -1288,18 +1288,16 @@ namespace Blizzard.HabboHotel.Rooms
         internal double GetHForXY(int X, int Y, RoomItem Item)
         {
             double itemHeight = 0;
-            int num2 = 0;
             List<RoomItem> list = this.GetItemsForXY(X, Y);
             if (list.Count > 1)
             {
-                foreach (RoomItem item2 in list)
+                foreach (RoomItem stacked in list)
                 {
-                    if (Item.Id == item2.Id)
+                    if (Item.Id == stacked.Id)
                     {
                         break;
                     }
-                    itemHeight += item2.GetBaseItem().Height;
-                    num2++;
+                    itemHeight += stacked.GetBaseItem().Height;
                 }
             }
 
@@ -1308,19 +1306,17 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal double GetStackHeightForXY(int X, int Y)
         {
-            double num = 0;
-            int num2 = 0;
+            double height = 0;
             List<RoomItem> list = this.GetItemsForXY(X, Y);
             if (list.Count > 0)
             {
-                foreach (RoomItem item2 in list)
+                foreach (RoomItem stacked in list)
                 {
-                    num2++;
-                    num += item2.GetBaseItem().Height;
+                    height += stacked.GetBaseItem().Height;
                 }
             }
 
-            return num;
+            return height;
         }
 
         internal void KickUser()

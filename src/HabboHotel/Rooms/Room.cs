@@ -1146,8 +1146,8 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void GetCreditsForFurni()
         {
-            int num = HabboEncode.decodeVL64(this.User.ActualPacket.Substring(2));
-            RoomItem I = RoomItem.RegisteredItems[num];
+            int itemId = HabboEncode.decodeVL64(this.User.ActualPacket.Substring(2));
+            RoomItem I = RoomItem.RegisteredItems[itemId];
             if ((I.RoomId != this.User.CurrentRoomId) || ((this.User.CurrentRoom().OwnerId != this.User.Id) && (this.User.Rank <= 7)))
             {
                 return;
@@ -1716,9 +1716,9 @@ namespace Blizzard.HabboHotel.Rooms
             RoomItem item = (RoomItem)Trigger;
             while (this.User.CurrentRoomId == item.RoomId)
             {
-                foreach (RoomItem item2 in this.GetItemsForXY(item.X, item.Y))
+                foreach (RoomItem effectItem in this.GetItemsForXY(item.X, item.Y))
                 {
-                    new WiredEffects(item2, this.User).DoWiredEffects();
+                    new WiredEffects(effectItem, this.User).DoWiredEffects();
                 }
                 if (item.WiredString != "")
                 {
@@ -1734,11 +1734,11 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void RateRoom()
         {
-            int num = this.User.ActualClientMessage.GetNextInt();
+            int vote = this.User.ActualClientMessage.GetNextInt();
             RoomsData data = RoomsData.Rooms[this.User.CurrentRoomId];
             if (!this.User.RatedRooms.Contains(data.Id))
             {
-                switch (num)
+                switch (vote)
                 {
                     case -1:
                         if (data.Score > 0)

@@ -2421,49 +2421,48 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void CreateEvent()
         {
-            string actualPacket = this.User.ActualPacket.Substring(2);
             string[] strArray = this.User.ActualPacket.Substring(2).Split(new char[] { '@' });
             int roomId = this.User.CurrentRoomId;
             int categoryId = HabboEncode.decodeVL64(strArray[0]);
             string title = strArray[1].Substring(1);
-            string str5 = strArray[2].Substring(1, strArray[2].Length - 2);
-            int num2 = HabboEncode.decodeVL64(strArray[2].Substring(strArray[2].Length - 1));
+            string description = strArray[2].Substring(1, strArray[2].Length - 2);
+            int tagCount = HabboEncode.decodeVL64(strArray[2].Substring(strArray[2].Length - 1));
             List<string> tags = new List<string>();
-            if (num2 > 0)
+            if (tagCount > 0)
             {
-                if (num2 == 1)
+                if (tagCount == 1)
                 {
                     tags.Add(strArray[3].Substring(1));
                 }
-                if (num2 == 2)
+                if (tagCount == 2)
                 {
                     tags.Add(strArray[3].Substring(1));
                     tags.Add(strArray[4].Substring(1));
                 }
             }
-            string str6 = DateTime.Now.ToShortTimeString();
+            string startTime = DateTime.Now.ToShortTimeString();
             ServerMessage Message = new ServerMessage("Er");
             Message.AddStringWithBreak(this.User.Id.ToString());
             Message.AddStringWithBreak(this.User.UserName);
             Message.AddStringWithBreak(roomId.ToString());
             Message.AddInt(categoryId);
             Message.AddStringWithBreak(title);
-            Message.AddStringWithBreak(str5);
-            Message.AddStringWithBreak(str6.ToString());
+            Message.AddStringWithBreak(description);
+            Message.AddStringWithBreak(startTime);
             Message.AddInt(tags.Count);
-            foreach (string str7 in tags)
+            foreach (string tag in tags)
             {
-                Message.AddStringWithBreak(str7);
+                Message.AddStringWithBreak(tag);
             }
             this.SendMessage(Message);
-            RoomEvent item = new RoomEvent();
-            item.RoomId = roomId;
-            item.CategoryId = categoryId;
-            item.Title = title;
-            item.Description = str5;
-            item.Tags = tags;
-            item.StartTime = str6;
-            RoomEvent.Events.Add(item);
+            RoomEvent roomEvent = new RoomEvent();
+            roomEvent.RoomId = roomId;
+            roomEvent.CategoryId = categoryId;
+            roomEvent.Title = title;
+            roomEvent.Description = description;
+            roomEvent.Tags = tags;
+            roomEvent.StartTime = startTime;
+            RoomEvent.Events.Add(roomEvent);
         }
 
         internal void Whisp()

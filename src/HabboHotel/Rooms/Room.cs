@@ -1264,22 +1264,20 @@ namespace Blizzard.HabboHotel.Rooms
                 User.UpdateState();
             }
             List<BadgesData> list = new List<BadgesData>();
-            foreach (BadgesData data in BadgesData.SelectBadgesForUser(habboForId.Id))
+            foreach (BadgesData badge in BadgesData.SelectBadgesForUser(habboForId.Id))
             {
-                BadgesData item = data;
-                if (item.BadgeSlot > 0)
+                if (badge.BadgeSlot > 0)
                 {
-                    list.Add(item);
+                    list.Add(badge);
                 }
             }
             ServerMessage message = new ServerMessage("Cd");
             message.AddInt(habboForId.Id);
             message.AddInt(list.Count);
-            foreach (BadgesData data2 in list)
+            foreach (BadgesData badge in list)
             {
-                BadgesData data3 = data2;
-                message.AddInt(data3.BadgeSlot);
-                message.AddStringWithBreak(data3.BadgeId);
+                message.AddInt(badge.BadgeSlot);
+                message.AddStringWithBreak(badge.BadgeId);
             }
 
             SendMessage(message);

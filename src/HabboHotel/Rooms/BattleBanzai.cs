@@ -102,7 +102,6 @@ namespace Blizzard.HabboHotel.Rooms
             {
                 foreach (KeyValuePair<int, Habbo> UsersRed in StaticGame.VirtualUser)
                 {
-                    int VirtualId = UsersRed.Key;
                     Habbo HUserRed = UsersRed.Value;
 
                     if (HUserRed.CurrentEffect == 35)
@@ -140,7 +139,6 @@ namespace Blizzard.HabboHotel.Rooms
             {
                 foreach (KeyValuePair<int, Habbo> UsersRed in StaticGame.VirtualUser)
                 {
-                    int VirtualId = UsersRed.Key;
                     Habbo HUserRed = UsersRed.Value;
 
                     if (HUserRed.CurrentEffect == 33)
@@ -178,7 +176,6 @@ namespace Blizzard.HabboHotel.Rooms
             {
                 foreach (KeyValuePair<int, Habbo> UsersRed in StaticGame.VirtualUser)
                 {
-                    int VirtualId = UsersRed.Key;
                     Habbo HUserRed = UsersRed.Value;
 
                     if (HUserRed.CurrentEffect == 34)
@@ -216,7 +213,6 @@ namespace Blizzard.HabboHotel.Rooms
             {
                 foreach (KeyValuePair<int, Habbo> UsersRed in StaticGame.VirtualUser)
                 {
-                    int VirtualId = UsersRed.Key;
                     Habbo HUserRed = UsersRed.Value;
 
                     if (HUserRed.CurrentEffect == 36)

@@ -36,8 +36,8 @@ namespace Blizzard.HabboHotel.Rooms
                     {
                         foreach (RoomItem i in Room.GetItemsForXY(GameItem.X, GameItem.Y))
                         {
-                            Wired.WiredEffects hfghj = new Wired.WiredEffects(i, User);
-                            hfghj.DoWiredEffects();
+                            Wired.WiredEffects effects = new Wired.WiredEffects(i, User);
+                            effects.DoWiredEffects();
                         }
                     }
 
@@ -254,8 +254,8 @@ namespace Blizzard.HabboHotel.Rooms
                 {
                     foreach (RoomItem i in Room.GetItemsForXY(FloorItem.X, FloorItem.Y))
                     {
-                        Wired.WiredEffects hfghj = new Wired.WiredEffects(i, User);
-                        hfghj.DoWiredEffects();
+                        Wired.WiredEffects effects = new Wired.WiredEffects(i, User);
+                        effects.DoWiredEffects();
                     }
                 }
 

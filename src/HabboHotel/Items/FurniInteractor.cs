@@ -21,13 +21,13 @@ namespace Blizzard.HabboHotel.Items
         /// Only the user is required; the no-item path builds this with just the user and then
         /// calls WalkWithoutFurni.
         /// </summary>
-        internal FurniInteractor(Habbo U, ItemsData I = null, RoomItem R = null, RoomsData sR = null, Rooms.Room ssR = null)
+        internal FurniInteractor(Habbo user, ItemsData itemData = null, RoomItem item = null, RoomsData roomData = null, Rooms.Room room = null)
         {
-            ItemData = I;
-            Item = R;
-            User = U;
-            cRoom = sR;
-            Room = ssR;
+            ItemData = itemData;
+            Item = item;
+            User = user;
+            cRoom = roomData;
+            Room = room;
         }
 
         /// <summary>

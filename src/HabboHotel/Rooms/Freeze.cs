@@ -18,13 +18,13 @@ namespace Blizzard.HabboHotel.Rooms
         RoomsData cRoom;
         Room Room;
 
-        internal Freeze(RoomItem cItem, List<RoomItem> cItems, Habbo cUser, RoomsData sRoom, Room zRoom)
+        internal Freeze(RoomItem item, List<RoomItem> items, Habbo user, RoomsData roomData, Room room)
         {
-            Item = cItem;
-            Items = cItems;
-            User = cUser;
-            cRoom = sRoom;
-            Room = zRoom;
+            Item = item;
+            Items = items;
+            User = user;
+            cRoom = roomData;
+            Room = room;
         }
 
         /// <summary>

@@ -21,13 +21,13 @@ namespace Blizzard.HabboHotel.Items
         /// Only the user is required; the no-item path builds this with just the user and then
         /// calls WalkWithoutFurni.
         /// </summary>
-        internal FurniInteractor(Habbo U, ItemsData I = null, RoomItem R = null, RoomsData sR = null, Rooms.Room ssR = null)
+        internal FurniInteractor(Habbo user, ItemsData itemData = null, RoomItem item = null, RoomsData roomData = null, Rooms.Room room = null)
         {
-            ItemData = I;
-            Item = R;
-            User = U;
-            cRoom = sR;
-            Room = ssR;
+            ItemData = itemData;
+            Item = item;
+            User = user;
+            cRoom = roomData;
+            Room = room;
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Blizzard.HabboHotel.Items
                     // along the queue.
                     if (User.RequestToWalk && !User.IsWalking) return;
 
-                    string Height = Room.SecondGetHForXY(Item.SquareInFront.X, Item.SquareInFront.Y).ToString().Replace(',', '.');
+                    string Height = Room.GetStackHeightForXY(Item.SquareInFront.X, Item.SquareInFront.Y).ToString().Replace(',', '.');
                     if (!Height.Contains(".")) Height += ".0";
 
                     ServerMessage Msg = new ServerMessage("Cf");
@@ -624,7 +624,7 @@ namespace Blizzard.HabboHotel.Items
                 // While the user is moving, the height is left for the movement update to set.
                 if (User.CurrentState != "mv")
                 {
-                    User.Z = CRoom.SecondGetHForXY(User.X, User.Y).ToString().Replace(",", ".");
+                    User.Z = CRoom.GetStackHeightForXY(User.X, User.Y).ToString().Replace(",", ".");
                     User.UpdateState();
                 }
             }

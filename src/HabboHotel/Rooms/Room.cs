@@ -16,7 +16,6 @@ namespace Blizzard.HabboHotel.Rooms
 
     public class Room
     {
-        // Fields
         private Habbo User;
         internal int FloodCount;
         internal DateTime FloodTime;
@@ -24,7 +23,6 @@ namespace Blizzard.HabboHotel.Rooms
         internal static Habbo UserToFreeze;
         internal static RoomItem ItemPeriodically;
 
-        // Methods
         internal Room(Habbo cUser)
         {
             this.User = cUser;
@@ -44,60 +42,59 @@ namespace Blizzard.HabboHotel.Rooms
             int roomId = HabboEncode.decodeVL64(this.User.ActualPacket.Substring(2));
             if (RoomsData.Rooms.ContainsKey(roomId))
             {
-                RoomsData data = RoomsData.Rooms[roomId];
-                if ((data.Id > 0) && (data.OwnerId > 0))
+                RoomsData room = RoomsData.Rooms[roomId];
+                if ((room.Id > 0) && (room.OwnerId > 0))
                 {
                     this.User.CurrentRoomId = roomId;
-                    Habbo user = this.User;
-                    user.VisitedRooms = user.VisitedRooms + roomId + ";";
+                    this.User.VisitedRooms += roomId + ";";
                     if (!StaticGame.VirtualRooms.ContainsKey(roomId))
                     {
                         StaticGame.VirtualRooms.Add(roomId, this);
                     }
-                    BuildMessage message = new BuildMessage();
-                    ServerMessage message2 = new ServerMessage("@S");
-                    message.AddPacket(message2);
-                    ServerMessage message3 = new ServerMessage("Bf");
-                    message3.AddStringWithBreak("/client/private/" + roomId + "/id");
-                    message.AddPacket(message3);
-                    ServerMessage message4 = new ServerMessage("Du");
-                    message4.AddStringWithBreak("H");
-                    message.AddPacket(message4);
-                    ServerMessage message5 = new ServerMessage("AE");
-                    message5.AddStringWithBreak(data.Model);
-                    message5.AddInt(roomId);
-                    message.AddPacket(message5);
-                    ServerMessage message7 = new ServerMessage("@n");
-                    message7.AddStringWithBreak("wallpaper");
-                    message7.AddStringWithBreak(data.WallPaper);
-                    message.AddPacket(message7);
-                    ServerMessage message8 = new ServerMessage("@n");
-                    message8.AddStringWithBreak("floor");
-                    message8.AddStringWithBreak(data.FloorPaper);
-                    message.AddPacket(message8);
-                    ServerMessage message9 = new ServerMessage("@n");
-                    message9.AddStringWithBreak("landscape");
-                    message9.AddStringWithBreak(data.LandScape.Replace(',', '.'));
-                    message.AddPacket(message9);
-                    if (((data.OwnerId == this.User.Id) || (this.User.Rank > 5)) || this.User.HavePowersOnThisRoom(roomId))
+                    BuildMessage queue = new BuildMessage();
+                    ServerMessage letIn = new ServerMessage("@S");
+                    queue.AddPacket(letIn);
+                    ServerMessage roomUrl = new ServerMessage("Bf");
+                    roomUrl.AddStringWithBreak("/client/private/" + roomId + "/id");
+                    queue.AddPacket(roomUrl);
+                    ServerMessage entryState = new ServerMessage("Du");
+                    entryState.AddStringWithBreak("H");
+                    queue.AddPacket(entryState);
+                    ServerMessage roomModel = new ServerMessage("AE");
+                    roomModel.AddStringWithBreak(room.Model);
+                    roomModel.AddInt(roomId);
+                    queue.AddPacket(roomModel);
+                    ServerMessage wallpaper = new ServerMessage("@n");
+                    wallpaper.AddStringWithBreak("wallpaper");
+                    wallpaper.AddStringWithBreak(room.WallPaper);
+                    queue.AddPacket(wallpaper);
+                    ServerMessage floor = new ServerMessage("@n");
+                    floor.AddStringWithBreak("floor");
+                    floor.AddStringWithBreak(room.FloorPaper);
+                    queue.AddPacket(floor);
+                    ServerMessage landscape = new ServerMessage("@n");
+                    landscape.AddStringWithBreak("landscape");
+                    landscape.AddStringWithBreak(room.LandScape.Replace(',', '.'));
+                    queue.AddPacket(landscape);
+                    if (((room.OwnerId == this.User.Id) || (this.User.Rank > 5)) || this.User.HavePowersOnThisRoom(roomId))
                     {
-                        ServerMessage message10 = new ServerMessage("@o");
-                        message.AddPacket(message10);
+                        ServerMessage controller = new ServerMessage("@o");
+                        queue.AddPacket(controller);
                     }
-                    ServerMessage message11 = new ServerMessage("EY");
-                    if (data.OwnerId == this.User.Id)
+                    ServerMessage score = new ServerMessage("EY");
+                    if (room.OwnerId == this.User.Id)
                     {
-                        message11.AddInt(data.Score);
+                        score.AddInt(room.Score);
                     }
                     else
                     {
-                        message11.AddInt(-1);
+                        score.AddInt(-1);
                     }
-                    message.AddPacket(message11);
-                    ServerMessage message12 = new ServerMessage("Er");
-                    message12.AddStringWithBreak("-1");
-                    message.AddPacket(message12);
-                    this.User.SendBuilder(message);
+                    queue.AddPacket(score);
+                    ServerMessage noEvent = new ServerMessage("Er");
+                    noEvent.AddStringWithBreak("-1");
+                    queue.AddPacket(noEvent);
+                    this.User.SendBuilder(queue);
                 }
             }
         }
@@ -132,12 +129,12 @@ namespace Blizzard.HabboHotel.Rooms
             {
                 this.User.UpdateQuest(1, 10);
             }
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            if ((data1.OwnerId != this.User.Id) && (this.User.Rank <= 7))
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            if ((room.OwnerId != this.User.Id) && (this.User.Rank <= 7))
             {
                 return;
             }
-            string str = this.User.ActualPacket.Substring(3, 1);
+            string mode = this.User.ActualPacket.Substring(3, 1);
             string placement = this.User.ActualPacket.Substring(4);
             string[] pack = placement.Split(new char[] { ' ' });
             if (pack[0].StartsWith("-"))
@@ -147,19 +144,19 @@ namespace Blizzard.HabboHotel.Rooms
 
             int itemId = int.Parse(pack[0]);
 
-            UserItemsData data = UserItemsData.UserItemsbyId[itemId];
-            if (data.UserId != this.User.Id)
+            UserItemsData userItem = UserItemsData.UserItemsbyId[itemId];
+            if (userItem.UserId != this.User.Id)
             {
                 return;
             }
-            int furniId = data.FurniId;
-            string item = data.ExtraData;
-            var itemsData = data.GetBaseItem();
+            int furniId = userItem.FurniId;
+            string extraData = userItem.ExtraData;
+            var itemsData = userItem.GetBaseItem();
 
             if (pack[1].StartsWith(":"))
             {
-                string listawallPosition = this.WallPositionCheck(BlizzardSystem.MergeParams(pack, 1));
-                if (listawallPosition == null)
+                string wallPosition = this.WallPositionCheck(BlizzardSystem.MergeParams(pack, 1));
+                if (wallPosition == null)
                 {
                     ServerMessage Message = new ServerMessage("HD");
                     Message.AddInt(11);
@@ -167,17 +164,17 @@ namespace Blizzard.HabboHotel.Rooms
                 }
                 else
                 {
-                    if (str != "S")
+                    if (mode != "S")
                     {
-                        this.AddWallItem(listawallPosition, this.User.CurrentRoomId, furniId, item);
-                        GeneralInventory inventory1 = new GeneralInventory(this.User);
-                        inventory1.DeleteItem(itemId);
+                        this.AddWallItem(wallPosition, this.User.CurrentRoomId, furniId, extraData);
+                        GeneralInventory inventory = new GeneralInventory(this.User);
+                        inventory.DeleteItem(itemId);
                     }
                     else
                     {
-                        this.AddWallItem(listawallPosition, this.User.CurrentRoomId, furniId, item);
-                        GeneralInventory inventory2 = new GeneralInventory(this.User);
-                        inventory2.DeleteItem(itemId);
+                        this.AddWallItem(wallPosition, this.User.CurrentRoomId, furniId, extraData);
+                        GeneralInventory inventory = new GeneralInventory(this.User);
+                        inventory.DeleteItem(itemId);
                     }
                 }
             }
@@ -186,9 +183,9 @@ namespace Blizzard.HabboHotel.Rooms
                 int X = int.Parse(pack[1]);
                 int Y = int.Parse(pack[2]);
                 int Rot = int.Parse(pack[3]);
-                this.AddFloorItem(X, Y, Rot, furniId, this.User.CurrentRoomId, item);
-                GeneralInventory inventory3 = new GeneralInventory(this.User);
-                inventory3.DeleteItem(itemId);
+                this.AddFloorItem(X, Y, Rot, furniId, this.User.CurrentRoomId, extraData);
+                GeneralInventory inventory = new GeneralInventory(this.User);
+                inventory.DeleteItem(itemId);
             }
         }
 
@@ -263,16 +260,16 @@ namespace Blizzard.HabboHotel.Rooms
         internal void DeleteRoom()
         {
             int Id = this.User.ActualClientMessage.GetNextInt();
-            RoomsData data1 = RoomsData.Rooms[Id];
-            if ((data1.OwnerId != this.User.Id) && (this.User.Rank <= 7))
+            RoomsData room = RoomsData.Rooms[Id];
+            if ((room.OwnerId != this.User.Id) && (this.User.Rank <= 7))
             {
                 return;
             }
-            foreach (Habbo habbo in data1.UserList)
+            foreach (Habbo habbo in room.UserList)
             {
                 habbo.RemoveUserFromRoom(true, true, false);
             }
-            data1.UserList = new List<Habbo>();
+            room.UserList = new List<Habbo>();
             foreach (RoomItem item in new List<RoomItem>(RoomItem.Items))
             {
                 if (item.RoomId == Id)
@@ -281,8 +278,8 @@ namespace Blizzard.HabboHotel.Rooms
                     RoomItem.RegisteredItems.Remove(item.Id);
                 }
             }
-            data1.WallItems = new List<RoomItem>();
-            data1.FloorItems = new List<RoomItem>();
+            room.WallItems = new List<RoomItem>();
+            room.FloorItems = new List<RoomItem>();
             foreach (RoomRights item in new List<RoomRights>(RoomRights.Rights))
             {
                 if (item.RoomId == Id)
@@ -297,8 +294,8 @@ namespace Blizzard.HabboHotel.Rooms
                 this.User.HomeRoom = 0;
             }
             RoomEvent.Events.RemoveAll(Event => Event.RoomId == Id);
-            RoomsData.Rooms.Remove(data1.Id);
-            RoomsData.AllRoom.Remove(data1);
+            RoomsData.Rooms.Remove(room.Id);
+            RoomsData.AllRoom.Remove(room);
             Updater.SQLStoExecute.Add("DELETE FROM rooms WHERE id = " + Id);
             Updater.SQLStoExecute.Add("DELETE FROM rooms_rights WHERE roomid = " + Id);
             Updater.SQLStoExecute.Add("DELETE FROM rooms_icons WHERE roomid = " + Id);
@@ -310,48 +307,48 @@ namespace Blizzard.HabboHotel.Rooms
             try
             {
                 BuildMessage Queue = new BuildMessage();
-                RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-                RoomModel model1 = data1.GetRoomModel();
-                int doorX = model1.DoorX;
-                int doorY = model1.DoorY;
-                int doorZ = model1.DoorZ;
-                int doorDir = model1.DoorDir;
+                RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+                RoomModel model = room.GetRoomModel();
+                int doorX = model.DoorX;
+                int doorY = model.DoorY;
+                int doorZ = model.DoorZ;
+                int doorDir = model.DoorDir;
                 Queue.AddPacket("@^H");
-                ServerMessage Sprites = new ServerMessage("@m");
-                List<int> colorbacks = new List<int>();
+                ServerMessage wallItems = new ServerMessage("@m");
+                List<int> wallItemIds = new List<int>();
                 foreach (RoomItem item in RoomItem.Items)
                 {
                     if ((item.RoomId == this.User.CurrentRoomId) && item.IsWall)
                     {
-                        colorbacks.Add(item.Id);
+                        wallItemIds.Add(item.Id);
                     }
                 }
-                Sprites.AddInt(colorbacks.Count);
-                foreach (int num7 in colorbacks)
+                wallItems.AddInt(wallItemIds.Count);
+                foreach (int itemId in wallItemIds)
                 {
-                    this.SerializeWallItem(RoomItem.RegisteredItems[num7], Sprites);
+                    this.SerializeWallItem(RoomItem.RegisteredItems[itemId], wallItems);
                 }
-                Queue.AddPacket(Sprites);
-                ServerMessage items2 = new ServerMessage("@`");
-                List<int> list2 = new List<int>();
-                foreach (RoomItem item2 in RoomItem.Items)
+                Queue.AddPacket(wallItems);
+                ServerMessage floorItems = new ServerMessage("@`");
+                List<int> floorItemIds = new List<int>();
+                foreach (RoomItem item in RoomItem.Items)
                 {
-                    if ((item2.RoomId == this.User.CurrentRoomId) && !item2.IsWall)
+                    if ((item.RoomId == this.User.CurrentRoomId) && !item.IsWall)
                     {
-                        list2.Add(item2.Id);
+                        floorItemIds.Add(item.Id);
                     }
                 }
-                items2.AddInt(list2.Count);
-                foreach (int num8 in list2)
+                floorItems.AddInt(floorItemIds.Count);
+                foreach (int itemId in floorItemIds)
                 {
-                    this.SerializeFloorItem(RoomItem.RegisteredItems[num8], items2);
+                    this.SerializeFloorItem(RoomItem.RegisteredItems[itemId], floorItems);
                 }
-                Queue.AddPacket(items2);
-                data1.UserList.Add(this.User);
-                data1.CurrentUsersInRoom++;
+                Queue.AddPacket(floorItems);
+                room.UserList.Add(this.User);
+                room.CurrentUsersInRoom++;
                 this.User.IsOnRoom = true;
-                HabboConsole console1 = new HabboConsole(this.User);
-                console1.UpdateMyFriends();
+                HabboConsole console = new HabboConsole(this.User);
+                console.UpdateMyFriends();
                 this.User.X = doorX;
                 this.User.Y = doorY;
                 this.User.Z = Convert.ToString(doorZ);
@@ -359,128 +356,128 @@ namespace Blizzard.HabboHotel.Rooms
                 this.User.RotBody = doorDir;
                 ServerMessage userInRoom = new ServerMessage("@\\");
                 userInRoom.AddInt(1);
-                UsersData data2 = this.User.GetUserData();
+                UsersData userData = this.User.GetUserData();
                 userInRoom.AddInt(this.User.Id);
-                userInRoom.AddStringWithBreak(data2.UserName);
-                userInRoom.AddStringWithBreak(data2.Motto);
-                userInRoom.AddStringWithBreak(data2.Look);
+                userInRoom.AddStringWithBreak(userData.UserName);
+                userInRoom.AddStringWithBreak(userData.Motto);
+                userInRoom.AddStringWithBreak(userData.Look);
                 userInRoom.AddInt(this.User.VirtualId);
                 userInRoom.AddInt(this.User.X);
                 userInRoom.AddInt(this.User.Y);
                 userInRoom.AddStringWithBreak(this.User.Z.ToString().Replace(',', '.'));
                 userInRoom.AddInt(2);
                 userInRoom.AddInt(1);
-                userInRoom.AddStringWithBreak(data2.Gender);
+                userInRoom.AddStringWithBreak(userData.Gender);
                 userInRoom.AddInt(-1);
                 userInRoom.AddInt(-1);
                 userInRoom.AddInt(-1);
                 userInRoom.AddStringWithBreak("");
-                userInRoom.AddInt(data2.AchievementPoints);
+                userInRoom.AddInt(userData.AchievementPoints);
                 this.SendMessage(userInRoom);
                 this.SendMessage(this.User.UpdateMyStateMessage("", ""));
                 ServerMessage Message = new ServerMessage("@\\");
-                Message.AddInt(data1.UserList.Count);
-                foreach (Habbo habbo2 in data1.UserList)
+                Message.AddInt(room.UserList.Count);
+                foreach (Habbo habbo in room.UserList)
                 {
-                    UsersData data3 = habbo2.GetUserData();
-                    Message.AddInt(habbo2.Id);
-                    Message.AddStringWithBreak(data3.UserName);
-                    Message.AddStringWithBreak(data3.Motto);
-                    Message.AddStringWithBreak(data3.Look);
-                    Message.AddInt(habbo2.VirtualId);
-                    Message.AddInt(habbo2.X);
-                    Message.AddInt(habbo2.Y);
-                    Message.AddStringWithBreak(habbo2.Z.ToString().Replace(',', '.'));
+                    UsersData habboData = habbo.GetUserData();
+                    Message.AddInt(habbo.Id);
+                    Message.AddStringWithBreak(habboData.UserName);
+                    Message.AddStringWithBreak(habboData.Motto);
+                    Message.AddStringWithBreak(habboData.Look);
+                    Message.AddInt(habbo.VirtualId);
+                    Message.AddInt(habbo.X);
+                    Message.AddInt(habbo.Y);
+                    Message.AddStringWithBreak(habbo.Z.ToString().Replace(',', '.'));
                     Message.AddInt(2);
                     Message.AddInt(1);
-                    Message.AddStringWithBreak(data3.Gender.ToLower());
+                    Message.AddStringWithBreak(habboData.Gender.ToLower());
                     Message.AddInt(-1);
                     Message.AddInt(-1);
                     Message.AddInt(-1);
                     Message.AddStringWithBreak("");
-                    Message.AddInt(data3.AchievementPoints);
+                    Message.AddInt(habboData.AchievementPoints);
                 }
                 Queue.AddPacket(Message);
-                ServerMessage message2 = new ServerMessage("GX");
-                message2.AddBoolean(data1.HideWalls);
-                Queue.AddPacket(message2);
-                ServerMessage message3 = new ServerMessage("GW");
-                message3.AddBoolean(true);
-                message3.AddInt(data1.Id);
-                if (((data1.OwnerId == this.User.Id) || (this.User.Rank > 5)) || this.User.HavePowersOnThisRoom(this.User.CurrentRoomId))
+                ServerMessage hideWalls = new ServerMessage("GX");
+                hideWalls.AddBoolean(room.HideWalls);
+                Queue.AddPacket(hideWalls);
+                ServerMessage rights = new ServerMessage("GW");
+                rights.AddBoolean(true);
+                rights.AddInt(room.Id);
+                if (((room.OwnerId == this.User.Id) || (this.User.Rank > 5)) || this.User.HavePowersOnThisRoom(this.User.CurrentRoomId))
                 {
-                    message3.AddBoolean(true);
+                    rights.AddBoolean(true);
                 }
                 else
                 {
-                    message3.AddBoolean(false);
+                    rights.AddBoolean(false);
                 }
-                Queue.AddPacket(message3);
-                ServerMessage message4 = new ServerMessage("GF");
-                message4.AddInt(1);
-                message4.AddInt(data1.Id);
-                message4.AddInt(0);
-                message4.AddStringWithBreak(data1.Name);
-                message4.AddStringWithBreak(data1.OwnerName);
-                message4.AddInt(data1.State);
-                message4.AddInt(data1.CurrentUsersInRoom);
-                message4.AddInt(data1.MaxUsers);
-                message4.AddStringWithBreak(data1.Description);
-                message4.AddBoolean(true);
-                BlizzardSystem.WriteLine(data1.Category.ToString());
-                message4.AddBoolean(data1.Category == 3);
-                message4.AddInt(data1.Score);
-                message4.AddInt(data1.Category);
-                message4.AddStringWithBreak("");
-                message4.AddInt(data1.TagList.Count);
-                foreach (string str in data1.TagList)
+                Queue.AddPacket(rights);
+                ServerMessage roomInfo = new ServerMessage("GF");
+                roomInfo.AddInt(1);
+                roomInfo.AddInt(room.Id);
+                roomInfo.AddInt(0);
+                roomInfo.AddStringWithBreak(room.Name);
+                roomInfo.AddStringWithBreak(room.OwnerName);
+                roomInfo.AddInt(room.State);
+                roomInfo.AddInt(room.CurrentUsersInRoom);
+                roomInfo.AddInt(room.MaxUsers);
+                roomInfo.AddStringWithBreak(room.Description);
+                roomInfo.AddBoolean(true);
+                BlizzardSystem.WriteLine(room.Category.ToString());
+                roomInfo.AddBoolean(room.Category == 3);
+                roomInfo.AddInt(room.Score);
+                roomInfo.AddInt(room.Category);
+                roomInfo.AddStringWithBreak("");
+                roomInfo.AddInt(room.TagList.Count);
+                foreach (string tag in room.TagList)
                 {
-                    message4.AddStringWithBreak(str);
+                    roomInfo.AddStringWithBreak(tag);
                 }
-                message4.AddInt(data1.IconBackground);
-                message4.AddInt(data1.IconForeground);
-                message4.AddInt(data1.Icons.Count);
-                if (data1.Icons.Count > 0)
+                roomInfo.AddInt(room.IconBackground);
+                roomInfo.AddInt(room.IconForeground);
+                roomInfo.AddInt(room.Icons.Count);
+                if (room.Icons.Count > 0)
                 {
-                    foreach (KeyValuePair<int, int> pair in data1.Icons)
+                    foreach (KeyValuePair<int, int> pair in room.Icons)
                     {
-                        message4.AddInt(pair.Key);
-                        message4.AddInt(pair.Value);
+                        roomInfo.AddInt(pair.Key);
+                        roomInfo.AddInt(pair.Value);
                     }
                 }
-                message4.AddBoolean(false);
-                message4.AddBoolean(true);
-                Queue.AddPacket(message4);
+                roomInfo.AddBoolean(false);
+                roomInfo.AddBoolean(true);
+                Queue.AddPacket(roomInfo);
                 if (RoomEvent.HasEvent(this.User.CurrentRoomId))
                 {
                     RoomEvent eventForRoom = RoomEvent.GetEventForRoom(this.User.CurrentRoomId);
-                    ServerMessage message5 = new ServerMessage("Er");
-                    message5.AddStringWithBreak(this.User.Id.ToString());
-                    message5.AddStringWithBreak(this.User.UserName);
-                    message5.AddStringWithBreak(eventForRoom.RoomId.ToString());
-                    message5.AddInt(eventForRoom.CategoryId);
-                    message5.AddStringWithBreak(eventForRoom.Title);
-                    message5.AddStringWithBreak(eventForRoom.Description);
-                    message5.AddStringWithBreak(eventForRoom.StartTime.ToString());
-                    message5.AddInt(eventForRoom.Tags.Count);
-                    foreach (string str2 in eventForRoom.Tags)
+                    ServerMessage roomEvent = new ServerMessage("Er");
+                    roomEvent.AddStringWithBreak(this.User.Id.ToString());
+                    roomEvent.AddStringWithBreak(this.User.UserName);
+                    roomEvent.AddStringWithBreak(eventForRoom.RoomId.ToString());
+                    roomEvent.AddInt(eventForRoom.CategoryId);
+                    roomEvent.AddStringWithBreak(eventForRoom.Title);
+                    roomEvent.AddStringWithBreak(eventForRoom.Description);
+                    roomEvent.AddStringWithBreak(eventForRoom.StartTime.ToString());
+                    roomEvent.AddInt(eventForRoom.Tags.Count);
+                    foreach (string tag in eventForRoom.Tags)
                     {
-                        message5.AddStringWithBreak(str2);
+                        roomEvent.AddStringWithBreak(tag);
                     }
-                    Queue.AddPacket(message5);
+                    Queue.AddPacket(roomEvent);
                 }
-                foreach (Habbo habbo3 in data1.UserList)
+                foreach (Habbo habbo in room.UserList)
                 {
-                    if (habbo3.IsDancing)
+                    if (habbo.IsDancing)
                     {
-                        ServerMessage Data = new ServerMessage("G`");
-                        Data.AddInt(habbo3.VirtualId);
-                        Data.AddInt(habbo3.DanceId);
-                        Queue.AddPacket(Data);
+                        ServerMessage dance = new ServerMessage("G`");
+                        dance.AddInt(habbo.VirtualId);
+                        dance.AddInt(habbo.DanceId);
+                        Queue.AddPacket(dance);
                     }
-                    if (habbo3.CurrentEffect > 0)
+                    if (habbo.CurrentEffect > 0)
                     {
-                        Queue.AddPacket(new EffectsInventory().ServerShowEffect(habbo3, habbo3.CurrentEffect));
+                        Queue.AddPacket(new EffectsInventory().ServerShowEffect(habbo, habbo.CurrentEffect));
                     }
                 }
                 if (this.User.QuestType.Contains("ENTER_OTHER_USERS_ROOM"))
@@ -489,7 +486,7 @@ namespace Blizzard.HabboHotel.Rooms
                 }
                 this.User.SendBuilder(Queue);
                 this.GenerateMatrix();
-                foreach (RoomItem item in data1.FloorItems)
+                foreach (RoomItem item in room.FloorItems)
                 {
                     if (item.GetBaseItem().Name == "wf_trg_periodically")
                     {
@@ -505,17 +502,17 @@ namespace Blizzard.HabboHotel.Rooms
                     {
                         item.ExtraData = "1";
                         item.UpdateState(this.User);
-                        foreach (RoomItem item2 in this.GetItemsForXY(item.X, item.Y))
+                        foreach (RoomItem effectItem in this.GetItemsForXY(item.X, item.Y))
                         {
-                            new WiredEffects(item2, this.User).DoWiredEffects();
+                            new WiredEffects(effectItem, this.User).DoWiredEffects();
                         }
                     }
                 }
                 if (!StaticGame.RoomCycles.ContainsKey(this.User.CurrentRoomId))
                 {
-                    Thread thread13 = new Thread(this.RoomCycle);
-                    thread13.Start();
-                    StaticGame.RoomCycles.Add(this.User.CurrentRoomId, thread13);
+                    Thread cycle = new Thread(this.RoomCycle);
+                    cycle.Start();
+                    StaticGame.RoomCycles.Add(this.User.CurrentRoomId, cycle);
                 }
             }
             catch (Exception exception)
@@ -625,7 +622,7 @@ namespace Blizzard.HabboHotel.Rooms
                 tileToFreeze.ExtraData = "1000";
             }
             tileToFreeze.UpdateState(this.User);
-            Thread.Sleep(0x834);
+            Thread.Sleep(2100);
             if (this.User.HyperBalls > 0)
             {
                 this.User.HyperBalls--;
@@ -943,13 +940,13 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void FreezeUser(Habbo sUser)
         {
-            Thread thread = new Thread(sWait);
+            Thread thread = new Thread(FreezeWait);
             UserToFreeze = sUser;
             thread.Start();
             if (StaticGame.FreezeWaitSystem.ContainsKey(sUser.Id))
             {
-                Thread thread2 = StaticGame.FreezeWaitSystem[sUser.Id];
-                thread2.Abort();
+                Thread oldWait = StaticGame.FreezeWaitSystem[sUser.Id];
+                oldWait.Abort();
                 StaticGame.FreezeWaitSystem.Remove(sUser.Id);
             }
             StaticGame.FreezeWaitSystem.Add(sUser.Id, thread);
@@ -997,15 +994,15 @@ namespace Blizzard.HabboHotel.Rooms
             {
                 return new List<RoomItem>();
             }
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            List<RoomItem> list3 = new List<RoomItem>();
-            foreach (RoomItem item in data1.FloorItems)
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            List<RoomItem> items = new List<RoomItem>();
+            foreach (RoomItem item in room.FloorItems)
             {
                 if ((item.X == X) && (item.Y == Y))
                 {
-                    if (!list3.Contains(item))
+                    if (!items.Contains(item))
                     {
-                        list3.Add(item);
+                        items.Add(item);
                     }
                     continue;
                 }
@@ -1014,15 +1011,15 @@ namespace Blizzard.HabboHotel.Rooms
                 {
                     if ((tile.X == X) && (tile.Y == Y))
                     {
-                        if (!list3.Contains(item))
+                        if (!items.Contains(item))
                         {
-                            list3.Add(item);
+                            items.Add(item);
                         }
                         break;
                     }
                 }
             }
-            return list3;
+            return items;
         }
 
         internal Dictionary<int, AffectedTile> GetAffectedTiles(int Length, int Width, int PosX, int PosY, int Rotation)
@@ -1149,8 +1146,8 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void GetCreditsForFurni()
         {
-            int num = HabboEncode.decodeVL64(this.User.ActualPacket.Substring(2));
-            RoomItem I = RoomItem.RegisteredItems[num];
+            int itemId = HabboEncode.decodeVL64(this.User.ActualPacket.Substring(2));
+            RoomItem I = RoomItem.RegisteredItems[itemId];
             if ((I.RoomId != this.User.CurrentRoomId) || ((this.User.CurrentRoom().OwnerId != this.User.Id) && (this.User.Rank <= 7)))
             {
                 return;
@@ -1209,12 +1206,12 @@ namespace Blizzard.HabboHotel.Rooms
         {
             BuildMessage Queue = new BuildMessage();
             RoomModel roomModel = RoomsData.Rooms[this.User.CurrentRoomId].GetRoomModel();
-            ServerMessage message = new ServerMessage("@_");
-            message.AddStringWithBreak(roomModel.GetPremairParams());
-            Queue.AddPacket(message);
-            ServerMessage message2 = new ServerMessage("GV");
-            message2.AddStringWithBreak(roomModel.GetSecondairParams());
-            Queue.AddPacket(message2);
+            ServerMessage heightmap = new ServerMessage("@_");
+            heightmap.AddStringWithBreak(roomModel.GetPrimaryParams());
+            Queue.AddPacket(heightmap);
+            ServerMessage relativeHeightmap = new ServerMessage("GV");
+            relativeHeightmap.AddStringWithBreak(roomModel.GetSecondaryParams());
+            Queue.AddPacket(relativeHeightmap);
             this.User.SendBuilder(Queue);
         }
 
@@ -1267,22 +1264,20 @@ namespace Blizzard.HabboHotel.Rooms
                 User.UpdateState();
             }
             List<BadgesData> list = new List<BadgesData>();
-            foreach (BadgesData data in BadgesData.SelectBadgesForUser(habboForId.Id))
+            foreach (BadgesData badge in BadgesData.SelectBadgesForUser(habboForId.Id))
             {
-                BadgesData item = data;
-                if (item.BadgeSlot > 0)
+                if (badge.BadgeSlot > 0)
                 {
-                    list.Add(item);
+                    list.Add(badge);
                 }
             }
             ServerMessage message = new ServerMessage("Cd");
             message.AddInt(habboForId.Id);
             message.AddInt(list.Count);
-            foreach (BadgesData data2 in list)
+            foreach (BadgesData badge in list)
             {
-                BadgesData data3 = data2;
-                message.AddInt(data3.BadgeSlot);
-                message.AddStringWithBreak(data3.BadgeId);
+                message.AddInt(badge.BadgeSlot);
+                message.AddStringWithBreak(badge.BadgeId);
             }
 
             SendMessage(message);
@@ -1291,39 +1286,35 @@ namespace Blizzard.HabboHotel.Rooms
         internal double GetHForXY(int X, int Y, RoomItem Item)
         {
             double itemHeight = 0;
-            int num2 = 0;
             List<RoomItem> list = this.GetItemsForXY(X, Y);
             if (list.Count > 1)
             {
-                foreach (RoomItem item2 in list)
+                foreach (RoomItem stacked in list)
                 {
-                    if (Item.Id == item2.Id)
+                    if (Item.Id == stacked.Id)
                     {
                         break;
                     }
-                    itemHeight += item2.GetBaseItem().Height;
-                    num2++;
+                    itemHeight += stacked.GetBaseItem().Height;
                 }
             }
 
             return itemHeight;
         }
 
-        internal double SecondGetHForXY(int X, int Y)
+        internal double GetStackHeightForXY(int X, int Y)
         {
-            double num = 0;
-            int num2 = 0;
+            double height = 0;
             List<RoomItem> list = this.GetItemsForXY(X, Y);
             if (list.Count > 0)
             {
-                foreach (RoomItem item2 in list)
+                foreach (RoomItem stacked in list)
                 {
-                    num2++;
-                    num += item2.GetBaseItem().Height;
+                    height += stacked.GetBaseItem().Height;
                 }
             }
 
-            return num;
+            return height;
         }
 
         internal void KickUser()
@@ -1331,12 +1322,12 @@ namespace Blizzard.HabboHotel.Rooms
             int thisId = this.User.ActualClientMessage.GetNextInt();
             if (thisId != this.User.Id)
             {
-                RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-                if ((data1.OwnerId != this.User.Id) && (this.User.Rank <= 5) && !this.User.HavePowersOnThisRoom(data1.Id))
+                RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+                if ((room.OwnerId != this.User.Id) && (this.User.Rank <= 5) && !this.User.HavePowersOnThisRoom(room.Id))
                 {
                     return;
                 }
-                foreach (Habbo habbo in data1.UserList)
+                foreach (Habbo habbo in room.UserList)
                 {
                     if (habbo.Id == thisId)
                     {
@@ -1350,9 +1341,9 @@ namespace Blizzard.HabboHotel.Rooms
                             StaticGame.WalkingSystem.Remove(habbo.Id);
                             thread.Abort();
                         }
-                        Thread thread2 = new Thread(new Room(habbo).MoveTo);
-                        thread2.Start();
-                        StaticGame.WalkingSystem.Add(habbo.Id, thread2);
+                        Thread walk = new Thread(new Room(habbo).MoveTo);
+                        walk.Start();
+                        StaticGame.WalkingSystem.Add(habbo.Id, walk);
                     }
                 }
             }
@@ -1385,7 +1376,7 @@ namespace Blizzard.HabboHotel.Rooms
                 ServerMessage serverMessage = new ServerMessage("A_");
                 SetFloorItem(Item, serverMessage, goalX, goalY, goalRot);
                 StaticGame.SendPacketToAllRoom(this.User, serverMessage);
-                UpdaterUserState();
+                UpdateUserState();
                 GenerateMatrix();
                 List<RoomItem> list = this.GetItemsForXY(Item.X, Item.Y);
                 if (this.User.QuestType.Contains("MOVE_ITEM"))
@@ -1432,7 +1423,7 @@ namespace Blizzard.HabboHotel.Rooms
                 Item.Y = Y;
                 Item.IsModify = true;
                 StaticGame.SSendPacketToAllRoom(this.User.CurrentRoomId, message);
-                this.UpdaterUserState();
+                this.UpdateUserState();
                 this.GenerateMatrix();
             }
             catch (Exception exception)
@@ -1445,24 +1436,24 @@ namespace Blizzard.HabboHotel.Rooms
         {
             try
             {
-                string extraData;
+                string height;
                 if (this.User.RequestToWalk)
                 {
                     this.User.IsWalking = true;
                     if (this.User.IsTeleportOn && !this.User.IsKicking)
                     {
-                        extraData = this.SecondGetHForXY(this.User.GoalX, this.User.GoalY).ToString().Replace(',', '.');
-                        if (!extraData.Contains("."))
+                        height = this.GetStackHeightForXY(this.User.GoalX, this.User.GoalY).ToString().Replace(',', '.');
+                        if (!height.Contains("."))
                         {
-                            extraData = extraData + ".0";
+                            height = height + ".0";
                         }
-                        this.User.SetPos(this.User.GoalX, this.User.GoalY, extraData);
+                        this.User.SetPos(this.User.GoalX, this.User.GoalY, height);
                     }
                     else
                     {
                         Pathfinder pathfinder = new Pathfinder(this.GetRoom().Id, this.GetRoom().Matrix, this.GetRoom().HeightMap, this.GetRoom().GetRoomModel(), this);
-                        List<iPoint> list = pathfinder.GeneratePath(new iPoint(this.User.X, this.User.Y), new iPoint(this.User.GoalX, this.User.GoalY));
-                        if (list == null)
+                        List<iPoint> path = pathfinder.GeneratePath(new iPoint(this.User.X, this.User.Y), new iPoint(this.User.GoalX, this.User.GoalY));
+                        if (path == null)
                         {
                             this.User.GoalX = -1;
                             this.User.GoalY = -1;
@@ -1493,10 +1484,10 @@ namespace Blizzard.HabboHotel.Rooms
                             }
                             else
                             {
-                                while (list.Count != 0)
+                                while (path.Count != 0)
                                 {
-                                    iPoint point = list[0];
-                                    list.Remove(point);
+                                    iPoint point = path[0];
+                                    path.Remove(point);
                                     if (!pathfinder.FoundPath)
                                     {
                                         this.User.GoalX = -1;
@@ -1546,25 +1537,25 @@ namespace Blizzard.HabboHotel.Rooms
                                     this.User.CurrentState = "mv";
                                     if (!this.User.IsMoonWalking)
                                     {
-                                        extraData = this.SecondGetHForXY(x, y).ToString().Replace(',', '.');
-                                        if (!extraData.Contains("."))
+                                        height = this.GetStackHeightForXY(x, y).ToString().Replace(',', '.');
+                                        if (!height.Contains("."))
                                         {
-                                            extraData = extraData + ".0";
+                                            height = height + ".0";
                                         }
                                     }
                                     else
                                     {
                                         this.User.MoonWalk++;
-                                        extraData = this.User.MoonWalk.ToString() + ".0";
+                                        height = this.User.MoonWalk.ToString() + ".0";
                                     }
-                                    this.User.UpdateMyState("mv", x + "," + y + "," + extraData);
+                                    this.User.UpdateMyState("mv", x + "," + y + "," + height);
                                     this.User.LastX = this.User.X;
                                     this.User.LastY = this.User.Y;
                                     this.User.X = x;
                                     this.User.Y = y;
-                                    this.User.Z = extraData;
-                                    RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-                                    if ((data1.GetRoomModel().DoorX == this.User.X) && (data1.GetRoomModel().DoorY == this.User.Y))
+                                    this.User.Z = height;
+                                    RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+                                    if ((room.GetRoomModel().DoorX == this.User.X) && (room.GetRoomModel().DoorY == this.User.Y))
                                     {
                                         bool isKicking = this.User.IsKicking;
                                         this.User.IsKicking = false;
@@ -1573,12 +1564,12 @@ namespace Blizzard.HabboHotel.Rooms
                                         this.User.RequestToWalk = false;
                                         break;
                                     }
-                                    List<RoomItem> list2 = this.GetItemsForXY(x, y);
-                                    if (list2.Count > 0)
+                                    List<RoomItem> items = this.GetItemsForXY(x, y);
+                                    if (items.Count > 0)
                                     {
-                                        foreach (RoomItem item2 in list2)
+                                        foreach (RoomItem item in items)
                                         {
-                                            new FurniInteractor(this.User, item2.GetBaseItem(), item2, data1, this).WalkOnFurni();
+                                            new FurniInteractor(this.User, item.GetBaseItem(), item, room, this).WalkOnFurni();
                                         }
                                     }
                                     else
@@ -1629,9 +1620,9 @@ namespace Blizzard.HabboHotel.Rooms
                     StaticGame.WalkingSystem.Remove(this.User.Id);
                     thread.Abort();
                 }
-                Thread thread2 = new Thread(this.MoveTo);
-                thread2.Start();
-                StaticGame.WalkingSystem.Add(this.User.Id, thread2);
+                Thread walk = new Thread(this.MoveTo);
+                walk.Start();
+                StaticGame.WalkingSystem.Add(this.User.Id, walk);
             }
         }
 
@@ -1642,15 +1633,15 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal bool IsValidTile(int X, int Y)
         {
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            return !((X < 0) || (Y < 0) || (X >= data1.GetRoomModel().MapSizeX) || (Y >= data1.GetRoomModel().MapSizeY) || this.IsItemOnXY(X, Y));
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            return !((X < 0) || (Y < 0) || (X >= room.GetRoomModel().MapSizeX) || (Y >= room.GetRoomModel().MapSizeY) || this.IsItemOnXY(X, Y));
         }
 
         internal bool IsItemOnXY(int X, int Y)
         {
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            bool flag1 = false;
-            foreach (RoomItem item in data1.FloorItems)
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            bool blocked = false;
+            foreach (RoomItem item in room.FloorItems)
             {
                 if (item.ExtraData == "")
                 {
@@ -1660,11 +1651,11 @@ namespace Blizzard.HabboHotel.Rooms
                     return true;
                 if (item.X == X && item.Y == Y && item.GetBaseItem().Name == "bb_pyramid" && item.ExtraData == "0")
                     return true;
-                if (item.X == X && item.Y == Y && item.GetBaseItem().Name.StartsWith("es_gate_") && data1.FreezeOnGame)
+                if (item.X == X && item.Y == Y && item.GetBaseItem().Name.StartsWith("es_gate_") && room.FreezeOnGame)
                     return true;
                 if (item.X == X && item.Y == Y && !item.GetBaseItem().CanWalk)
                 {
-                    flag1 = !(item.GetBaseItem().FurniInteractor == "gate" && item.ExtraData == "1");
+                    blocked = !(item.GetBaseItem().FurniInteractor == "gate" && item.ExtraData == "1");
                 }
                 else
                 {
@@ -1673,12 +1664,12 @@ namespace Blizzard.HabboHotel.Rooms
                     {
                         if ((tile.X == X) && (tile.Y == Y) && !item.GetBaseItem().CanWalk)
                         {
-                            flag1 = !((item.GetBaseItem().FurniInteractor == "gate" && item.ExtraData == "1") || (item.GetBaseItem().Name == "es_box" && item.ExtraData != "" && item.ExtraData != "0"));
+                            blocked = !((item.GetBaseItem().FurniInteractor == "gate" && item.ExtraData == "1") || (item.GetBaseItem().Name == "es_box" && item.ExtraData != "" && item.ExtraData != "0"));
                         }
                     }
                 }
             }
-            return flag1;
+            return blocked;
         }
 
         internal bool CanWalk(iPoint Point)
@@ -1714,7 +1705,7 @@ namespace Blizzard.HabboHotel.Rooms
             UserItemsData.UserItems.Add(data);
             UserItemsData.UserItemsbyId.Add(data.Id, data);
             this.User.SendMessage(new ServerMessage("Ae"));
-            this.UpdaterUserState();
+            this.UpdateUserState();
             this.GenerateMatrix();
         }
 
@@ -1723,9 +1714,9 @@ namespace Blizzard.HabboHotel.Rooms
             RoomItem item = (RoomItem)Trigger;
             while (this.User.CurrentRoomId == item.RoomId)
             {
-                foreach (RoomItem item2 in this.GetItemsForXY(item.X, item.Y))
+                foreach (RoomItem effectItem in this.GetItemsForXY(item.X, item.Y))
                 {
-                    new WiredEffects(item2, this.User).DoWiredEffects();
+                    new WiredEffects(effectItem, this.User).DoWiredEffects();
                 }
                 if (item.WiredString != "")
                 {
@@ -1741,11 +1732,11 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void RateRoom()
         {
-            int num = this.User.ActualClientMessage.GetNextInt();
+            int vote = this.User.ActualClientMessage.GetNextInt();
             RoomsData data = RoomsData.Rooms[this.User.CurrentRoomId];
             if (!this.User.RatedRooms.Contains(data.Id))
             {
-                switch (num)
+                switch (vote)
                 {
                     case -1:
                         if (data.Score > 0)
@@ -1801,14 +1792,14 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void RemoveFurniture(RoomItem I)
         {
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            if ((data1.OwnerId == this.User.Id) || (this.User.Rank >= 5))
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            if ((room.OwnerId == this.User.Id) || (this.User.Rank >= 5))
             {
                 Updater.SQLStoExecute.Add("DELETE FROM rooms_items WHERE id = " + I.Id);
                 ServerMessage Message;
                 if (I.IsWall)
                 {
-                    data1.WallItems.Remove(I);
+                    room.WallItems.Remove(I);
                     Message = new ServerMessage("AT");
                     Message.AddStringWithBreak(I.Id.ToString());
                     Message.AddBoolean(false);
@@ -1816,7 +1807,7 @@ namespace Blizzard.HabboHotel.Rooms
                 }
                 else
                 {
-                    data1.FloorItems.Remove(I);
+                    room.FloorItems.Remove(I);
                     Message = new ServerMessage("A^");
                     Message.AddStringWithBreak(I.Id.ToString());
                     Message.AddBoolean(false);
@@ -1906,15 +1897,15 @@ namespace Blizzard.HabboHotel.Rooms
                 roomInMemory.PetsEat = petsEat;
                 roomInMemory.HideWalls = hideWalls;
                 roomInMemory.WalkOnOtherUsers = walkOnUsers;
-                ServerMessage message6 = new ServerMessage("GS");
-                message6.AddInt(theId);
-                this.User.SendMessage(message6);
-                ServerMessage message7 = new ServerMessage("GH");
-                message7.AddInt(theId);
-                this.User.SendMessage(message7);
-                ServerMessage message8 = new ServerMessage("GX");
-                message8.AddBoolean(hideWalls);
-                this.SendMessage(message8);
+                ServerMessage saved = new ServerMessage("GS");
+                saved.AddInt(theId);
+                this.User.SendMessage(saved);
+                ServerMessage updated = new ServerMessage("GH");
+                updated.AddInt(theId);
+                this.User.SendMessage(updated);
+                ServerMessage walls = new ServerMessage("GX");
+                walls.AddBoolean(hideWalls);
+                this.SendMessage(walls);
                 ServerMessage Message = new ServerMessage("GF");
                 Message.AddBoolean(false);
                 Message.AddInt(roomInMemory.Id);
@@ -2088,7 +2079,7 @@ namespace Blizzard.HabboHotel.Rooms
             return false;
         }
 
-        internal void sWait()
+        internal void FreezeWait()
         {
             Habbo user = UserToFreeze;
             int effectBefore = user.CurrentEffect;
@@ -2121,21 +2112,20 @@ namespace Blizzard.HabboHotel.Rooms
             this.Talk("shout");
         }
 
-        internal void Talk(string state)
+        internal void Talk(string Type)
         {
             string Content = this.User.ActualClientMessage.GetNextString();
-            string Type = state;
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            foreach (RoomItem item in data1.FloorItems)
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            foreach (RoomItem item in room.FloorItems)
             {
                 if (item.GetBaseItem().Name == "wf_trg_says_something")
                 {
                     if ((item.WiredString != "") && Content.Contains(item.WiredString))
                     {
                         this.User.WhispToMe(Content);
-                        foreach (RoomItem item2 in this.GetItemsForXY(item.X, item.Y))
+                        foreach (RoomItem effectItem in this.GetItemsForXY(item.X, item.Y))
                         {
-                            new WiredEffects(item2, this.User).DoWiredEffects();
+                            new WiredEffects(effectItem, this.User).DoWiredEffects();
                         }
                         return;
                     }
@@ -2156,9 +2146,9 @@ namespace Blizzard.HabboHotel.Rooms
                     }
                     if ((span.TotalSeconds < 4) && (this.FloodCount > 5))
                     {
-                        ServerMessage message4 = new ServerMessage("@[");
-                        message4.AddInt(30);
-                        this.User.SendMessage(message4);
+                        ServerMessage floodMute = new ServerMessage("@[");
+                        floodMute.AddInt(30);
+                        this.User.SendMessage(floodMute);
                         return;
                     }
                     this.FloodTime = DateTime.Now;
@@ -2198,12 +2188,12 @@ namespace Blizzard.HabboHotel.Rooms
             if (Content.Contains("http://") || Content.Contains("www."))
             {
                 char[] separator = new char[] { ' ' };
-                string[] strArray = Content.Split(separator);
-                foreach (string str4 in strArray)
+                string[] words = Content.Split(separator);
+                foreach (string word in words)
                 {
-                    if (str4.StartsWith("http://") || str4.StartsWith("www."))
+                    if (word.StartsWith("http://") || word.StartsWith("www."))
                     {
-                        Link = str4;
+                        Link = word;
                     }
                 }
                 Content = Content.Replace(Link, "{0}");
@@ -2234,34 +2224,34 @@ namespace Blizzard.HabboHotel.Rooms
             UserItemsData itemsData = UserItemsData.UserItemsbyId[id];
             int furniId = itemsData.FurniId;
             string extraData = itemsData.ExtraData;
-            RoomsData data1 = RoomsData.Rooms[this.User.CurrentRoomId];
-            if ((data1.OwnerId == this.User.Id) && (itemsData.UserId == this.User.Id))
+            RoomsData room = RoomsData.Rooms[this.User.CurrentRoomId];
+            if ((room.OwnerId == this.User.Id) && (itemsData.UserId == this.User.Id))
             {
-                GeneralInventory inventory1 = new GeneralInventory(this.User);
-                ItemsData data2 = ItemsData.RegisteredFurnis[furniId];
-                string str = "floor";
-                string str2 = "floor";
+                GeneralInventory inventory = new GeneralInventory(this.User);
+                ItemsData furni = ItemsData.RegisteredFurnis[furniId];
+                string column = "floor";
+                string decoration = "floor";
 
-                if (data2.Name.Contains("wallpaper"))
+                if (furni.Name.Contains("wallpaper"))
                 {
-                    str = "wall";
-                    str2 = "wallpaper";
-                    data1.WallPaper = extraData;
+                    column = "wall";
+                    decoration = "wallpaper";
+                    room.WallPaper = extraData;
                 }
-                else if (data2.Name.Contains("landscape"))
+                else if (furni.Name.Contains("landscape"))
                 {
-                    str = "landscape";
-                    str2 = "landscape";
-                    data1.LandScape = extraData;
+                    column = "landscape";
+                    decoration = "landscape";
+                    room.LandScape = extraData;
                 }
                 else
                 {
-                    data1.FloorPaper = extraData;
+                    room.FloorPaper = extraData;
                 }
-                Updater.SQLStoExecute.Add("UPDATE rooms SET " + str + " = '" + EscapeSql(extraData) + "' WHERE id = '" + this.User.CurrentRoomId + "'");
-                inventory1.DeleteItem(id);
+                Updater.SQLStoExecute.Add("UPDATE rooms SET " + column + " = '" + EscapeSql(extraData) + "' WHERE id = '" + this.User.CurrentRoomId + "'");
+                inventory.DeleteItem(id);
                 ServerMessage Message = new ServerMessage("@n");
-                Message.AddStringWithBreak(str2);
+                Message.AddStringWithBreak(decoration);
                 Message.AddStringWithBreak(extraData);
                 this.User.SendMessage(Message);
             }
@@ -2300,7 +2290,7 @@ namespace Blizzard.HabboHotel.Rooms
                 {
                     return;
                 }
-                if (num7 < 1 || num7 > 0x1b)
+                if (num7 < 1 || num7 > 27)
                 {
                     return;
                 }
@@ -2362,7 +2352,7 @@ namespace Blizzard.HabboHotel.Rooms
             this.User.SendBuilder(Queue);
         }
 
-        internal void UpdaterUserState()
+        internal void UpdateUserState()
         {
             List<RoomItem> items = this.GetItemsForXY(this.User.X, this.User.Y);
             if (items.Count > 0)
@@ -2429,49 +2419,48 @@ namespace Blizzard.HabboHotel.Rooms
 
         internal void CreateEvent()
         {
-            string actualPacket = this.User.ActualPacket.Substring(2);
             string[] strArray = this.User.ActualPacket.Substring(2).Split(new char[] { '@' });
             int roomId = this.User.CurrentRoomId;
             int categoryId = HabboEncode.decodeVL64(strArray[0]);
             string title = strArray[1].Substring(1);
-            string str5 = strArray[2].Substring(1, strArray[2].Length - 2);
-            int num2 = HabboEncode.decodeVL64(strArray[2].Substring(strArray[2].Length - 1));
+            string description = strArray[2].Substring(1, strArray[2].Length - 2);
+            int tagCount = HabboEncode.decodeVL64(strArray[2].Substring(strArray[2].Length - 1));
             List<string> tags = new List<string>();
-            if (num2 > 0)
+            if (tagCount > 0)
             {
-                if (num2 == 1)
+                if (tagCount == 1)
                 {
                     tags.Add(strArray[3].Substring(1));
                 }
-                if (num2 == 2)
+                if (tagCount == 2)
                 {
                     tags.Add(strArray[3].Substring(1));
                     tags.Add(strArray[4].Substring(1));
                 }
             }
-            string str6 = DateTime.Now.ToShortTimeString();
+            string startTime = DateTime.Now.ToShortTimeString();
             ServerMessage Message = new ServerMessage("Er");
             Message.AddStringWithBreak(this.User.Id.ToString());
             Message.AddStringWithBreak(this.User.UserName);
             Message.AddStringWithBreak(roomId.ToString());
             Message.AddInt(categoryId);
             Message.AddStringWithBreak(title);
-            Message.AddStringWithBreak(str5);
-            Message.AddStringWithBreak(str6.ToString());
+            Message.AddStringWithBreak(description);
+            Message.AddStringWithBreak(startTime);
             Message.AddInt(tags.Count);
-            foreach (string str7 in tags)
+            foreach (string tag in tags)
             {
-                Message.AddStringWithBreak(str7);
+                Message.AddStringWithBreak(tag);
             }
             this.SendMessage(Message);
-            RoomEvent item = new RoomEvent();
-            item.RoomId = roomId;
-            item.CategoryId = categoryId;
-            item.Title = title;
-            item.Description = str5;
-            item.Tags = tags;
-            item.StartTime = str6;
-            RoomEvent.Events.Add(item);
+            RoomEvent roomEvent = new RoomEvent();
+            roomEvent.RoomId = roomId;
+            roomEvent.CategoryId = categoryId;
+            roomEvent.Title = title;
+            roomEvent.Description = description;
+            roomEvent.Tags = tags;
+            roomEvent.StartTime = startTime;
+            RoomEvent.Events.Add(roomEvent);
         }
 
         internal void Whisp()

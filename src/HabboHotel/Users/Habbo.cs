@@ -1562,31 +1562,28 @@ namespace Blizzard.HabboHotel.Users
 
         internal void SerializeMyInventory()
         {
-            List<UserItemsData> Wall = new List<UserItemsData>();
             List<UserItemsData> Floor = new List<UserItemsData>();
+            List<UserItemsData> Wall = new List<UserItemsData>();
 
-            foreach (UserItemsData UID in UserItemsData.UserItems)
+            foreach (UserItemsData Actual in UserItemsData.UserItems)
             {
-                UserItemsData Actual = UID;
                 if (Actual.UserId == this.Id)
                 {
-                    int Id = Actual.Id;
                     int FurniId = Actual.FurniId;
                     ItemsData Item = ItemsData.RegisteredFurnis[FurniId];
                     if (Item.Type.ToLower() != "s")
-                        Floor.Add(Actual);
-                    else
                         Wall.Add(Actual);
+                    else
+                        Floor.Add(Actual);
                 }
             }
             ServerMessage FloorItems = new ServerMessage("BL");
             FloorItems.AddStringWithBreak("S");
             FloorItems.AddInt(1);
             FloorItems.AddInt(1);
-            FloorItems.AddInt(Wall.Count);
-            foreach (UserItemsData UID in Wall)
+            FloorItems.AddInt(Floor.Count);
+            foreach (UserItemsData Actual in Floor)
             {
-                UserItemsData Actual = UID;
                 int Id = Actual.Id;
                 int FurniId = Actual.FurniId;
                 string ExtraData = Actual.ExtraData;
@@ -1622,10 +1619,9 @@ namespace Blizzard.HabboHotel.Users
             WallItems.AddStringWithBreak("I");
             WallItems.AddInt(1);
             WallItems.AddInt(1);
-            WallItems.AddInt(Floor.Count);
-            foreach (UserItemsData UID in Floor)
+            WallItems.AddInt(Wall.Count);
+            foreach (UserItemsData Actual in Wall)
             {
-                UserItemsData Actual = UID;
                 int Id = Actual.Id;
                 int FurniId = Actual.FurniId;
                 string ExtraData = Actual.ExtraData;

@@ -18,7 +18,7 @@ namespace Blizzard.HabboHotel.Users
             try
             {
                 FriendsData Friends = FriendsData.AllFriends[User.Id];
-                BuildMessage Bulder = new BuildMessage();
+                BuildMessage Builder = new BuildMessage();
                 ServerMessage ConsoleR = new ServerMessage("@L");
                 ConsoleR.AddInt(900);
                 ConsoleR.AddInt(200);
@@ -63,7 +63,7 @@ namespace Blizzard.HabboHotel.Users
                         }
                     }
                 }
-                Bulder.AddPacket(ConsoleR);
+                Builder.AddPacket(ConsoleR);
                 ServerMessage ConsoleRq = new ServerMessage("Dz");
                 ConsoleRq.AddInt(Friends.Request.Count);
                 ConsoleRq.AddInt(Friends.Request.Count);
@@ -78,8 +78,8 @@ namespace Blizzard.HabboHotel.Users
                         ConsoleRq.AddStringWithBreak(Friendly.Id.ToString());
                     }
                 }
-                Bulder.AddPacket(ConsoleRq);
-                User.SendBuilder(Bulder);
+                Builder.AddPacket(ConsoleRq);
+                User.SendBuilder(Builder);
             }
             catch { }
         }
@@ -88,15 +88,15 @@ namespace Blizzard.HabboHotel.Users
         {
             int Id = User.ActualClientMessage.GetNextInt();
             if (!StaticGame.VirtualUser.ContainsKey(Id)) return;
-            Habbo Wwwq = StaticGame.VirtualUser[Id];
-            if (Wwwq.IsOnRoom)
+            Habbo Friend = StaticGame.VirtualUser[Id];
+            if (Friend.IsOnRoom)
             {
-                RoomsData Zzzz = RoomsData.Rooms[Wwwq.CurrentRoomId];
-                if (Zzzz == null) return;
-                ServerMessage Zx = new ServerMessage("@{");
-                Zx.AddInt(Zzzz.Id);
-                Zx.AddStringWithBreak(Zzzz.Name);
-                User.SendMessage(Zx);
+                RoomsData Room = RoomsData.Rooms[Friend.CurrentRoomId];
+                if (Room == null) return;
+                ServerMessage Message = new ServerMessage("@{");
+                Message.AddInt(Room.Id);
+                Message.AddStringWithBreak(Room.Name);
+                User.SendMessage(Message);
             }
         }
 
@@ -168,19 +168,19 @@ namespace Blizzard.HabboHotel.Users
                         ConsoleR.AddStringWithBreak(Category.Value);
                     }
                 }
-                UsersData Wwe = UsersData.UsersRegister[User.Id];
+                UsersData MyData = UsersData.UsersRegister[User.Id];
                 ConsoleR.AddInt(1);
                 ConsoleR.AddInt(0);
-                ConsoleR.AddInt(Wwe.Id);
-                ConsoleR.AddStringWithBreak(Wwe.UserName);
+                ConsoleR.AddInt(MyData.Id);
+                ConsoleR.AddStringWithBreak(MyData.UserName);
                 ConsoleR.AddBoolean(true);
-                ConsoleR.AddBoolean(Wwe.IsOnline);
+                ConsoleR.AddBoolean(MyData.IsOnline);
                 ConsoleR.AddBoolean(User.IsOnRoom);
-                ConsoleR.AddStringWithBreak(Wwe.Look);
+                ConsoleR.AddStringWithBreak(MyData.Look);
                 ConsoleR.AddInt(0);//FriendData
-                ConsoleR.AddStringWithBreak(Wwe.Motto);
-                ConsoleR.AddStringWithBreak(Wwe.LastAccess);
-                ConsoleR.AddStringWithBreak(Wwe.RealName);
+                ConsoleR.AddStringWithBreak(MyData.Motto);
+                ConsoleR.AddStringWithBreak(MyData.LastAccess);
+                ConsoleR.AddStringWithBreak(MyData.RealName);
                 ConsoleR.AddBoolean(false);
                 ToUpdate.SendMessage(ConsoleR);
 
@@ -195,20 +195,20 @@ namespace Blizzard.HabboHotel.Users
                         ConsoleR2.AddStringWithBreak(Category.Value);
                     }
                 }
-                UsersData Wwe2 = UsersData.UsersRegister[Id];
+                UsersData FriendData = UsersData.UsersRegister[Id];
                 Habbo VToUpdate = StaticGame.VirtualUser[Id];
                 ConsoleR2.AddInt(1);
                 ConsoleR2.AddInt(0);
-                ConsoleR2.AddInt(Wwe2.Id);
-                ConsoleR2.AddStringWithBreak(Wwe2.UserName);
+                ConsoleR2.AddInt(FriendData.Id);
+                ConsoleR2.AddStringWithBreak(FriendData.UserName);
                 ConsoleR2.AddBoolean(true);
-                ConsoleR2.AddBoolean(Wwe2.IsOnline);
+                ConsoleR2.AddBoolean(FriendData.IsOnline);
                 ConsoleR2.AddBoolean(VToUpdate.IsOnRoom);
-                ConsoleR2.AddStringWithBreak(Wwe2.Look);
+                ConsoleR2.AddStringWithBreak(FriendData.Look);
                 ConsoleR2.AddInt(0);//FriendData
-                ConsoleR2.AddStringWithBreak(Wwe2.Motto);
-                ConsoleR2.AddStringWithBreak(Wwe2.LastAccess);
-                ConsoleR2.AddStringWithBreak(Wwe2.RealName);
+                ConsoleR2.AddStringWithBreak(FriendData.Motto);
+                ConsoleR2.AddStringWithBreak(FriendData.LastAccess);
+                ConsoleR2.AddStringWithBreak(FriendData.RealName);
                 ConsoleR2.AddBoolean(false);
                 User.SendMessage(ConsoleR2);
 
@@ -249,18 +249,18 @@ namespace Blizzard.HabboHotel.Users
                 ConsoleR.AddInt(Friend.Count);
                 if (Friend.Count > 0)
                 {
-                    foreach (int Friendd in Friend)
+                    foreach (int FoundId in Friend)
                     {
-                        GetUserForSearch(ConsoleR, Friendd);
+                        GetUserForSearch(ConsoleR, FoundId);
                     }
                 }
                 //NotFriends
                 ConsoleR.AddInt(NotFriend.Count);
                 if (NotFriend.Count > 0)
                 {
-                    foreach (int Friendd in NotFriend)
+                    foreach (int FoundId in NotFriend)
                     {
-                        GetUserForSearch(ConsoleR, Friendd);
+                        GetUserForSearch(ConsoleR, FoundId);
                     }
                 }
             }
@@ -306,7 +306,7 @@ namespace Blizzard.HabboHotel.Users
                                 ConsoleR.AddStringWithBreak(Category.Value);
                             }
                         }
-                        UsersData UUU = UsersData.UsersRegister[User.Id];
+                        UsersData MyData = UsersData.UsersRegister[User.Id];
                         ConsoleR.AddInt(1);//True
                         ConsoleR.AddInt(0);//False
                         ConsoleR.AddInt(User.Id);
@@ -314,11 +314,11 @@ namespace Blizzard.HabboHotel.Users
                         ConsoleR.AddBoolean(true);
                         ConsoleR.AddBoolean(User.IsOnline);
                         ConsoleR.AddBoolean(User.IsOnRoom);
-                        ConsoleR.AddStringWithBreak(UUU.Look);
+                        ConsoleR.AddStringWithBreak(MyData.Look);
                         ConsoleR.AddInt(fri.Value);
-                        ConsoleR.AddStringWithBreak(UUU.Motto);
-                        ConsoleR.AddStringWithBreak(UUU.LastAccess);
-                        ConsoleR.AddStringWithBreak(UUU.RealName);
+                        ConsoleR.AddStringWithBreak(MyData.Motto);
+                        ConsoleR.AddStringWithBreak(MyData.LastAccess);
+                        ConsoleR.AddStringWithBreak(MyData.RealName);
                         ConsoleR.AddBoolean(false);
                         VirtualFriend.SendMessage(ConsoleR);
                     }

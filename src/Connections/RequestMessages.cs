@@ -88,7 +88,7 @@ namespace Blizzard.Connections
             this.RequestPacket[HabboEncode.decodeB64("A]")] = new RequestMessages.RequestPackets(this.RHabbo.Dance); // A]
             this.RequestPacket[HabboEncode.decodeB64("@l")] = new RequestMessages.RequestPackets(this.RHabbo.ChangeLook); // @l
             this.RequestPacket[HabboEncode.decodeB64("Gd")] = new RequestMessages.RequestPackets(this.RHabbo.ChangeMotto); // Gd
-            this.RequestPacket[HabboEncode.decodeB64("F@")] = new RequestMessages.RequestPackets(this.RHabbo.MakeRoomCentral); // F@
+            this.RequestPacket[HabboEncode.decodeB64("F@")] = new RequestMessages.RequestPackets(this.RHabbo.SetHomeRoom); // F@
             this.RequestPacket[HabboEncode.decodeB64("Er")] = new RequestMessages.RequestPackets(this.RHabbo.GetAchievementPanel); // Er
             // DefineRooms later overwrites this "oX" slot, so this handler is never reached while
             // GetClasses keeps its current order.

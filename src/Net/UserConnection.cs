@@ -63,7 +63,7 @@ namespace Blizzard.Net
             {
                 // A failed or closed socket ends the connection below.
             }
-            if (!Closed && User.CONNECT)
+            if (!Closed && User.IsConnected)
                 User.DisconnectMe();
             OnDisconnect();
             lock (StaticGame.TheardSystem)

@@ -499,7 +499,7 @@ namespace Blizzard.HabboHotel.Items
                             }
                             else if (Item.ExtraData == "3000")
                             {
-                                User.frzBalls++;
+                                User.FreezeBalls++;
                                 Item.ExtraData = "13000";
                                 Item.UpdateState(User);
                             }

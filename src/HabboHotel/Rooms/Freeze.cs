@@ -53,7 +53,7 @@ namespace Blizzard.HabboHotel.Rooms
                 if (Player.CurrentEffect >= 40 && Player.CurrentEffect <= 43)
                 {
                     Player.FreezeLives = 3;
-                    Player.frzBalls = 1;
+                    Player.FreezeBalls = 1;
                     Player.SeeMyFreezeLives();
                 }
             }

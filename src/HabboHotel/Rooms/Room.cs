@@ -932,9 +932,9 @@ namespace Blizzard.HabboHotel.Rooms
                     }
                 }
             }
-            if (this.User.frzBalls == 0)
+            if (this.User.FreezeBalls == 0)
             {
-                this.User.frzBalls++;
+                this.User.FreezeBalls++;
             }
             Thread thread = StaticGame.FreezeSystem[tileToFreeze.Id];
             thread.Abort();
@@ -2132,7 +2132,7 @@ namespace Blizzard.HabboHotel.Rooms
                 {
                     if ((item.WiredString != "") && Content.Contains(item.WiredString))
                     {
-                        this.User.WhispToMe(Content);
+                        this.User.WhisperToMe(Content);
                         foreach (RoomItem item2 in this.GetItemsForXY(item.X, item.Y))
                         {
                             new WiredEffects(item2, this.User).DoWiredEffects();
@@ -2732,9 +2732,9 @@ namespace Blizzard.HabboHotel.Rooms
 
                                 return;
 
-                            if (this.User.frzBalls > 0)
+                            if (this.User.FreezeBalls > 0)
                             {
-                                this.User.frzBalls--;
+                                this.User.FreezeBalls--;
                                 TileToFreeze = Furni;
 
                                 if (StaticGame.FreezeSystem.ContainsKey(Furni.Id))

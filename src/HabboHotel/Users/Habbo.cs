@@ -20,7 +20,7 @@ namespace Blizzard.HabboHotel.Users
         internal int Id;
         internal int Rank;
         internal int Credits;
-        internal int frzBalls = 1; // default frzBalls
+        internal int FreezeBalls = 1; // default FreezeBalls
         internal bool IsFreeze = false;
         internal bool HasFreezeShield = false;
         internal bool HasFreezeDiagonal = false;
@@ -41,7 +41,7 @@ namespace Blizzard.HabboHotel.Users
         internal DateTime LastDateTime;
         internal int GoalY;
         internal UserConnection ActualGame = null;
-        internal bool CONNECT = false;
+        internal bool IsConnected = false;
         internal bool IsOnline = false;
         internal bool IsOnRoom = false;
         internal bool IsDancing = false;
@@ -316,7 +316,7 @@ namespace Blizzard.HabboHotel.Users
 
                 BlizzardSystem.UpdateUsersConnected(BlizzardSystem.ActualConnections);
                 BlizzardSystem.WriteLine(this.UserName + " has been disconnected");
-                this.CONNECT = false;
+                this.IsConnected = false;
                 this.IsOnline = false;
                 HabboConsole HC = new HabboConsole(this);
                 HC.UpdateMyFriends();
@@ -450,7 +450,7 @@ namespace Blizzard.HabboHotel.Users
                 else
                 {
                     BlizzardSystem.WriteLine(this.UserName + " has been connected!");
-                    this.CONNECT = true;
+                    this.IsConnected = true;
                     BlizzardSystem.ActualConnections++;
                     BlizzardSystem.UpdateUsersConnected(BlizzardSystem.ActualConnections);
                     BlizzardSystem.MySQL.ExecuteNonQuery("UPDATE users SET connected = '1' WHERE id = " + this.Id);
@@ -580,7 +580,7 @@ namespace Blizzard.HabboHotel.Users
             }
             return null;
         }
-        internal ServerMessage MUpdateCredits(int NewCredits, bool inDatabase)
+        internal ServerMessage UpdateCreditsMessage(int NewCredits, bool inDatabase)
         {
             this.Credits = NewCredits;
             this.GetUserData().Credits = NewCredits;
@@ -1084,7 +1084,7 @@ namespace Blizzard.HabboHotel.Users
             }
 
         }
-        internal void WhispToMe(string Message)
+        internal void WhisperToMe(string Message)
         {
             ServerMessage Message2 = new ServerMessage("@Y");
             Message2.AddInt(this.VirtualId);
@@ -1713,11 +1713,11 @@ namespace Blizzard.HabboHotel.Users
             }
             else if (type == 1)
             {
-                this.SendLOLAlert(Message);
+                this.SendNoticeAlert(Message);
             }
         }
 
-        internal void SendLOLAlert(string Message)
+        internal void SendNoticeAlert(string Message)
         {
             ServerMessage Actual = new ServerMessage("Lj");
             Actual.AddBoolean(true);
@@ -1774,7 +1774,7 @@ namespace Blizzard.HabboHotel.Users
             Message.AddInt(DId);
             StaticGame.SendPacketToAllRoom(this, Message);
         }
-        internal void MakeRoomCentral()
+        internal void SetHomeRoom()
         {
             int HomeR = HabboEncode.decodeVL64(this.ActualPacket.Substring(2));
             this.HomeRoom = HomeR;

@@ -29,7 +29,7 @@ namespace Blizzard.HabboHotel.Wired
             string Name = Item.GetBaseItem().Name;
             if (Name == "wf_act_show_message")
             {
-                User.WhispToMe(Item.WiredString);
+                User.WhisperToMe(Item.WiredString);
             }
             else if (Name == "wf_act_teleport_to")
             {

@@ -1098,13 +1098,12 @@ namespace Blizzard.HabboHotel.Users
             ServerMessage Message = new ServerMessage("L`");
             Message.AddInt(8); //8 category
             Message.AddStringWithBreak("daily");
-            List<QuestData> AllQuests = QuestData.GetQuestForCategory("daily");
+            List<QuestData> DailyQuests = QuestData.GetQuestForCategory("daily");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "daily").Count);
-            Message.AddInt(AllQuests.Count);
+            Message.AddInt(DailyQuests.Count);
             Message.AddInt(4);
-            foreach (QuestData qd in AllQuests)
+            foreach (QuestData data in DailyQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1117,7 +1116,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "daily").Count == AllQuests.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "daily").Count == DailyQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1130,13 +1129,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("room_builder");
-            List<QuestData> AllQuests1 = QuestData.GetQuestForCategory("room_builder");
+            List<QuestData> RoomBuilderQuests = QuestData.GetQuestForCategory("room_builder");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "room_builder").Count);
-            Message.AddInt(AllQuests1.Count);
+            Message.AddInt(RoomBuilderQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests1)
+            foreach (QuestData data in RoomBuilderQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1149,7 +1147,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "room_builder").Count == AllQuests1.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "room_builder").Count == RoomBuilderQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1162,13 +1160,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("social");
-            List<QuestData> AllQuests2 = QuestData.GetQuestForCategory("social");
+            List<QuestData> SocialQuests = QuestData.GetQuestForCategory("social");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "social").Count);
-            Message.AddInt(AllQuests2.Count);
+            Message.AddInt(SocialQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests2)
+            foreach (QuestData data in SocialQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1181,7 +1178,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "social").Count == AllQuests2.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "social").Count == SocialQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1194,13 +1191,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("identity");
-            List<QuestData> AllQuests3 = QuestData.GetQuestForCategory("identity");
+            List<QuestData> IdentityQuests = QuestData.GetQuestForCategory("identity");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "identity").Count);
-            Message.AddInt(AllQuests3.Count);
+            Message.AddInt(IdentityQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests3)
+            foreach (QuestData data in IdentityQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1213,7 +1209,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "identity").Count == AllQuests3.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "identity").Count == IdentityQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1226,13 +1222,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("explore");
-            List<QuestData> AllQuests4 = QuestData.GetQuestForCategory("explore");
+            List<QuestData> ExploreQuests = QuestData.GetQuestForCategory("explore");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "explore").Count);
-            Message.AddInt(AllQuests4.Count);
+            Message.AddInt(ExploreQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests4)
+            foreach (QuestData data in ExploreQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1245,7 +1240,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "explore").Count == AllQuests4.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "explore").Count == ExploreQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1258,13 +1253,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("pets");
-            List<QuestData> AllQuests5 = QuestData.GetQuestForCategory("pets");
+            List<QuestData> PetsQuests = QuestData.GetQuestForCategory("pets");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "pets").Count);
-            Message.AddInt(AllQuests5.Count);
+            Message.AddInt(PetsQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests5)
+            foreach (QuestData data in PetsQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1277,7 +1271,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "pets").Count == AllQuests5.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "pets").Count == PetsQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1290,13 +1284,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("battleball");
-            List<QuestData> AllQuests6 = QuestData.GetQuestForCategory("battleball");
+            List<QuestData> BattleballQuests = QuestData.GetQuestForCategory("battleball");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "battleball").Count);
-            Message.AddInt(AllQuests6.Count);
+            Message.AddInt(BattleballQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests6)
+            foreach (QuestData data in BattleballQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1309,7 +1302,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "battleball").Count == AllQuests6.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "battleball").Count == BattleballQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1322,13 +1315,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("freeze");
-            List<QuestData> AllQuests7 = QuestData.GetQuestForCategory("freeze");
+            List<QuestData> FreezeQuests = QuestData.GetQuestForCategory("freeze");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "freeze").Count);
-            Message.AddInt(AllQuests7.Count);
+            Message.AddInt(FreezeQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests7)
+            foreach (QuestData data in FreezeQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1341,7 +1333,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "freeze").Count == AllQuests7.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "freeze").Count == FreezeQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);

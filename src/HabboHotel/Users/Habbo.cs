@@ -509,18 +509,18 @@ namespace Blizzard.HabboHotel.Users
 
         internal void GetCreditsPixelsSnowFlakesorHearts()
         {
-            BuildMessage p3 = new BuildMessage();
-            ServerMessage mm = new ServerMessage("@F");
-            mm.AddStringWithBreak(this.Credits + ".0");
-            p3.AddPacket(mm);
-            ServerMessage mm1 = new ServerMessage("It");
-            mm1.AddInt(2); // Pixels
-            mm1.AddInt(0);
-            mm1.AddInt(Pixels);
-            mm1.AddInt(4); // SnowFlakes
-            mm1.AddInt(300);
-            p3.AddPacket(mm1);
-            this.SendBuilder(p3);
+            BuildMessage Packets = new BuildMessage();
+            ServerMessage CreditsMessage = new ServerMessage("@F");
+            CreditsMessage.AddStringWithBreak(this.Credits + ".0");
+            Packets.AddPacket(CreditsMessage);
+            ServerMessage PointsMessage = new ServerMessage("It");
+            PointsMessage.AddInt(2); // Pixels
+            PointsMessage.AddInt(0);
+            PointsMessage.AddInt(Pixels);
+            PointsMessage.AddInt(4); // SnowFlakes
+            PointsMessage.AddInt(300);
+            Packets.AddPacket(PointsMessage);
+            this.SendBuilder(Packets);
         }
 
         internal void UpdateCredits(int NewCredits, bool inDatabase)
@@ -573,10 +573,8 @@ namespace Blizzard.HabboHotel.Users
         {
             foreach (KeyValuePair<int, Room> pair in StaticGame.VirtualRooms)
             {
-                int p = pair.Key;
-                Room r = pair.Value;
-                if (p == this.CurrentRoomId)
-                    return r;
+                if (pair.Key == this.CurrentRoomId)
+                    return pair.Value;
             }
             return null;
         }
@@ -626,8 +624,8 @@ namespace Blizzard.HabboHotel.Users
                 {
                     sc.GetData("habbo_club");
                     double ExpireTime = sc.ExpireTime;
-                    double ds4 = ExpireTime - BlizzardSystem.GetUnixTimeStamp();
-                    int Days = (int)Math.Ceiling(ds4 / 86400);
+                    double SecondsLeft = ExpireTime - BlizzardSystem.GetUnixTimeStamp();
+                    int Days = (int)Math.Ceiling(SecondsLeft / 86400);
                     int MonthsLeft;
                     if (Days > 31)
                         MonthsLeft = Days / 31;
@@ -635,10 +633,9 @@ namespace Blizzard.HabboHotel.Users
                         MonthsLeft = 0;
 
 
-                    double y = sc.InitialTime;
-                    double ds51 = BlizzardSystem.GetUnixTimeStamp() - y;
-                    int Days1 = (int)Math.Ceiling(ds51 / 86400);
-                    int e = Days1 / 31;
+                    double InitialTime = sc.InitialTime;
+                    double SecondsActive = BlizzardSystem.GetUnixTimeStamp() - InitialTime;
+                    int DaysActive = (int)Math.Ceiling(SecondsActive / 86400);
 
                     if (Days - (MonthsLeft * 31) == 0)
                     {
@@ -651,7 +648,7 @@ namespace Blizzard.HabboHotel.Users
                     Message.AddInt(1);
                     Message.AddInt(1);
                     Message.AddBoolean(false);
-                    Message.AddInt(Days1);
+                    Message.AddInt(DaysActive);
                     Message.AddInt(0);
                     
                     Message.AddBoolean(false);
@@ -662,16 +659,15 @@ namespace Blizzard.HabboHotel.Users
                 {
                     sc.GetData("habbo_vip");
                     double ExpireTime = sc.ExpireTime;
-                    double ds4 = ExpireTime - BlizzardSystem.GetUnixTimeStamp();
-                    int Days = (int)Math.Ceiling(ds4 / 86400);
+                    double SecondsLeft = ExpireTime - BlizzardSystem.GetUnixTimeStamp();
+                    int Days = (int)Math.Ceiling(SecondsLeft / 86400);
                     int MonthsLeft;
                     MonthsLeft = Days / 31;
 
 
-                    double y = sc.InitialTime;
-                    double ds51 = BlizzardSystem.GetUnixTimeStamp() - y;
-                    int Days1 = (int)Math.Ceiling(ds51 / 86400);
-                    int e = Days1 / 31;
+                    double InitialTime = sc.InitialTime;
+                    double SecondsActive = BlizzardSystem.GetUnixTimeStamp() - InitialTime;
+                    int DaysActive = (int)Math.Ceiling(SecondsActive / 86400);
 
                     if (Days - (MonthsLeft * 31) == 0)
                     {
@@ -685,7 +681,7 @@ namespace Blizzard.HabboHotel.Users
                     Message.AddBoolean(true);
                     Message.AddBoolean(true);
                     Message.AddInt(0);
-                    Message.AddInt(Days1);
+                    Message.AddInt(DaysActive);
                     Message.AddBoolean(false);
                     Message.AddInt(15);
                     Message.AddInt(10);

@@ -43,7 +43,6 @@ namespace Blizzard.HabboHotel.Users
 
                                 foreach (var KVP in StaticGame.VirtualUser)
                                 {
-                                    int UserId = KVP.Key;
                                     Habbo UserHabbo = KVP.Value;
 
                                     ServerMessage Message = new ServerMessage("Fy");
@@ -61,7 +60,6 @@ namespace Blizzard.HabboHotel.Users
 
                                 foreach (var KVP in StaticGame.VirtualUser)
                                 {
-                                    int UserId = KVP.Key;
                                     Habbo UserHabbo = KVP.Value;
                                     UserHabbo.SendAlert("Los muebles han sido actualizados, ¡reinicia tu sala!", 0);
                                 }
@@ -74,7 +72,6 @@ namespace Blizzard.HabboHotel.Users
 
                                 foreach (var KVP in StaticGame.VirtualUser)
                                 {
-                                    int UserId = KVP.Key;
                                     Habbo UserHabbo = KVP.Value;
                                     UserHabbo.SerializeQuests();
                                 }
@@ -118,10 +115,10 @@ namespace Blizzard.HabboHotel.Users
                         case "givebadgetouser":
                             if (User.Rank >= 6)
                             {
-                                string User2 = Params[1];
+                                string TargetName = Params[1];
                                 // Target name must exist in UsersData and be online; otherwise the
                                 // null data or missing key throws into the catch.
-                                UsersData FastData = UsersData.GetDataFromName(User2);
+                                UsersData FastData = UsersData.GetDataFromName(TargetName);
                                 int Id = FastData.Id;
                                 string badgeid = Params[2];
 
@@ -152,8 +149,6 @@ namespace Blizzard.HabboHotel.Users
                         case "hotelalert":
                             if (User.Rank >= 6)
                             {
-                                // This prefix is built but never sent; only Message goes out.
-                                string Alert = "Alerta General (Por: " + User.UserName + "): " + "\r";
                                 int Type = 0;
                                 // The alert text starts at the third token, after the command and
                                 // the type.
@@ -166,7 +161,6 @@ namespace Blizzard.HabboHotel.Users
                                 {
                                     foreach (var KVP in StaticGame.VirtualUser)
                                     {
-                                        int UserId = KVP.Key;
                                         Habbo UserHabbo = KVP.Value;
 
                                         UserHabbo.SendAlert(Message, Type);
@@ -187,7 +181,6 @@ namespace Blizzard.HabboHotel.Users
 
                                 foreach (var KVP in StaticGame.VirtualUser)
                                 {
-                                    int UserId = KVP.Key;
                                     Habbo UserHabbo = KVP.Value;
 
                                     Online += UserHabbo.UserName + "\r";

@@ -360,8 +360,7 @@ namespace Blizzard.HabboHotel.Users
         {
             string toTrim = Message.Substring(1);
             string[] Params = toTrim.Split(' ');
-            string cmd = Params[0];
-            string text = cmd;
+            string text = Params[0];
             // Unlike ProcessCommands, resetcatalog is not listed here.
             if (((text == "commands" || text == "info" || text == "about" || text == "staffsonline" || text == "comandos") || (text == "userdata" && User.Rank >= 6) ||
                         (text == "invisible" && User.Rank >= 7) || (text == "whosonline" && User.Rank >= 4) || (text == "ha" && User.Rank >= 6) || (text == "hotelalert" && User.Rank >= 6) || (text == "teleport" && User.Rank >= 4) ||
@@ -372,7 +371,7 @@ namespace Blizzard.HabboHotel.Users
             {
                 return true;
             }
-            else if (StaticGame.Command.ContainsKey(cmd))
+            else if (StaticGame.Command.ContainsKey(text))
             {
                 return true;
             }

@@ -14,29 +14,29 @@ namespace Blizzard.HabboHotel.Users
         /// </summary>
         internal Dictionary<int, UserAchievement> GetAchievements(int UserId)
         {
-            Dictionary<int, UserAchievement> FuckedCrack = new Dictionary<int, UserAchievement>();
+            Dictionary<int, UserAchievement> Achievements = new Dictionary<int, UserAchievement>();
             string AchievementUser = AchievementsUser.Achievements[UserId];
             // A string without ';' yields an empty map, even if it holds one entry.
             if (AchievementUser.Contains(';'))
             {
                 //1,5,500;222,10,2121
                 string[] FirstTempAchievements = AchievementUser.Split(';');
-                foreach (string Color in FirstTempAchievements)
+                foreach (string Entry in FirstTempAchievements)
                 {
 
-                    if (Color.Length > 0)
+                    if (Entry.Length > 0)
                     {
                         //1,5,500;222,10,2121
-                        string[] AchievementData = Color.Split(',');// = 1,5,500
+                        string[] AchievementData = Entry.Split(',');// = 1,5,500
                         UserAchievement Achievement = new UserAchievement();
                         Achievement.Id = int.Parse(AchievementData[0]);
                         Achievement.Level = int.Parse(AchievementData[1]);
                         Achievement.ActualValue = int.Parse(AchievementData[2]);
-                        FuckedCrack.Add(int.Parse(AchievementData[0]), Achievement);
+                        Achievements.Add(int.Parse(AchievementData[0]), Achievement);
                     }
                 }
             }
-            return FuckedCrack;
+            return Achievements;
         }
 
         internal void DeleteAchievement(int Id, int Level, int ActualValue, int UserId)

@@ -67,9 +67,9 @@ namespace Blizzard.HabboHotel.Users
                     // room.
                     if(RoomEvent.HasEvent(room.Id))//if is part of a event
                     {
-                        RoomEvent curent_event = RoomEvent.GetEventForRoom(room.Id);
+                        RoomEvent current_event = RoomEvent.GetEventForRoom(room.Id);
                         if (room.OwnerName == search)
-                            mRoomsEvents.Add(curent_event);
+                            mRoomsEvents.Add(current_event);
                         continue;//found already
                     }
                     if (room.OwnerName == search)
@@ -82,9 +82,9 @@ namespace Blizzard.HabboHotel.Users
                 {
                     if(RoomEvent.HasEvent(r.Id))//if is part of a event
                     {
-                        RoomEvent curent_event = RoomEvent.GetEventForRoom(r.Id);
-                        if (curent_event.Title.Contains(search))
-                            mRoomsEvents.Add(curent_event);
+                        RoomEvent current_event = RoomEvent.GetEventForRoom(r.Id);
+                        if (current_event.Title.Contains(search))
+                            mRoomsEvents.Add(current_event);
                         continue;//found already
                     }
                     if (r.Name.Contains(search))
@@ -293,7 +293,7 @@ namespace Blizzard.HabboHotel.Users
                 ForRoom = RoomsData.GetRoomsForCategory(8);
             else
                 ForRoom = RoomsData.GetRoomsForCategory(CategoryId);
-            List<RoomsData> Origanized = new List<RoomsData>();
+            List<RoomsData> Occupied = new List<RoomsData>();
             List<RoomsData> AcRoom = new List<RoomsData>();
             int bigger = 0;
 
@@ -303,14 +303,14 @@ namespace Blizzard.HabboHotel.Users
                 {
                     if (Room.CurrentUsersInRoom > bigger)
                         bigger = Room.CurrentUsersInRoom;
-                    Origanized.Add(Room);
+                    Occupied.Add(Room);
                 }
             }
             // Same countdown as GetRoomsForScore but on users in the room. Example: 4, 2, 4 users
             // give 4, 4, 2. Only rooms with at least one user get this far.
             for (int x = 0; bigger != x; bigger--)//cycle to add organized
             {
-                foreach (RoomsData Room in Origanized)
+                foreach (RoomsData Room in Occupied)
                 {
                     if (Room.CurrentUsersInRoom == bigger)
                         AcRoom.Add(Room);

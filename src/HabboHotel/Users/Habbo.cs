@@ -934,13 +934,6 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -956,16 +949,9 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
                         int Delay = ActualClientMessage.GetNextInt() * 500;
                         // 30 [2@0057] one
                         // [2@0039] two
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredString = Delay.ToString();
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
@@ -984,13 +970,6 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -1008,13 +987,6 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -1032,13 +1004,6 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -1059,14 +1024,7 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
                         int Delay = ActualClientMessage.GetNextInt() * 500;
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredString = XIH + "|" + YIH + "|" + Delay;
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;

@@ -789,16 +789,14 @@ namespace Blizzard.HabboHotel.Users
                 Slot += 2;
             ServerMessage Message = new ServerMessage("Cd");
             List<BadgesData> New = new List<BadgesData>();
-            foreach (BadgesData BadgeInfo in BadgesData.Badges)
+            foreach (BadgesData BD in BadgesData.Badges)
             {
-                BadgesData BD = BadgeInfo;
                 if (BD.BadgeSlot > 0 && BD.UserId == this.Id)
                     New.Add(BD);
             }
             Message.AddInt(New.Count);
-            foreach (BadgesData RealBadge in New)
+            foreach (BadgesData BD in New)
             {
-                BadgesData BD = RealBadge;
                 Message.AddInt(BD.Id);
                 Message.AddInt(BD.BadgeSlot);
                 Message.AddStringWithBreak(BD.BadgeId);

@@ -410,14 +410,13 @@ namespace Blizzard.HabboHotel.Users
                     string[] ActualRooms = User.RoomFavourites.Split(';');
                     foreach (string rid in ActualRooms)
                     {
-                        string rooms = rid;
-                        if (rooms == "")
+                        if (rid == "")
                             continue;
                         else
                     {
-                        if (this.FavouriteRooms.Contains(int.Parse(rooms)))
+                        if (this.FavouriteRooms.Contains(int.Parse(rid)))
                             continue;
-                        this.FavouriteRooms.Add(int.Parse(rooms));
+                        this.FavouriteRooms.Add(int.Parse(rid));
                     }
                     }
                 }
@@ -425,9 +424,8 @@ namespace Blizzard.HabboHotel.Users
                 if (User.QuestCompleted.Contains(";"))
                 {
                     string[] QuestCmpl = User.QuestCompleted.Split(';');
-                    foreach (string rid in QuestCmpl)
+                    foreach (string Comp in QuestCmpl)
                     {
-                        string Comp = rid;
                         if (Comp == "")
                             continue;
                         else

@@ -70,7 +70,7 @@ namespace Blizzard.HabboHotel.Users
 
             GetData(SubId);
 
-            double InitialDate = (double)InitialTime;
+            double InitialDate = InitialTime;
             double unixTime = (BlizzardSystem.GetUnixTimeStamp() - InitialDate);
             int totalDays = (int)Math.Ceiling(unixTime / 86400);
             int totalMonths = (totalDays / 31);

@@ -319,24 +319,24 @@ namespace Blizzard.HabboHotel.Users
                         User.SendAlert(text, 1);
                         break;
                     case "staffsonline":
-                        List<Habbo> GreatUsers = new List<Habbo>();
+                        List<Habbo> OnlineStaff = new List<Habbo>();
                         foreach (var KVP in StaticGame.VirtualUser)
                         {
-                            Habbo STAFF = KVP.Value;
+                            Habbo Candidate = KVP.Value;
                             // Rank 4 is the same threshold that unlocks staff commands.
-                            if (STAFF.Rank >= 4)
+                            if (Candidate.Rank >= 4)
                             {
-                                GreatUsers.Add(STAFF);
+                                OnlineStaff.Add(Candidate);
                             }
                         }
                         string finalText = "Staffs Conectados:\n\n";
-                        if (GreatUsers.Count > 0)
+                        if (OnlineStaff.Count > 0)
                         {
-                            foreach (Habbo Get in GreatUsers)
+                            foreach (Habbo Staff in OnlineStaff)
                             {
                                 // Throws if an online staff id is missing from UsersRegister, and
                                 // the whole list is then lost.
-                                finalText += "- " + Get.UserName + " (" + UsersData.UsersRegister[Get.Id].RankName + ")\n";
+                                finalText += "- " + Staff.UserName + " (" + UsersData.UsersRegister[Staff.Id].RankName + ")\n";
                             }
                         }
                         else finalText += "Ningún Staff está conectado en este momento.";

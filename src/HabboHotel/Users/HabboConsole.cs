@@ -107,9 +107,9 @@ namespace Blizzard.HabboHotel.Users
             string Name = BlizzardSystem.MergeParams(Param, 2); Name = Name.Substring(1);
             ServerMessage ConsoleR = new ServerMessage("BD");
             UsersData Usr = null;
-            foreach (UsersData User1 in UsersData.UsersRegistered)
+            foreach (UsersData Registered in UsersData.UsersRegistered)
             {
-                if (User1.UserName == Name) { Usr = User1; }
+                if (Registered.UserName == Name) { Usr = Registered; }
             }
             if (Usr == null) return;
             ConsoleR.AddInt(User.Id);
@@ -350,12 +350,12 @@ namespace Blizzard.HabboHotel.Users
             if (User.ActualPacket.Contains("@")){}else{
             ServerMessage ConsoleR = new ServerMessage("Nv");
             ConsoleR.AddInt(3);
-            UsersData Us = UsersData.UsersRegister[User.Id];
+            UsersData MyData = UsersData.UsersRegister[User.Id];
             ConsoleR.AddInt(User.Id);
             ConsoleR.AddInt(2);
             ConsoleR.AddStringWithBreak(User.Id.ToString());
             ConsoleR.AddStringWithBreak(User.UserName);
-            ConsoleR.AddStringWithBreak(Us.Gender.ToLower());
+            ConsoleR.AddStringWithBreak(MyData.Gender.ToLower());
             ConsoleR.AddStringWithBreak("http://www.habbo.com/habbo-imaging/badge/ACH_RespectEarned1cac0bb4e40fef936b80a44dc12e5cf8d.png");
             ConsoleR.AddInt(1);
             ConsoleR.AddInt(3);
@@ -364,8 +364,8 @@ namespace Blizzard.HabboHotel.Users
             ConsoleR.AddInt(3);
             ConsoleR.AddStringWithBreak(User.Id.ToString());
             ConsoleR.AddStringWithBreak(User.UserName);
-            ConsoleR.AddStringWithBreak(Us.Gender.ToLower());
-            ConsoleR.AddStringWithBreak("http://imaging.example/head.gif?figure=" + Us.Look + ".gif");
+            ConsoleR.AddStringWithBreak(MyData.Gender.ToLower());
+            ConsoleR.AddStringWithBreak("http://imaging.example/head.gif?figure=" + MyData.Look + ".gif");
             ConsoleR.AddInt(6);
             ConsoleR.AddInt(4);
             ConsoleR.AddStringWithBreak(User.Motto);
@@ -373,8 +373,8 @@ namespace Blizzard.HabboHotel.Users
             ConsoleR.AddInt(1);
             ConsoleR.AddStringWithBreak(User.Id.ToString());
             ConsoleR.AddStringWithBreak(User.UserName);
-            ConsoleR.AddStringWithBreak(Us.Gender.ToLower());
-            ConsoleR.AddStringWithBreak("http://imaging.example/head.gif?figure=" + Us.Look + ".gif");
+            ConsoleR.AddStringWithBreak(MyData.Gender.ToLower());
+            ConsoleR.AddStringWithBreak("http://imaging.example/head.gif?figure=" + MyData.Look + ".gif");
             ConsoleR.AddInt(15);
             ConsoleR.AddInt(2);
             ConsoleR.AddStringWithBreak("1");

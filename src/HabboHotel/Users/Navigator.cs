@@ -187,8 +187,8 @@ namespace Blizzard.HabboHotel.Users
         internal void GetRoomInfo()
         {
             int RoomId = User.ActualClientMessage.GetNextInt();
-            int unknow_1 = User.ActualClientMessage.GetNextInt(); // 1
-            int unknow_2 = User.ActualClientMessage.GetNextInt(); // 0
+            int unknown_1 = User.ActualClientMessage.GetNextInt(); // 1
+            int unknown_2 = User.ActualClientMessage.GetNextInt(); // 0
 
             // An unknown room id sends no reply at all.
             if (RoomsData.Rooms.ContainsKey(RoomId))

@@ -1722,9 +1722,9 @@ namespace Blizzard.HabboHotel.Users
             this.HomeRoom = HomeR;
             this.GetUserData().HomeRoom = HomeR;
             Updater.SQLStoExecute.Add("UPDATE users SET roomhome = " + HomeR + " WHERE id = " + this.Id);
-            ServerMessage HomeRoom = new ServerMessage("GG");
-            HomeRoom.AddInt(HomeR);
-            SendMessage(HomeRoom);
+            ServerMessage Message = new ServerMessage("GG");
+            Message.AddInt(HomeR);
+            SendMessage(Message);
         }
 
         internal void SetPos(int X, int Y, string Z)

@@ -336,10 +336,10 @@ namespace Blizzard.HabboHotel.Users
             {
                 if (StaticGame.VirtualUser.ContainsKey(ToUser))
                 {
-                    Habbo HUser = StaticGame.VirtualUser[ToUser];
+                    Habbo Receiver = StaticGame.VirtualUser[ToUser];
                     ConsoleR.AddInt(User.Id);
                     ConsoleR.AddString(SMS);
-                    HUser.SendMessage(ConsoleR);
+                    Receiver.SendMessage(ConsoleR);
                 }
             }
             catch { }

@@ -929,9 +929,9 @@ namespace Blizzard.HabboHotel.Rooms
                     }
                 }
             }
-            if (this.User.frzBalls == 0)
+            if (this.User.FreezeBalls == 0)
             {
-                this.User.frzBalls++;
+                this.User.FreezeBalls++;
             }
             Thread thread = StaticGame.FreezeSystem[tileToFreeze.Id];
             thread.Abort();
@@ -2122,7 +2122,7 @@ namespace Blizzard.HabboHotel.Rooms
                 {
                     if ((item.WiredString != "") && Content.Contains(item.WiredString))
                     {
-                        this.User.WhispToMe(Content);
+                        this.User.WhisperToMe(Content);
                         foreach (RoomItem effectItem in this.GetItemsForXY(item.X, item.Y))
                         {
                             new WiredEffects(effectItem, this.User).DoWiredEffects();
@@ -2721,9 +2721,9 @@ namespace Blizzard.HabboHotel.Rooms
 
                                 return;
 
-                            if (this.User.frzBalls > 0)
+                            if (this.User.FreezeBalls > 0)
                             {
-                                this.User.frzBalls--;
+                                this.User.FreezeBalls--;
                                 TileToFreeze = Furni;
 
                                 if (StaticGame.FreezeSystem.ContainsKey(Furni.Id))

@@ -20,7 +20,7 @@ namespace Blizzard.HabboHotel.Users
         internal int Id;
         internal int Rank;
         internal int Credits;
-        internal int frzBalls = 1; // default frzBalls
+        internal int FreezeBalls = 1; // default FreezeBalls
         internal bool IsFreeze = false;
         internal bool HasFreezeShield = false;
         internal bool HasFreezeDiagonal = false;
@@ -41,7 +41,7 @@ namespace Blizzard.HabboHotel.Users
         internal DateTime LastDateTime;
         internal int GoalY;
         internal UserConnection ActualGame = null;
-        internal bool CONNECT = false;
+        internal bool IsConnected = false;
         internal bool IsOnline = false;
         internal bool IsOnRoom = false;
         internal bool IsDancing = false;
@@ -316,7 +316,7 @@ namespace Blizzard.HabboHotel.Users
 
                 BlizzardSystem.UpdateUsersConnected(BlizzardSystem.ActualConnections);
                 BlizzardSystem.WriteLine(this.UserName + " has been disconnected");
-                this.CONNECT = false;
+                this.IsConnected = false;
                 this.IsOnline = false;
                 HabboConsole HC = new HabboConsole(this);
                 HC.UpdateMyFriends();
@@ -410,14 +410,13 @@ namespace Blizzard.HabboHotel.Users
                     string[] ActualRooms = User.RoomFavourites.Split(';');
                     foreach (string rid in ActualRooms)
                     {
-                        string rooms = rid;
-                        if (rooms == "")
+                        if (rid == "")
                             continue;
                         else
                     {
-                        if (this.FavouriteRooms.Contains(int.Parse(rooms)))
+                        if (this.FavouriteRooms.Contains(int.Parse(rid)))
                             continue;
-                        this.FavouriteRooms.Add(int.Parse(rooms));
+                        this.FavouriteRooms.Add(int.Parse(rid));
                     }
                     }
                 }
@@ -425,9 +424,8 @@ namespace Blizzard.HabboHotel.Users
                 if (User.QuestCompleted.Contains(";"))
                 {
                     string[] QuestCmpl = User.QuestCompleted.Split(';');
-                    foreach (string rid in QuestCmpl)
+                    foreach (string Comp in QuestCmpl)
                     {
-                        string Comp = rid;
                         if (Comp == "")
                             continue;
                         else
@@ -450,7 +448,7 @@ namespace Blizzard.HabboHotel.Users
                 else
                 {
                     BlizzardSystem.WriteLine(this.UserName + " has been connected!");
-                    this.CONNECT = true;
+                    this.IsConnected = true;
                     BlizzardSystem.ActualConnections++;
                     BlizzardSystem.UpdateUsersConnected(BlizzardSystem.ActualConnections);
                     BlizzardSystem.MySQL.ExecuteNonQuery("UPDATE users SET connected = '1' WHERE id = " + this.Id);
@@ -509,18 +507,18 @@ namespace Blizzard.HabboHotel.Users
 
         internal void GetCreditsPixelsSnowFlakesorHearts()
         {
-            BuildMessage p3 = new BuildMessage();
-            ServerMessage mm = new ServerMessage("@F");
-            mm.AddStringWithBreak(this.Credits + ".0");
-            p3.AddPacket(mm);
-            ServerMessage mm1 = new ServerMessage("It");
-            mm1.AddInt(2); // Pixels
-            mm1.AddInt(0);
-            mm1.AddInt(Pixels);
-            mm1.AddInt(4); // SnowFlakes
-            mm1.AddInt(300);
-            p3.AddPacket(mm1);
-            this.SendBuilder(p3);
+            BuildMessage Packets = new BuildMessage();
+            ServerMessage CreditsMessage = new ServerMessage("@F");
+            CreditsMessage.AddStringWithBreak(this.Credits + ".0");
+            Packets.AddPacket(CreditsMessage);
+            ServerMessage PointsMessage = new ServerMessage("It");
+            PointsMessage.AddInt(2); // Pixels
+            PointsMessage.AddInt(0);
+            PointsMessage.AddInt(Pixels);
+            PointsMessage.AddInt(4); // SnowFlakes
+            PointsMessage.AddInt(300);
+            Packets.AddPacket(PointsMessage);
+            this.SendBuilder(Packets);
         }
 
         internal void UpdateCredits(int NewCredits, bool inDatabase)
@@ -573,14 +571,12 @@ namespace Blizzard.HabboHotel.Users
         {
             foreach (KeyValuePair<int, Room> pair in StaticGame.VirtualRooms)
             {
-                int p = pair.Key;
-                Room r = pair.Value;
-                if (p == this.CurrentRoomId)
-                    return r;
+                if (pair.Key == this.CurrentRoomId)
+                    return pair.Value;
             }
             return null;
         }
-        internal ServerMessage MUpdateCredits(int NewCredits, bool inDatabase)
+        internal ServerMessage UpdateCreditsMessage(int NewCredits, bool inDatabase)
         {
             this.Credits = NewCredits;
             this.GetUserData().Credits = NewCredits;
@@ -626,8 +622,8 @@ namespace Blizzard.HabboHotel.Users
                 {
                     sc.GetData("habbo_club");
                     double ExpireTime = sc.ExpireTime;
-                    double ds4 = ExpireTime - BlizzardSystem.GetUnixTimeStamp();
-                    int Days = (int)Math.Ceiling(ds4 / 86400);
+                    double SecondsLeft = ExpireTime - BlizzardSystem.GetUnixTimeStamp();
+                    int Days = (int)Math.Ceiling(SecondsLeft / 86400);
                     int MonthsLeft;
                     if (Days > 31)
                         MonthsLeft = Days / 31;
@@ -635,10 +631,9 @@ namespace Blizzard.HabboHotel.Users
                         MonthsLeft = 0;
 
 
-                    double y = sc.InitialTime;
-                    double ds51 = BlizzardSystem.GetUnixTimeStamp() - y;
-                    int Days1 = (int)Math.Ceiling(ds51 / 86400);
-                    int e = Days1 / 31;
+                    double InitialTime = sc.InitialTime;
+                    double SecondsActive = BlizzardSystem.GetUnixTimeStamp() - InitialTime;
+                    int DaysActive = (int)Math.Ceiling(SecondsActive / 86400);
 
                     if (Days - (MonthsLeft * 31) == 0)
                     {
@@ -651,7 +646,7 @@ namespace Blizzard.HabboHotel.Users
                     Message.AddInt(1);
                     Message.AddInt(1);
                     Message.AddBoolean(false);
-                    Message.AddInt(Days1);
+                    Message.AddInt(DaysActive);
                     Message.AddInt(0);
                     
                     Message.AddBoolean(false);
@@ -662,16 +657,15 @@ namespace Blizzard.HabboHotel.Users
                 {
                     sc.GetData("habbo_vip");
                     double ExpireTime = sc.ExpireTime;
-                    double ds4 = ExpireTime - BlizzardSystem.GetUnixTimeStamp();
-                    int Days = (int)Math.Ceiling(ds4 / 86400);
+                    double SecondsLeft = ExpireTime - BlizzardSystem.GetUnixTimeStamp();
+                    int Days = (int)Math.Ceiling(SecondsLeft / 86400);
                     int MonthsLeft;
                     MonthsLeft = Days / 31;
 
 
-                    double y = sc.InitialTime;
-                    double ds51 = BlizzardSystem.GetUnixTimeStamp() - y;
-                    int Days1 = (int)Math.Ceiling(ds51 / 86400);
-                    int e = Days1 / 31;
+                    double InitialTime = sc.InitialTime;
+                    double SecondsActive = BlizzardSystem.GetUnixTimeStamp() - InitialTime;
+                    int DaysActive = (int)Math.Ceiling(SecondsActive / 86400);
 
                     if (Days - (MonthsLeft * 31) == 0)
                     {
@@ -685,7 +679,7 @@ namespace Blizzard.HabboHotel.Users
                     Message.AddBoolean(true);
                     Message.AddBoolean(true);
                     Message.AddInt(0);
-                    Message.AddInt(Days1);
+                    Message.AddInt(DaysActive);
                     Message.AddBoolean(false);
                     Message.AddInt(15);
                     Message.AddInt(10);
@@ -793,16 +787,14 @@ namespace Blizzard.HabboHotel.Users
                 Slot += 2;
             ServerMessage Message = new ServerMessage("Cd");
             List<BadgesData> New = new List<BadgesData>();
-            foreach (BadgesData BadgeInfo in BadgesData.Badges)
+            foreach (BadgesData BD in BadgesData.Badges)
             {
-                BadgesData BD = BadgeInfo;
                 if (BD.BadgeSlot > 0 && BD.UserId == this.Id)
                     New.Add(BD);
             }
             Message.AddInt(New.Count);
-            foreach (BadgesData RealBadge in New)
+            foreach (BadgesData BD in New)
             {
-                BadgesData BD = RealBadge;
                 Message.AddInt(BD.Id);
                 Message.AddInt(BD.BadgeSlot);
                 Message.AddStringWithBreak(BD.BadgeId);
@@ -938,13 +930,6 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -960,16 +945,9 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
                         int Delay = ActualClientMessage.GetNextInt() * 500;
                         // 30 [2@0057] one
                         // [2@0039] two
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredString = Delay.ToString();
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
@@ -988,13 +966,6 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -1012,13 +983,6 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -1036,13 +1000,6 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
                     }
@@ -1063,14 +1020,7 @@ namespace Blizzard.HabboHotel.Users
                                 continue;
                             Rooms.Add(r);
                         }
-                        string Sent = "";
-                        foreach (int i in Rooms)
-                        {
-                            int r = i;
-                            Sent += r.ToString() + ";";
-                        }
                         int Delay = ActualClientMessage.GetNextInt() * 500;
-                        Sent = Sent.TrimEnd(';');
                         Actual.WiredString = XIH + "|" + YIH + "|" + Delay;
                         Actual.WiredItems = Rooms;
                         Actual.IsWiredModify = true;
@@ -1084,7 +1034,7 @@ namespace Blizzard.HabboHotel.Users
             }
 
         }
-        internal void WhispToMe(string Message)
+        internal void WhisperToMe(string Message)
         {
             ServerMessage Message2 = new ServerMessage("@Y");
             Message2.AddInt(this.VirtualId);
@@ -1098,13 +1048,12 @@ namespace Blizzard.HabboHotel.Users
             ServerMessage Message = new ServerMessage("L`");
             Message.AddInt(8); //8 category
             Message.AddStringWithBreak("daily");
-            List<QuestData> AllQuests = QuestData.GetQuestForCategory("daily");
+            List<QuestData> DailyQuests = QuestData.GetQuestForCategory("daily");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "daily").Count);
-            Message.AddInt(AllQuests.Count);
+            Message.AddInt(DailyQuests.Count);
             Message.AddInt(4);
-            foreach (QuestData qd in AllQuests)
+            foreach (QuestData data in DailyQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1117,7 +1066,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "daily").Count == AllQuests.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "daily").Count == DailyQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1130,13 +1079,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("room_builder");
-            List<QuestData> AllQuests1 = QuestData.GetQuestForCategory("room_builder");
+            List<QuestData> RoomBuilderQuests = QuestData.GetQuestForCategory("room_builder");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "room_builder").Count);
-            Message.AddInt(AllQuests1.Count);
+            Message.AddInt(RoomBuilderQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests1)
+            foreach (QuestData data in RoomBuilderQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1149,7 +1097,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "room_builder").Count == AllQuests1.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "room_builder").Count == RoomBuilderQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1162,13 +1110,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("social");
-            List<QuestData> AllQuests2 = QuestData.GetQuestForCategory("social");
+            List<QuestData> SocialQuests = QuestData.GetQuestForCategory("social");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "social").Count);
-            Message.AddInt(AllQuests2.Count);
+            Message.AddInt(SocialQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests2)
+            foreach (QuestData data in SocialQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1181,7 +1128,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "social").Count == AllQuests2.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "social").Count == SocialQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1194,13 +1141,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("identity");
-            List<QuestData> AllQuests3 = QuestData.GetQuestForCategory("identity");
+            List<QuestData> IdentityQuests = QuestData.GetQuestForCategory("identity");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "identity").Count);
-            Message.AddInt(AllQuests3.Count);
+            Message.AddInt(IdentityQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests3)
+            foreach (QuestData data in IdentityQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1213,7 +1159,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "identity").Count == AllQuests3.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "identity").Count == IdentityQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1226,13 +1172,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("explore");
-            List<QuestData> AllQuests4 = QuestData.GetQuestForCategory("explore");
+            List<QuestData> ExploreQuests = QuestData.GetQuestForCategory("explore");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "explore").Count);
-            Message.AddInt(AllQuests4.Count);
+            Message.AddInt(ExploreQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests4)
+            foreach (QuestData data in ExploreQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1245,7 +1190,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "explore").Count == AllQuests4.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "explore").Count == ExploreQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1258,13 +1203,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("pets");
-            List<QuestData> AllQuests5 = QuestData.GetQuestForCategory("pets");
+            List<QuestData> PetsQuests = QuestData.GetQuestForCategory("pets");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "pets").Count);
-            Message.AddInt(AllQuests5.Count);
+            Message.AddInt(PetsQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests5)
+            foreach (QuestData data in PetsQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1277,7 +1221,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "pets").Count == AllQuests5.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "pets").Count == PetsQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1290,13 +1234,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("battleball");
-            List<QuestData> AllQuests6 = QuestData.GetQuestForCategory("battleball");
+            List<QuestData> BattleballQuests = QuestData.GetQuestForCategory("battleball");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "battleball").Count);
-            Message.AddInt(AllQuests6.Count);
+            Message.AddInt(BattleballQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests6)
+            foreach (QuestData data in BattleballQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1309,7 +1252,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "battleball").Count == AllQuests6.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "battleball").Count == BattleballQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1322,13 +1265,12 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(1);
             }
             Message.AddStringWithBreak("freeze");
-            List<QuestData> AllQuests7 = QuestData.GetQuestForCategory("freeze");
+            List<QuestData> FreezeQuests = QuestData.GetQuestForCategory("freeze");
             Message.AddInt(QuestData.GetCompletedQuestForUserAndCategory(this, "freeze").Count);
-            Message.AddInt(AllQuests7.Count);
+            Message.AddInt(FreezeQuests.Count);
             Message.AddInt(0);
-            foreach (QuestData qd in AllQuests7)
+            foreach (QuestData data in FreezeQuests)
             {
-                QuestData data = qd;
                 if (this.QuestCompleted.Contains(data.Id))
                     continue;
                 Message.AddInt(data.Id);
@@ -1341,7 +1283,7 @@ namespace Blizzard.HabboHotel.Users
                 Message.AddInt(data.CountFurnis);
                 Message.AddBoolean(false);
             }
-            if (QuestData.GetCompletedQuestForUserAndCategory(this, "freeze").Count == AllQuests7.Count)
+            if (QuestData.GetCompletedQuestForUserAndCategory(this, "freeze").Count == FreezeQuests.Count)
             {
                 Message.AddInt(0);
                 Message.AddInt(0);
@@ -1562,31 +1504,28 @@ namespace Blizzard.HabboHotel.Users
 
         internal void SerializeMyInventory()
         {
-            List<UserItemsData> Wall = new List<UserItemsData>();
             List<UserItemsData> Floor = new List<UserItemsData>();
+            List<UserItemsData> Wall = new List<UserItemsData>();
 
-            foreach (UserItemsData UID in UserItemsData.UserItems)
+            foreach (UserItemsData Actual in UserItemsData.UserItems)
             {
-                UserItemsData Actual = UID;
                 if (Actual.UserId == this.Id)
                 {
-                    int Id = Actual.Id;
                     int FurniId = Actual.FurniId;
                     ItemsData Item = ItemsData.RegisteredFurnis[FurniId];
                     if (Item.Type.ToLower() != "s")
-                        Floor.Add(Actual);
-                    else
                         Wall.Add(Actual);
+                    else
+                        Floor.Add(Actual);
                 }
             }
             ServerMessage FloorItems = new ServerMessage("BL");
             FloorItems.AddStringWithBreak("S");
             FloorItems.AddInt(1);
             FloorItems.AddInt(1);
-            FloorItems.AddInt(Wall.Count);
-            foreach (UserItemsData UID in Wall)
+            FloorItems.AddInt(Floor.Count);
+            foreach (UserItemsData Actual in Floor)
             {
-                UserItemsData Actual = UID;
                 int Id = Actual.Id;
                 int FurniId = Actual.FurniId;
                 string ExtraData = Actual.ExtraData;
@@ -1622,10 +1561,9 @@ namespace Blizzard.HabboHotel.Users
             WallItems.AddStringWithBreak("I");
             WallItems.AddInt(1);
             WallItems.AddInt(1);
-            WallItems.AddInt(Floor.Count);
-            foreach (UserItemsData UID in Floor)
+            WallItems.AddInt(Wall.Count);
+            foreach (UserItemsData Actual in Wall)
             {
-                UserItemsData Actual = UID;
                 int Id = Actual.Id;
                 int FurniId = Actual.FurniId;
                 string ExtraData = Actual.ExtraData;
@@ -1717,11 +1655,11 @@ namespace Blizzard.HabboHotel.Users
             }
             else if (type == 1)
             {
-                this.SendLOLAlert(Message);
+                this.SendNoticeAlert(Message);
             }
         }
 
-        internal void SendLOLAlert(string Message)
+        internal void SendNoticeAlert(string Message)
         {
             ServerMessage Actual = new ServerMessage("Lj");
             Actual.AddBoolean(true);
@@ -1778,15 +1716,15 @@ namespace Blizzard.HabboHotel.Users
             Message.AddInt(DId);
             StaticGame.SendPacketToAllRoom(this, Message);
         }
-        internal void MakeRoomCentral()
+        internal void SetHomeRoom()
         {
             int HomeR = HabboEncode.decodeVL64(this.ActualPacket.Substring(2));
             this.HomeRoom = HomeR;
             this.GetUserData().HomeRoom = HomeR;
             Updater.SQLStoExecute.Add("UPDATE users SET roomhome = " + HomeR + " WHERE id = " + this.Id);
-            ServerMessage HomeRoom = new ServerMessage("GG");
-            HomeRoom.AddInt(HomeR);
-            SendMessage(HomeRoom);
+            ServerMessage Message = new ServerMessage("GG");
+            Message.AddInt(HomeR);
+            SendMessage(Message);
         }
 
         internal void SetPos(int X, int Y, string Z)

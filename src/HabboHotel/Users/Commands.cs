@@ -43,7 +43,6 @@ namespace Blizzard.HabboHotel.Users
 
                                 foreach (var KVP in StaticGame.VirtualUser)
                                 {
-                                    int UserId = KVP.Key;
                                     Habbo UserHabbo = KVP.Value;
 
                                     ServerMessage Message = new ServerMessage("Fy");
@@ -61,7 +60,6 @@ namespace Blizzard.HabboHotel.Users
 
                                 foreach (var KVP in StaticGame.VirtualUser)
                                 {
-                                    int UserId = KVP.Key;
                                     Habbo UserHabbo = KVP.Value;
                                     UserHabbo.SendAlert("Los muebles han sido actualizados, ¡reinicia tu sala!", 0);
                                 }
@@ -74,7 +72,6 @@ namespace Blizzard.HabboHotel.Users
 
                                 foreach (var KVP in StaticGame.VirtualUser)
                                 {
-                                    int UserId = KVP.Key;
                                     Habbo UserHabbo = KVP.Value;
                                     UserHabbo.SerializeQuests();
                                 }
@@ -118,10 +115,10 @@ namespace Blizzard.HabboHotel.Users
                         case "givebadgetouser":
                             if (User.Rank >= 6)
                             {
-                                string User2 = Params[1];
+                                string TargetName = Params[1];
                                 // Target name must exist in UsersData and be online; otherwise the
                                 // null data or missing key throws into the catch.
-                                UsersData FastData = UsersData.GetDataFromName(User2);
+                                UsersData FastData = UsersData.GetDataFromName(TargetName);
                                 int Id = FastData.Id;
                                 string badgeid = Params[2];
 
@@ -152,8 +149,6 @@ namespace Blizzard.HabboHotel.Users
                         case "hotelalert":
                             if (User.Rank >= 6)
                             {
-                                // This prefix is built but never sent; only Message goes out.
-                                string Alert = "Alerta General (Por: " + User.UserName + "): " + "\r";
                                 int Type = 0;
                                 // The alert text starts at the third token, after the command and
                                 // the type.
@@ -166,7 +161,6 @@ namespace Blizzard.HabboHotel.Users
                                 {
                                     foreach (var KVP in StaticGame.VirtualUser)
                                     {
-                                        int UserId = KVP.Key;
                                         Habbo UserHabbo = KVP.Value;
 
                                         UserHabbo.SendAlert(Message, Type);
@@ -187,7 +181,6 @@ namespace Blizzard.HabboHotel.Users
 
                                 foreach (var KVP in StaticGame.VirtualUser)
                                 {
-                                    int UserId = KVP.Key;
                                     Habbo UserHabbo = KVP.Value;
 
                                     Online += UserHabbo.UserName + "\r";
@@ -326,24 +319,24 @@ namespace Blizzard.HabboHotel.Users
                         User.SendAlert(text, 1);
                         break;
                     case "staffsonline":
-                        List<Habbo> GreatUsers = new List<Habbo>();
+                        List<Habbo> OnlineStaff = new List<Habbo>();
                         foreach (var KVP in StaticGame.VirtualUser)
                         {
-                            Habbo STAFF = KVP.Value;
+                            Habbo Candidate = KVP.Value;
                             // Rank 4 is the same threshold that unlocks staff commands.
-                            if (STAFF.Rank >= 4)
+                            if (Candidate.Rank >= 4)
                             {
-                                GreatUsers.Add(STAFF);
+                                OnlineStaff.Add(Candidate);
                             }
                         }
                         string finalText = "Staffs Conectados:\n\n";
-                        if (GreatUsers.Count > 0)
+                        if (OnlineStaff.Count > 0)
                         {
-                            foreach (Habbo Get in GreatUsers)
+                            foreach (Habbo Staff in OnlineStaff)
                             {
                                 // Throws if an online staff id is missing from UsersRegister, and
                                 // the whole list is then lost.
-                                finalText += "- " + Get.UserName + " (" + UsersData.UsersRegister[Get.Id].RankName + ")\n";
+                                finalText += "- " + Staff.UserName + " (" + UsersData.UsersRegister[Staff.Id].RankName + ")\n";
                             }
                         }
                         else finalText += "Ningún Staff está conectado en este momento.";
@@ -367,8 +360,7 @@ namespace Blizzard.HabboHotel.Users
         {
             string toTrim = Message.Substring(1);
             string[] Params = toTrim.Split(' ');
-            string cmd = Params[0];
-            string text = cmd;
+            string text = Params[0];
             // Unlike ProcessCommands, resetcatalog is not listed here.
             if (((text == "commands" || text == "info" || text == "about" || text == "staffsonline" || text == "comandos") || (text == "userdata" && User.Rank >= 6) ||
                         (text == "invisible" && User.Rank >= 7) || (text == "whosonline" && User.Rank >= 4) || (text == "ha" && User.Rank >= 6) || (text == "hotelalert" && User.Rank >= 6) || (text == "teleport" && User.Rank >= 4) ||
@@ -379,7 +371,7 @@ namespace Blizzard.HabboHotel.Users
             {
                 return true;
             }
-            else if (StaticGame.Command.ContainsKey(cmd))
+            else if (StaticGame.Command.ContainsKey(text))
             {
                 return true;
             }

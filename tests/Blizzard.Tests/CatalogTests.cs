@@ -4,7 +4,7 @@ using Xunit;
 namespace Blizzard.Tests
 {
     /// <summary>
-    /// Jobs 22 and 24: the catalog, buying, the club and its gifts, vouchers and pets.
+    /// The catalog, buying, the club and its gifts, vouchers and pets.
     /// </summary>
     public class CatalogTests : IDisposable
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace Blizzard.Tests
 {
     /// <summary>
-    /// Jobs 18 and 9: furniture in room 1 (owner admin) and the inventory. Inventory: admin's chair 1,
+    /// Furniture in room 1 (owner admin) and the inventory. Inventory: admin's chair 1,
     /// poster 2, papers 5-7 and lamp 8 (the highest id), usuario's lamp 3 and wallpaper 4. Room: a
     /// lamp 201 at 8,8, a gate 202 at 6,8, an ice-cream machine 203, a stand 204 at 4,7 facing east,
     /// queue tiles 205-206 at 5,8 and 5,9 facing south, credit furniture 211-217.

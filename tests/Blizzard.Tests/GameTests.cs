@@ -5,7 +5,7 @@ using Xunit;
 namespace Blizzard.Tests
 {
     /// <summary>
-    /// Job 19: the games in room 70 (database/games.sql): football at the top, Battle Banzai in the
+    /// The games in room 70 (database/games.sql): football at the top, Battle Banzai in the
     /// middle and Freeze below.
     /// </summary>
     public class GameTests : IDisposable

@@ -4,7 +4,7 @@ using Xunit;
 namespace Blizzard.Tests
 {
     /// <summary>
-    /// Job 23: the catalog song preview and the disks a music player shows its owner.
+    /// The catalog song preview and the disks a music player shows its owner.
     /// </summary>
     public class JukeBoxTests : IDisposable
     {

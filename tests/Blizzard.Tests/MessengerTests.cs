@@ -4,7 +4,7 @@ using Xunit;
 namespace Blizzard.Tests
 {
     /// <summary>
-    /// Job 11: the messenger between connected users.
+    /// The messenger between connected users.
     /// </summary>
     public class MessengerTests : IDisposable
     {

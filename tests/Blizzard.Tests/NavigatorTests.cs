@@ -4,7 +4,7 @@ using Xunit;
 namespace Blizzard.Tests
 {
     /// <summary>
-    /// Jobs 12 and 10: the navigator, and quests advanced by room actions.
+    /// The navigator, and quests advanced by room actions.
     /// </summary>
     public class NavigatorTests : IDisposable
     {

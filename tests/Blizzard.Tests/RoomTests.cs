@@ -9,7 +9,7 @@ using Xunit;
 namespace Blizzard.Tests
 {
     /// <summary>
-    /// Jobs 13-17, 20 and 25: rooms over a socket, in room 1 (model_a, door 3,5) with a seat at
+    /// Rooms over a socket, in room 1 (model_a, door 3,5) with a seat at
     /// 5,4 and a 2x1 table at 5,6 turned east (5,6 and 6,6).
     /// </summary>
     public class RoomTests : IDisposable

@@ -7,7 +7,7 @@ using Xunit;
 namespace Blizzard.Tests
 {
     /// <summary>
-    /// Jobs 1-9: the start, the window and its windows, and a client session over a socket.
+    /// The start, the window and its windows, and a client session over a socket.
     /// </summary>
     public class SessionTests : IDisposable
     {

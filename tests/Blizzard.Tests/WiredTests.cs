@@ -8,7 +8,7 @@ using Xunit;
 namespace Blizzard.Tests
 {
     /// <summary>
-    /// Job 21 in room 50 (database/wired.sql): each trigger with its effect on its square, a lamp
+    /// In room 50 (database/wired.sql): each trigger with its effect on its square, a lamp
     /// (52) on the enter square, tiles 57 and 58, and a box (63) at 7,6; room 51 holds the
     /// periodic trigger.
     /// </summary>

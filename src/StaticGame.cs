@@ -13,7 +13,7 @@ namespace Blizzard
     /// </summary>
     public static class StaticGame
     {
-        public static Dictionary<Int32, Thread> TheardSystem;
+        public static Dictionary<Int32, Thread> ConnectionThreads;
         public static Dictionary<Int32, Habbo> VirtualUser;
         public static List<Int32> VirtualIds;
         public static Dictionary<Int32, Room> VirtualRooms;
@@ -40,7 +40,7 @@ namespace Blizzard
 
         public static void InitStaticGame()
         {
-            TheardSystem = new Dictionary<int, Thread>();
+            ConnectionThreads = new Dictionary<int, Thread>();
             VirtualUser = new Dictionary<int, Habbo>();
             VirtualIds = new List<int>();
             VirtualRooms = new Dictionary<int, Room>();

@@ -52,8 +52,8 @@ namespace Blizzard.Net
                     Reader.IsBackground = true;
                     lock (Connections)
                         Connections.Add(Id, Connection);
-                    lock (StaticGame.TheardSystem)
-                        StaticGame.TheardSystem.Add(Id, Reader);
+                    lock (StaticGame.ConnectionThreads)
+                        StaticGame.ConnectionThreads.Add(Id, Reader);
                     // Logged before the reader starts: a refused login may close the socket at once.
                     BlizzardSystem.WriteLine("[" + Id + "] Nueva conexión desde " + Socket.RemoteEndPoint);
                     Reader.Start();

@@ -66,8 +66,8 @@ namespace Blizzard.Net
             if (!Closed && User.CONNECT)
                 User.DisconnectMe();
             OnDisconnect();
-            lock (StaticGame.TheardSystem)
-                StaticGame.TheardSystem.Remove(Id);
+            lock (StaticGame.ConnectionThreads)
+                StaticGame.ConnectionThreads.Remove(Id);
         }
 
         private string Read(int Count)

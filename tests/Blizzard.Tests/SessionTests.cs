@@ -79,7 +79,7 @@ namespace Blizzard.Tests
                     Second.Send("F_", TestClient.Str("_admin-sso"));
                     Assert.Equal("BKYa estás conectad@ al hotel!", Second.Expect("BK"));
                 }
-                TestClient.WaitUntil(() => StaticGame.TheardSystem.Count == 1);
+                TestClient.WaitUntil(() => StaticGame.ConnectionThreads.Count == 1);
                 Assert.True(StaticGame.VirtualUser.ContainsKey(1));
                 Assert.Equal(1, BlizzardSystem.ActualConnections);
                 Assert.Equal("1", TestServer.Query("SELECT connected FROM users WHERE id = 1"));
@@ -95,7 +95,7 @@ namespace Blizzard.Tests
             Assert.Equal("Usuarios conectados: 1", Count.Text);
 
             Client.Dispose();
-            TestClient.WaitUntil(() => StaticGame.TheardSystem.Count == 0);
+            TestClient.WaitUntil(() => StaticGame.ConnectionThreads.Count == 0);
             Assert.False(StaticGame.VirtualUser.ContainsKey(2));
             Assert.Equal("Usuarios conectados: 0", Count.Text);
             Assert.Equal("0", TestServer.Query("SELECT connected FROM users WHERE id = 2"));

@@ -40,7 +40,7 @@ namespace Blizzard.Tests
         /// </summary>
         internal static void Stop()
         {
-            TestClient.WaitUntil(() => StaticGame.TheardSystem.Count == 0);
+            TestClient.WaitUntil(() => StaticGame.ConnectionThreads.Count == 0);
             BlizzardSystem.EndServer();
         }
 

@@ -317,7 +317,7 @@ namespace Blizzard.HabboHotel.Users
                         text += "SISTEMA\n";
                         text += "RAM en uso: " + MemoryUsed + "MB\nSistema Operativo: " + BlizzardSystem.SO() + "\n\n";
                         text += "THREADS\n";
-                        text += "Usuarios: " + StaticGame.TheardSystem.Count + "\n";
+                        text += "Usuarios: " + StaticGame.ConnectionThreads.Count + "\n";
                         text += "Salas: " + StaticGame.RoomCycles.Count + "\n";
                         text += "Contadores: " + StaticGame.CounterSystem.Count + "\n";
                         text += "Freeze: " + (StaticGame.FreezeShieldsSystem.Count + StaticGame.FreezeSystem.Count + StaticGame.FreezeToGetSystem.Count + StaticGame.FreezeWaitSystem.Count + StaticGame.FreezeMoveSystem.Count) + "\n";

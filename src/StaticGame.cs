@@ -70,8 +70,6 @@ namespace Blizzard
         /// </summary>
         public static void SendPacketToAllRoom(Int32 CurrentId, ServerMessage Packet)
         {
-            List<Habbo> tempUserList = new List<Habbo>();
-
             RoomsData Rooms = RoomsData.Rooms[CurrentId];
 
             foreach (Habbo hUser in Rooms.UserList)
@@ -84,11 +82,9 @@ namespace Blizzard
         /// Uses the sender's current room. An empty UserList sends nothing, with or without the
         /// count check.
         /// </summary>
-        public static void SendPacketToAllRoom(Habbo ZUser, ServerMessage Packet)
+        public static void SendPacketToAllRoom(Habbo Sender, ServerMessage Packet)
         {
-            List<Habbo> tempUserList = new List<Habbo>();
-
-            int RoomId = ZUser.CurrentRoomId;
+            int RoomId = Sender.CurrentRoomId;
 
             RoomsData Rooms = RoomsData.Rooms[RoomId];
 
@@ -103,8 +99,6 @@ namespace Blizzard
 
         public static void SSendPacketToAllRoom(Int32 RoomId, ServerMessage Packet)
         {
-            List<Habbo> tempUserList = new List<Habbo>();
-
             RoomsData Rooms = RoomsData.Rooms[RoomId];
 
             foreach (Habbo hUser in Rooms.UserList)
@@ -135,9 +129,9 @@ namespace Blizzard
         /// CurrentRoomId rather than the room's UserList. It collects them all before sending any
         /// packet.
         /// </summary>
-        internal static void SendCPacketToAllRoom(Habbo HUser, ServerMessage Packet)
+        internal static void SendCPacketToAllRoom(Habbo Sender, ServerMessage Packet)
         {
-            int RoomId = HUser.CurrentRoomId;
+            int RoomId = Sender.CurrentRoomId;
 
             List<Habbo> tempUserList = new List<Habbo>();
 

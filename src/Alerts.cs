@@ -47,10 +47,9 @@ namespace Blizzard
             if (OnlyStaff.Checked)
                 Range = 3;
 
-            foreach (KeyValuePair<int, Habbo> VI in StaticGame.VirtualUser) 
+            foreach (KeyValuePair<int, Habbo> OnlineUser in StaticGame.VirtualUser) 
             {
-                int VIN = VI.Key;
-                Habbo Habbo = VI.Value;
+                Habbo Habbo = OnlineUser.Value;
 
                 if (Habbo.Rank > Range)
                 {

@@ -46,9 +46,9 @@ namespace Blizzard
             UsersRegister = new Dictionary<int, UsersData>();
 
             // Only the first row is returned, but the loop walks every row of its parent table.
-            DataRow GetAllUsers = BlizzardSystem.MySQL.ReadDataRow("SELECT * FROM users");
+            DataRow AllUsers = BlizzardSystem.MySQL.ReadDataRow("SELECT * FROM users");
 
-            foreach (DataRow Reader in GetAllUsers.Table.Rows)
+            foreach (DataRow Reader in AllUsers.Table.Rows)
             {
                 UsersData Data = new UsersData();
 
@@ -101,7 +101,7 @@ namespace Blizzard
                 UsersData.UsersRegister.Add(Data.Id, Data);
                 UsersData.UsersRegistered.Add(Data);
             }
-            BlizzardSystem.WriteLine("@Server >> Added " + GetAllUsers.Table.Rows.Count + " users to the static system");
+            BlizzardSystem.WriteLine("@Server >> Added " + AllUsers.Table.Rows.Count + " users to the static system");
         }
 
         /// <summary>
@@ -182,9 +182,9 @@ namespace Blizzard
         {
             Gifts = new List<GiftData>();
 
-            DataRow GetAllSubs = BlizzardSystem.MySQL.ReadDataRow("SELECT * FROM club_gifts");
+            DataRow AllGifts = BlizzardSystem.MySQL.ReadDataRow("SELECT * FROM club_gifts");
 
-            foreach (DataRow Reader in GetAllSubs.Table.Rows)
+            foreach (DataRow Reader in AllGifts.Table.Rows)
             {
                 GiftData Data = new GiftData();
 

@@ -494,8 +494,7 @@ namespace Blizzard
 
             foreach (UsersData Data in UsersData.UsersRegistered)
             {
-                String Ach = Data.Achievements;
-                Achievements.Add(Data.Id, Ach);
+                Achievements.Add(Data.Id, Data.Achievements);
             }
         }
     }

@@ -18,19 +18,19 @@ namespace Blizzard
             {
                 StringBuilder Vars = new StringBuilder();
                 int length = 1;
-                int restar = 0;
+                int widened = 0;
                 for (int i = 0; i < Message.Length; i++)
                 {
-                    if (HabboEncode.decodeVL64(Message.Substring(i - restar, length)) == 0 && Message.Substring(i - restar, length) != "H")
+                    if (HabboEncode.decodeVL64(Message.Substring(i - widened, length)) == 0 && Message.Substring(i - widened, length) != "H")
                     {
                         length++;
-                        restar++;
+                        widened++;
                     }
                     else
                     {
-                        Vars.Append(Message.Substring(i - restar, length).ToString() + ";");
+                        Vars.Append(Message.Substring(i - widened, length).ToString() + ";");
                         length = 1;
-                        restar = 0;
+                        widened = 0;
                     }
                 }
 

@@ -28,14 +28,13 @@ namespace Blizzard
                     }
                     else
                     {
-                        Vars.Append(Message.Substring(i - widened, length).ToString() + ";");
+                        Vars.Append(Message.Substring(i - widened, length) + ";");
                         length = 1;
                         widened = 0;
                     }
                 }
 
-                String[] SepareVars = Vars.ToString().Split(';');
-                return SepareVars;
+                return Vars.ToString().Split(';');
             }
 
             catch (Exception err)

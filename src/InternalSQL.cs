@@ -129,7 +129,7 @@ namespace Blizzard
         public static Int32 ReadInt32(String query)
         {
             MySqlCommand cmd = new MySqlCommand();
-            Int32 test = 0;
+            Int32 result = 0;
 
             try
             {
@@ -137,7 +137,7 @@ namespace Blizzard
                 cmd.CommandText = query;
 
                 mConnection.Open();
-                test = Convert.ToInt32(cmd.ExecuteScalar().ToString());
+                result = Convert.ToInt32(cmd.ExecuteScalar().ToString());
             }
             catch
             {
@@ -149,7 +149,7 @@ namespace Blizzard
                 cmd.Connection.Close();
             }
 
-            return test;
+            return result;
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace Blizzard
         public static String ReadString(String query)
         {
             MySqlCommand cmd = new MySqlCommand();
-            String test = "";
+            String result = "";
 
             try
             {
@@ -166,7 +166,7 @@ namespace Blizzard
                 cmd.CommandText = query;
 
                 mConnection.Open();
-                test = cmd.ExecuteScalar().ToString();
+                result = cmd.ExecuteScalar().ToString();
             }
             catch
             {
@@ -178,7 +178,7 @@ namespace Blizzard
                 cmd.Connection.Close();
             }
 
-            return test;
+            return result;
         }
 
         public static void AddParamWithValue(String Param, Object value)

@@ -128,9 +128,9 @@ namespace Blizzard.Connections
         /// The table has 99999 slots. Every decoded header, and the literal indexes used in
         /// DefineCatalog, must fall below that or the assignment or lookup throws.
         /// </summary>
-        internal RequestMessages(int ActualGame)
+        internal RequestMessages(int ConnectionId)
         {
-            this.ConnectionId = ActualGame;
+            this.ConnectionId = ConnectionId;
             // Slots with no handler stay null, and ProcessPackets treats a null slot as an
             // unregistered header.
             this.RequestPacket = new RequestMessages.RequestPackets[99999];

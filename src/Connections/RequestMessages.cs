@@ -16,13 +16,10 @@ namespace Blizzard.Connections
     /// </summary>
     internal class RequestMessages
     {
-        // Delegates.
         internal delegate void RequestPackets();
 
-        // Public.
         internal RequestMessages.RequestPackets[] RequestPacket;
 
-        // Privates.
         private int ConnectionId;
         private Blizzard.HabboHotel.Users.Habbo RHabbo;
         private Blizzard.HabboHotel.Users.HabboConsole RConsole;

@@ -170,15 +170,15 @@ namespace Blizzard.Connections
                 this.RHabbo.LastConnect = DateTime.Now;
                 // Headers that may not arrive twice in a row. If one of them repeats the header of
                 // the previous dispatched packet, the connection is dropped instead of handled.
-                String[] Dobles = { "F_", "FG", "@]" };
+                String[] NoRepeatHeaders = { "F_", "FG", "@]" };
 
                 // ActualPacket starts out empty, so the check is skipped until a packet has been
                 // dispatched. Only packets that reached a handler update it, so unregistered
                 // packets never count as the previous one.
                 if (this.RHabbo.ActualPacket != "" && Packet.Substring(0, 2) == this.RHabbo.ActualPacket.Substring(0, 2))
                 {
-                    String ActualPacket = Packet.Substring(0, 2);
-                    if (Dobles.Contains(ActualPacket))
+                    String Header = Packet.Substring(0, 2);
+                    if (NoRepeatHeaders.Contains(Header))
                     {
                         this.RHabbo.DisconnectMe();
                         return;

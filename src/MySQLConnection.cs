@@ -68,9 +68,9 @@ namespace Blizzard
                 }
             }
 
-            MySqlDataAdapter d = new MySqlDataAdapter(Command);
+            MySqlDataAdapter adapter = new MySqlDataAdapter(Command);
             DataSet result = new DataSet();
-            d.Fill(result);
+            adapter.Fill(result);
 
             Command.CommandText = string.Empty;
             Command.Parameters.Clear();
@@ -134,14 +134,14 @@ namespace Blizzard
 
             // The connection closes when the reader closes. The reader is already moved to its
             // first row before it is returned.
-            MySqlDataReader R = Command.ExecuteReader(CommandBehavior.CloseConnection);
+            MySqlDataReader reader = Command.ExecuteReader(CommandBehavior.CloseConnection);
 
             Command.CommandText = string.Empty;
             Command.Parameters.Clear();
 
-            R.Read();
+            reader.Read();
 
-            return R;
+            return reader;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Blizzard
         internal static MySQLManager MySQL;
         internal static ConnectionManager Net;
         internal static BlizzardForm Form;
-        internal static int ActualConnections;
+        internal static int ConnectedUsers;
         internal static int Sessions;
         internal static DateTime ServerStarted;
         private static Thread UpdaterThread;
@@ -33,7 +33,7 @@ namespace Blizzard
             InternalSQL.Connect(MySQLDataBuilder.Host, MySQLDataBuilder.User, MySQLDataBuilder.Pass, MySQLDataBuilder.Name);
 
             StaticGame.InitStaticGame();
-            ActualConnections = 0;
+            ConnectedUsers = 0;
             UsersData.GetAllUsers();
             SubscriptionsData.InitSubscriptions();
             GiftData.InitGifts();

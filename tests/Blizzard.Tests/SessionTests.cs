@@ -37,7 +37,7 @@ namespace Blizzard.Tests
                 Assert.Contains("admin", Client.Expect("Lj"));
                 Assert.NotNull(Client.Expect("HS"));
                 Assert.True(StaticGame.VirtualUser.ContainsKey(1));
-                Assert.Equal(1, BlizzardSystem.ActualConnections);
+                Assert.Equal(1, BlizzardSystem.ConnectedUsers);
                 Assert.Equal("1", TestServer.Query("SELECT connected FROM users WHERE id = 1"));
             }
         }
@@ -81,7 +81,7 @@ namespace Blizzard.Tests
                 }
                 TestClient.WaitUntil(() => StaticGame.ConnectionThreads.Count == 1);
                 Assert.True(StaticGame.VirtualUser.ContainsKey(1));
-                Assert.Equal(1, BlizzardSystem.ActualConnections);
+                Assert.Equal(1, BlizzardSystem.ConnectedUsers);
                 Assert.Equal("1", TestServer.Query("SELECT connected FROM users WHERE id = 1"));
             }
         }

@@ -311,10 +311,10 @@ namespace Blizzard.HabboHotel.Users
                 actualData.IsOnline = false;
                 this.UsersOnLine.Remove(this.Id);
 
-                BlizzardSystem.ActualConnections -= 1;
+                BlizzardSystem.ConnectedUsers -= 1;
                 BlizzardSystem.Net.DeleteConnection(this.GameId);
 
-                BlizzardSystem.UpdateUsersConnected(BlizzardSystem.ActualConnections);
+                BlizzardSystem.UpdateUsersConnected(BlizzardSystem.ConnectedUsers);
                 BlizzardSystem.WriteLine(this.UserName + " has been disconnected");
                 this.CONNECT = false;
                 this.IsOnline = false;
@@ -451,8 +451,8 @@ namespace Blizzard.HabboHotel.Users
                 {
                     BlizzardSystem.WriteLine(this.UserName + " has been connected!");
                     this.CONNECT = true;
-                    BlizzardSystem.ActualConnections++;
-                    BlizzardSystem.UpdateUsersConnected(BlizzardSystem.ActualConnections);
+                    BlizzardSystem.ConnectedUsers++;
+                    BlizzardSystem.UpdateUsersConnected(BlizzardSystem.ConnectedUsers);
                     BlizzardSystem.MySQL.ExecuteNonQuery("UPDATE users SET connected = '1' WHERE id = " + this.Id);
                     
                     #region Club

@@ -309,7 +309,7 @@ namespace Blizzard.HabboHotel.Users
                         TimeSpan runTime = startTime - BlizzardSystem.ServerStarted;
                         text += "SERVIDOR\nEl servidor lleva en línea " + runTime.Days + " día(s), " + runTime.Hours + " hora(s) y " + runTime.Minutes + " minuto(s)\n";
 
-                        text += "Hay " + BlizzardSystem.ActualConnections + " usuarios conectados / bajo 1 TCP Manager\n";
+                        text += "Hay " + BlizzardSystem.ConnectedUsers + " usuarios conectados / bajo 1 TCP Manager\n";
                         text += "El ID de tu sesión es #" + User.SessionId + "\n\n";
 
                         // Heap size in whole MB, e.g. 52,428,800 bytes gives 50.

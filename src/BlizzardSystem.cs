@@ -51,7 +51,7 @@ namespace Blizzard
             RoomItem.InitRoomItems();
             RoomsData.InitRooms();
             RoomRights.InitRights();
-            RoomCategory.InitCategorys();
+            RoomCategory.InitCategories();
             RoomEvent.InitEvents();
             FriendsData.InitFriends();
             QuestData.InitQuests();

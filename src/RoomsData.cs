@@ -280,7 +280,7 @@ namespace Blizzard
             return null;
         }
 
-        public static List<RoomEvent> GetEventForCategorys(int CategoryId)
+        public static List<RoomEvent> GetEventsForCategory(int CategoryId)
         {
             List<RoomEvent> ForCategory = new List<RoomEvent>();
             foreach (RoomEvent Event in Events)
@@ -301,11 +301,11 @@ namespace Blizzard
         internal string Caption;
         internal int MinRank;
 
-        public static List<RoomCategory> Categorys;
+        public static List<RoomCategory> Categories;
 
-        public static void InitCategorys()
+        public static void InitCategories()
         {
-            Categorys = new List<RoomCategory>();
+            Categories = new List<RoomCategory>();
 
             DataRow ThisRow = BlizzardSystem.MySQL.ReadDataRow("SELECT * FROM navigator_categories");
             foreach (DataRow row in ThisRow.Table.Rows)
@@ -314,15 +314,15 @@ namespace Blizzard
                 Data.Id = (int)row["id"];
                 Data.Caption = (string)row["caption"];
                 Data.MinRank = (int)row["minrank"];
-                Categorys.Add(Data);
+                Categories.Add(Data);
             }
-            BlizzardSystem.WriteLine("@Server >> " + Categorys.Count + " navigator categories loaded");
+            BlizzardSystem.WriteLine("@Server >> " + Categories.Count + " navigator categories loaded");
         }
 
-        public static int CountCategorysForMyRank(int Rank)
+        public static int CountCategoriesForMyRank(int Rank)
         {
             int Count = 0;
-            foreach (RoomCategory Data in Categorys)
+            foreach (RoomCategory Data in Categories)
             {
                 if (Data.MinRank <= Rank)
                     Count++;

@@ -333,7 +333,7 @@ namespace Blizzard.HabboHotel.Users
             // which start with their marker.
             message_Nav.AddInt(CategoryId);
             message_Nav.AddStringWithBreak("PC");
-            List<RoomEvent> ForRoom = RoomEvent.GetEventForCategorys(CategoryId);
+            List<RoomEvent> ForRoom = RoomEvent.GetEventsForCategory(CategoryId);
             message_Nav.AddInt(ForRoom.Count);
             foreach (RoomEvent RoomE in ForRoom)
             {
@@ -541,9 +541,9 @@ namespace Blizzard.HabboHotel.Users
             ServerMessage List = new ServerMessage("C]");
             // This count must equal the number of categories written below, meaning those with
             // MinRank at or below the user's rank.
-            int Count = RoomCategory.CountCategorysForMyRank(User.Rank);
+            int Count = RoomCategory.CountCategoriesForMyRank(User.Rank);
             List.AddInt(Count);
-            foreach(RoomCategory Category in RoomCategory.Categorys)
+            foreach(RoomCategory Category in RoomCategory.Categories)
             {
                 if (Category.MinRank > User.Rank)
                 {

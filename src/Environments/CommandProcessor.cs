@@ -7,14 +7,14 @@ namespace Blizzard.Environments
         internal void ProcessCommand(BlizzardForm Form, string Command)
         {
             string[] Parts = Command.Split(' ');
-            string Executer = Parts[0];
-            switch (Executer.ToLower())
+            string CommandName = Parts[0];
+            switch (CommandName.ToLower())
             {
                 case "lol":
                 Form.WriteLine("Hi Garnerio :D");
                 return;
             }
-            Form.WriteLine("Invalid Command: " + Executer.ToLower() + "!");
+            Form.WriteLine("Invalid Command: " + CommandName.ToLower() + "!");
         }
     }
 }

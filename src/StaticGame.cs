@@ -70,9 +70,9 @@ namespace Blizzard
         /// </summary>
         public static void SendPacketToAllRoom(Int32 CurrentId, ServerMessage Packet)
         {
-            RoomsData Rooms = RoomsData.Rooms[CurrentId];
+            RoomsData RoomData = RoomsData.Rooms[CurrentId];
 
-            foreach (Habbo hUser in Rooms.UserList)
+            foreach (Habbo hUser in RoomData.UserList)
             {
                 hUser.SendMessage(Packet);
             }
@@ -86,11 +86,11 @@ namespace Blizzard
         {
             int RoomId = Sender.CurrentRoomId;
 
-            RoomsData Rooms = RoomsData.Rooms[RoomId];
+            RoomsData RoomData = RoomsData.Rooms[RoomId];
 
-            if (Rooms.UserList.Count > 0)
+            if (RoomData.UserList.Count > 0)
             {
-                foreach (Habbo hUser in Rooms.UserList)
+                foreach (Habbo hUser in RoomData.UserList)
                 {
                     hUser.SendMessage(Packet);
                 }
@@ -99,9 +99,9 @@ namespace Blizzard
 
         public static void SSendPacketToAllRoom(Int32 RoomId, ServerMessage Packet)
         {
-            RoomsData Rooms = RoomsData.Rooms[RoomId];
+            RoomsData RoomData = RoomsData.Rooms[RoomId];
 
-            foreach (Habbo hUser in Rooms.UserList)
+            foreach (Habbo hUser in RoomData.UserList)
             {
                 hUser.SendMessage(Packet);
             }

@@ -18,24 +18,23 @@ namespace Blizzard
             {
                 StringBuilder Vars = new StringBuilder();
                 int length = 1;
-                int restar = 0;
+                int widened = 0;
                 for (int i = 0; i < Message.Length; i++)
                 {
-                    if (HabboEncode.decodeVL64(Message.Substring(i - restar, length)) == 0 && Message.Substring(i - restar, length) != "H")
+                    if (HabboEncode.decodeVL64(Message.Substring(i - widened, length)) == 0 && Message.Substring(i - widened, length) != "H")
                     {
                         length++;
-                        restar++;
+                        widened++;
                     }
                     else
                     {
-                        Vars.Append(Message.Substring(i - restar, length).ToString() + ";");
+                        Vars.Append(Message.Substring(i - widened, length) + ";");
                         length = 1;
-                        restar = 0;
+                        widened = 0;
                     }
                 }
 
-                String[] SepareVars = Vars.ToString().Split(';');
-                return SepareVars;
+                return Vars.ToString().Split(';');
             }
 
             catch (Exception err)

@@ -13,7 +13,7 @@ namespace Blizzard
     /// </summary>
     public static class StaticGame
     {
-        public static Dictionary<Int32, Thread> TheardSystem;
+        public static Dictionary<Int32, Thread> ConnectionThreads;
         public static Dictionary<Int32, Habbo> VirtualUser;
         public static List<Int32> VirtualIds;
         public static Dictionary<Int32, Room> VirtualRooms;
@@ -40,7 +40,7 @@ namespace Blizzard
 
         public static void InitStaticGame()
         {
-            TheardSystem = new Dictionary<int, Thread>();
+            ConnectionThreads = new Dictionary<int, Thread>();
             VirtualUser = new Dictionary<int, Habbo>();
             VirtualIds = new List<int>();
             VirtualRooms = new Dictionary<int, Room>();
@@ -70,11 +70,9 @@ namespace Blizzard
         /// </summary>
         public static void SendPacketToAllRoom(Int32 CurrentId, ServerMessage Packet)
         {
-            List<Habbo> tempUserList = new List<Habbo>();
+            RoomsData RoomData = RoomsData.Rooms[CurrentId];
 
-            RoomsData Rooms = RoomsData.Rooms[CurrentId];
-
-            foreach (Habbo hUser in Rooms.UserList)
+            foreach (Habbo hUser in RoomData.UserList)
             {
                 hUser.SendMessage(Packet);
             }
@@ -84,17 +82,15 @@ namespace Blizzard
         /// Uses the sender's current room. An empty UserList sends nothing, with or without the
         /// count check.
         /// </summary>
-        public static void SendPacketToAllRoom(Habbo ZUser, ServerMessage Packet)
+        public static void SendPacketToAllRoom(Habbo Sender, ServerMessage Packet)
         {
-            List<Habbo> tempUserList = new List<Habbo>();
+            int RoomId = Sender.CurrentRoomId;
 
-            int RoomId = ZUser.CurrentRoomId;
+            RoomsData RoomData = RoomsData.Rooms[RoomId];
 
-            RoomsData Rooms = RoomsData.Rooms[RoomId];
-
-            if (Rooms.UserList.Count > 0)
+            if (RoomData.UserList.Count > 0)
             {
-                foreach (Habbo hUser in Rooms.UserList)
+                foreach (Habbo hUser in RoomData.UserList)
                 {
                     hUser.SendMessage(Packet);
                 }
@@ -103,11 +99,9 @@ namespace Blizzard
 
         public static void SSendPacketToAllRoom(Int32 RoomId, ServerMessage Packet)
         {
-            List<Habbo> tempUserList = new List<Habbo>();
+            RoomsData RoomData = RoomsData.Rooms[RoomId];
 
-            RoomsData Rooms = RoomsData.Rooms[RoomId];
-
-            foreach (Habbo hUser in Rooms.UserList)
+            foreach (Habbo hUser in RoomData.UserList)
             {
                 hUser.SendMessage(Packet);
             }
@@ -135,9 +129,9 @@ namespace Blizzard
         /// CurrentRoomId rather than the room's UserList. It collects them all before sending any
         /// packet.
         /// </summary>
-        internal static void SendCPacketToAllRoom(Habbo HUser, ServerMessage Packet)
+        internal static void SendCPacketToAllRoom(Habbo Sender, ServerMessage Packet)
         {
-            int RoomId = HUser.CurrentRoomId;
+            int RoomId = Sender.CurrentRoomId;
 
             List<Habbo> tempUserList = new List<Habbo>();
 

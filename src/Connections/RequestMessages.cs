@@ -16,13 +16,10 @@ namespace Blizzard.Connections
     /// </summary>
     internal class RequestMessages
     {
-        // Delegates.
         internal delegate void RequestPackets();
 
-        // Public.
         internal RequestMessages.RequestPackets[] RequestPacket;
 
-        // Privates.
         private int ConnectionId;
         private Blizzard.HabboHotel.Users.Habbo RHabbo;
         private Blizzard.HabboHotel.Users.HabboConsole RConsole;
@@ -128,9 +125,9 @@ namespace Blizzard.Connections
         /// The table has 99999 slots. Every decoded header, and the literal indexes used in
         /// DefineCatalog, must fall below that or the assignment or lookup throws.
         /// </summary>
-        internal RequestMessages(int ActualGame)
+        internal RequestMessages(int ConnectionId)
         {
-            this.ConnectionId = ActualGame;
+            this.ConnectionId = ConnectionId;
             // Slots with no handler stay null, and ProcessPackets treats a null slot as an
             // unregistered header.
             this.RequestPacket = new RequestMessages.RequestPackets[99999];
@@ -173,15 +170,15 @@ namespace Blizzard.Connections
                 this.RHabbo.LastConnect = DateTime.Now;
                 // Headers that may not arrive twice in a row. If one of them repeats the header of
                 // the previous dispatched packet, the connection is dropped instead of handled.
-                String[] Dobles = { "F_", "FG", "@]" };
+                String[] NoRepeatHeaders = { "F_", "FG", "@]" };
 
                 // ActualPacket starts out empty, so the check is skipped until a packet has been
                 // dispatched. Only packets that reached a handler update it, so unregistered
                 // packets never count as the previous one.
                 if (this.RHabbo.ActualPacket != "" && Packet.Substring(0, 2) == this.RHabbo.ActualPacket.Substring(0, 2))
                 {
-                    String ActualPacket = Packet.Substring(0, 2);
-                    if (Dobles.Contains(ActualPacket))
+                    String Header = Packet.Substring(0, 2);
+                    if (NoRepeatHeaders.Contains(Header))
                     {
                         this.RHabbo.DisconnectMe();
                         return;

@@ -302,7 +302,7 @@ namespace Blizzard.HabboHotel.Users
                         TimeSpan runTime = startTime - BlizzardSystem.ServerStarted;
                         text += "SERVIDOR\nEl servidor lleva en línea " + runTime.Days + " día(s), " + runTime.Hours + " hora(s) y " + runTime.Minutes + " minuto(s)\n";
 
-                        text += "Hay " + BlizzardSystem.ActualConnections + " usuarios conectados / bajo 1 TCP Manager\n";
+                        text += "Hay " + BlizzardSystem.ConnectedUsers + " usuarios conectados / bajo 1 TCP Manager\n";
                         text += "El ID de tu sesión es #" + User.SessionId + "\n\n";
 
                         // Heap size in whole MB, e.g. 52,428,800 bytes gives 50.
@@ -310,7 +310,7 @@ namespace Blizzard.HabboHotel.Users
                         text += "SISTEMA\n";
                         text += "RAM en uso: " + MemoryUsed + "MB\nSistema Operativo: " + BlizzardSystem.SO() + "\n\n";
                         text += "THREADS\n";
-                        text += "Usuarios: " + StaticGame.TheardSystem.Count + "\n";
+                        text += "Usuarios: " + StaticGame.ConnectionThreads.Count + "\n";
                         text += "Salas: " + StaticGame.RoomCycles.Count + "\n";
                         text += "Contadores: " + StaticGame.CounterSystem.Count + "\n";
                         text += "Freeze: " + (StaticGame.FreezeShieldsSystem.Count + StaticGame.FreezeSystem.Count + StaticGame.FreezeToGetSystem.Count + StaticGame.FreezeWaitSystem.Count + StaticGame.FreezeMoveSystem.Count) + "\n";

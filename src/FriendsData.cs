@@ -9,7 +9,7 @@ namespace Blizzard
     /// </summary>
     class FriendsData
     {
-        internal Dictionary<int, string> Categorys = new Dictionary<int, string>();
+        internal Dictionary<int, string> Categories = new Dictionary<int, string>();
         internal Dictionary<int, int> Friends = new Dictionary<int, int>();
         internal Dictionary<int, int> Request = new Dictionary<int, int>();
 
@@ -42,7 +42,7 @@ namespace Blizzard
             {
                 int UserId = (int)row["userid"];
                 if (AllFriends.ContainsKey(UserId))
-                    AllFriends[UserId].Categorys[(int)row["id"]] = (string)row["name"];
+                    AllFriends[UserId].Categories[(int)row["id"]] = (string)row["name"];
             }
             BlizzardSystem.WriteLine("@Server >> Friends of " + AllFriends.Count + " users loaded");
         }

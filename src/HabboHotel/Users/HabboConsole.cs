@@ -24,10 +24,10 @@ namespace Blizzard.HabboHotel.Users
                 ConsoleR.AddInt(200);
                 ConsoleR.AddInt(500);
                 ConsoleR.AddInt(900);
-                ConsoleR.AddInt(Friends.Categorys.Count);
-                if (Friends.Categorys.Count > 0)
+                ConsoleR.AddInt(Friends.Categories.Count);
+                if (Friends.Categories.Count > 0)
                 {
-                    foreach (KeyValuePair<int, string> Friend in Friends.Categorys)
+                    foreach (KeyValuePair<int, string> Friend in Friends.Categories)
                     {
                         ConsoleR.AddInt(Friend.Key);
                         ConsoleR.AddStringWithBreak(Friend.Value);
@@ -159,10 +159,10 @@ namespace Blizzard.HabboHotel.Users
             {
                 Habbo ToUpdate = StaticGame.VirtualUser[Id];
                 ServerMessage ConsoleR = new ServerMessage("@M");
-                ConsoleR.AddInt(Frs.Categorys.Count);
-                if (Frs.Categorys.Count > 0)
+                ConsoleR.AddInt(Frs.Categories.Count);
+                if (Frs.Categories.Count > 0)
                 {
-                    foreach (KeyValuePair<int, string> Category in Frs.Categorys)
+                    foreach (KeyValuePair<int, string> Category in Frs.Categories)
                     {
                         ConsoleR.AddInt(Category.Key);
                         ConsoleR.AddStringWithBreak(Category.Value);
@@ -186,10 +186,10 @@ namespace Blizzard.HabboHotel.Users
 
                 FriendsData Friends = FriendsData.AllFriends[User.Id];
                 ServerMessage ConsoleR2 = new ServerMessage("@M");
-                ConsoleR2.AddInt(Friends.Categorys.Count);
-                if (Friends.Categorys.Count > 0)
+                ConsoleR2.AddInt(Friends.Categories.Count);
+                if (Friends.Categories.Count > 0)
                 {
-                    foreach (KeyValuePair<int, string> Category in Friends.Categorys)
+                    foreach (KeyValuePair<int, string> Category in Friends.Categories)
                     {
                         ConsoleR2.AddInt(Category.Key);
                         ConsoleR2.AddStringWithBreak(Category.Value);
@@ -297,10 +297,10 @@ namespace Blizzard.HabboHotel.Users
                     if (vId == FriendsID)
                     {
                         ServerMessage ConsoleR = new ServerMessage("@M");
-                        ConsoleR.AddInt(Friends.Categorys.Count);
-                        if (Friends.Categorys.Count > 0)
+                        ConsoleR.AddInt(Friends.Categories.Count);
+                        if (Friends.Categories.Count > 0)
                         {
-                            foreach (KeyValuePair<int, string> Category in Friends.Categorys)
+                            foreach (KeyValuePair<int, string> Category in Friends.Categories)
                             {
                                 ConsoleR.AddInt(Category.Key);
                                 ConsoleR.AddStringWithBreak(Category.Value);

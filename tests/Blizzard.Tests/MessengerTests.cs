@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace Blizzard.Tests
@@ -26,6 +27,8 @@ namespace Blizzard.Tests
             {
                 Usuario.Send("@g", TestClient.Str("amigo"));
                 Assert.Equal("BDJusuario\u00022\u0002", Amigo.Expect("BD"));
+                // The request's rows are queued just after BD goes out: the accept's updates must follow them.
+                TestClient.WaitUntil(() => Updater.SQLStoExecute.Count(Sql => Sql.StartsWith("INSERT INTO users_friends")) == 2);
                 Amigo.Send("@e", TestClient.Int(1) + TestClient.Int(2));
                 Assert.Contains("amigo", Usuario.Expect("@M"));
                 Amigo.Send("@L");

@@ -51,6 +51,11 @@ namespace Blizzard.Tests
         {
             Send("F_", Str("_" + Ticket));
             Expect("@C");
+            // The server lists the user online only after the welcome bundle has gone out, from its
+            // own thread, so a look at the list may catch it halfway through the change.
+            UsersData User = UsersData.UsersRegistered.Find(Data => Data.ConnectionTicket == Ticket);
+            if (User != null)
+                WaitUntil(() => { try { return StaticGame.VirtualUser.ContainsKey(User.Id); } catch (Exception) { return false; } });
             return this;
         }
 
